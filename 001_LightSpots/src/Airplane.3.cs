@@ -175,8 +175,8 @@ private void StateUpdateAir(float sync) {
 				// the ground it is braked down toward 0 below.
 				if (_slowdown<1.0f) _slowdown = 1.0f;
 
-				Vector3 pos = _trgrunway.knots[0].pos;
-				Vector3 n = _trgrunway.knots[1].pos-_trgrunway.knots[0].pos;n.Normalize();
+				pos = _trgrunway.knots[0].pos;
+				n = _trgrunway.knots[1].pos-_trgrunway.knots[0].pos;n.Normalize();
 
 				pos += n*_trgrunway.displaced_treshold;
 
@@ -205,7 +205,7 @@ private void StateUpdateAir(float sync) {
 					if (_landtrick==LANDING_TRICKS.LT_TOUCHANDGO) {
 						_touchngo--;
 						_patterntrgrunway = _trgrunway;
-						if (_localpattern==LOCALTRAFFIC_PATTERN.LTP_LEFT) _rightpattern = false;
+						if (_localpattern==LOCALTRAFFIC_PATTERN.LP_LEFT) _rightpattern = false;
 						else _rightpattern = true;
 
 						SetState(STATES.STATE_PATTERN);
@@ -240,7 +240,7 @@ private void StateUpdateAir(float sync) {
 					if (_landtrick==LANDING_TRICKS.LT_STOPANDGO && _stopngotimer<0.0f) {
 						_stopngo--;
 						_patterntrgrunway = _trgrunway;
-						if (_localpattern==LOCALTRAFFIC_PATTERN.LTP_LEFT) _rightpattern = false;
+						if (_localpattern==LOCALTRAFFIC_PATTERN.LP_LEFT) _rightpattern = false;
 						else _rightpattern = true;
 
 						SetState(STATES.STATE_TAKEOFFUP);
@@ -279,7 +279,7 @@ private void StateUpdateAir(float sync) {
 					SendSystemMsg(MSG_UNHANDLED_PLANE, -500); 
 					SetState(STATES.STATE_FLYAWAY);
 				} else if (_localtraffic) {
-					if (_localpattern==LOCALTRAFFIC_PATTERN.LTP_LEFT) _rightpattern = false;
+					if (_localpattern==LOCALTRAFFIC_PATTERN.LP_LEFT) _rightpattern = false;
 					else _rightpattern = true;
 
 					SetState(STATES.STATE_PATTERN);

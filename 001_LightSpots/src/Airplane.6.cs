@@ -181,7 +181,7 @@ public partial class Airplane : MonoBehaviour {
 
               // Candidates must be taxiways, ahead of the plane and the nearest found so far.
               // isfirst records whether the route walks toward index 0.
-              if (go && cr.cross.type == Road.ROAD_TYPE.RT_TAXI && Vector3.Dot(PV, CRPV) > 0.0f && FMath.Abs(aaa) < 98 && TM.dxy(_pos, cr.contact) < MINDIST)
+              if (go && cr.cross.type == Road.ROAD_TYPE.RT_TAXIWAY && Vector3.Dot(PV, CRPV) > 0.0f && FMath.Abs(aaa) < 98 && TM.dxy(_pos, cr.contact) < MINDIST)
               {
                 holdshort = cr.contact;
                 MINDIST = TM.dxy(_pos, cr.contact);
@@ -229,7 +229,7 @@ public partial class Airplane : MonoBehaviour {
                   V1.Normalize();
                   float aaa = TM.DeltaAngle(Mathf.Atan2(V1.x, -V1.y) * 180 / 3.14f, _rot);
 
-                  if (go && cr.cross.type == Road.ROAD_TYPE.RT_TAXI && Vector3.Dot(PV, CRPV) > 0.0f && FMath.Abs(aaa) < 98 && TM.dxy(_pos, cr.contact) < MINDIST)
+                  if (go && cr.cross.type == Road.ROAD_TYPE.RT_TAXIWAY && Vector3.Dot(PV, CRPV) > 0.0f && FMath.Abs(aaa) < 98 && TM.dxy(_pos, cr.contact) < MINDIST)
                   {
                     holdshort = cr.contact;
                     MINDIST = TM.dxy(_pos, cr.contact);
@@ -283,7 +283,7 @@ public partial class Airplane : MonoBehaviour {
                   V1.Normalize();
                   float aaa = TM.DeltaAngle(Mathf.Atan2(V1.x, -V1.y) * 180 / 3.14f, _rot);
 
-                  if (go && cr.cross.type == Road.ROAD_TYPE.RT_TAXI && Vector3.Dot(PV, CRPV) > 0.0f && FMath.Abs(aaa) < 98 && TM.dxy(_pos, cr.contact) < MINDIST)
+                  if (go && cr.cross.type == Road.ROAD_TYPE.RT_TAXIWAY && Vector3.Dot(PV, CRPV) > 0.0f && FMath.Abs(aaa) < 98 && TM.dxy(_pos, cr.contact) < MINDIST)
                   {
                     holdshort = cr.contact;
                     MINDIST = TM.dxy(_pos, cr.contact);

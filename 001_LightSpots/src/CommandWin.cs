@@ -615,7 +615,7 @@ public class CommandWin : MonoBehaviour
 		txt_history.text = str;
 	}
 
-	public void SendMsg(string buf, MSG_TYPE type, string saybuf, Airplane ap, bool highpriority, bool clientmsg = false)
+	public void SendMsg(string buf, MSG_TYPE type, string saybuf, Airplane ap, bool highpriority = true, bool clientmsg = false)
 	{
 		// On the server, system messages meant for the client, and messages about airplanes owned
 		// by the other operator, go over the network and are not shown here.

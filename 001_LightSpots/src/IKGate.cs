@@ -265,7 +265,7 @@ public class IKGate : MonoBehaviour
         // bridge: it is marked CONNECTED without moving and the plane is dropped.
         if ((plane.typeClass == Airptype.CLASSES.PROP) ||
 			(plane.typeClass == Airptype.CLASSES.TURBOPROP) ||
-			((plane._state != Airplane.STATES.STATE_MOVING) && (plane._state != Airplane.STATES.STATE_WAITING) && (plane._state != Airplane.STATES.STATE_TO_TERMINAL))
+			((plane._state != Airplane.STATES.STATE_WAITING) && (plane._state != Airplane.STATES.STATE_TO_TERMINAL))
 		)
 		{
             door = null;

@@ -161,16 +161,16 @@ public class NetworkGameManager : NetworkBehaviour
 
         if(NetworkServer.active)//server update
         {
-            daytime = Game.instance.daytime;
-            server_loadingcnt = Game.instance.loadingcnt;
-            spd_up = Game.instance.cmdwin.dpd_speed.value;
-            airplane_cnt = Game.instance.airplanes.Count;
-            pause_on = Game.instance.cmdwin.btn_pause.toggled;
-            wind_dir = Wind._winddir;
-            wind_force = Wind._windforce;
-            lamps_on = Game.instance.cmdwin.tgl_lights.isOn;
-            score = Game.instance.score;
-            weather = UniStormWeatherSystem_C.instance.weatherForecaster;
+            Networkdaytime = Game.instance.daytime;
+            Networkserver_loadingcnt = Game.instance.loadingcnt;
+            Networkspd_up = Game.instance.cmdwin.dpd_speed.value;
+            Networkairplane_cnt = Game.instance.airplanes.Count;
+            Networkpause_on = Game.instance.cmdwin.btn_pause.toggled;
+            Networkwind_dir = Wind._winddir;
+            Networkwind_force = Wind._windforce;
+            Networklamps_on = Game.instance.cmdwin.tgl_lights.isOn;
+            Networkscore = Game.instance.score;
+            Networkweather = UniStormWeatherSystem_C.instance.weatherForecaster;
             //runways setup update
             string s = string.Empty;
             for (int r = 0; r < Settings.instance.runways.Count; r++)
@@ -179,14 +179,14 @@ public class NetworkGameManager : NetworkBehaviour
             }
             if (!s.Equals(this.runways))
             {
-                runways = s;
+                Networkrunways = s;
                 Settings.instance.needrunwaysetup = 2;
             }
         }
 
         if (NetworkClient.active)//clients update
         {
-            CmdClientLoading(Game.instance.loadingcnt);//sync client loading process
+            CallCmdClientLoading(Game.instance.loadingcnt);//sync client loading process
             client_loadingcnt = Game.instance.loadingcnt;
             Game.instance.daytime = daytime;
             Game.instance.cmdwin.dpd_speed.value = spd_up;
@@ -214,5 +214,258 @@ public class NetworkGameManager : NetworkBehaviour
                 Settings.instance.needrunwaysetup = 2;
             }
         }
+    }
+
+    public float Networkdaytime
+    {
+        get { return daytime; }
+        set { SetSyncVar(value, ref daytime, 1u); }
+    }
+    public int Networkspd_up
+    {
+        get { return spd_up; }
+        set { SetSyncVar(value, ref spd_up, 2u); }
+    }
+    public bool Networklamps_on
+    {
+        get { return lamps_on; }
+        set { SetSyncVar(value, ref lamps_on, 4u); }
+    }
+    public bool Networkpause_on
+    {
+        get { return pause_on; }
+        set { SetSyncVar(value, ref pause_on, 8u); }
+    }
+    public int Networkserver_loadingcnt
+    {
+        get { return server_loadingcnt; }
+        set { SetSyncVar(value, ref server_loadingcnt, 16u); }
+    }
+    public int Networkairplane_cnt
+    {
+        get { return airplane_cnt; }
+        set { SetSyncVar(value, ref airplane_cnt, 32u); }
+    }
+    public float Networkwind_dir
+    {
+        get { return wind_dir; }
+        set { SetSyncVar(value, ref wind_dir, 64u); }
+    }
+    public float Networkwind_force
+    {
+        get { return wind_force; }
+        set { SetSyncVar(value, ref wind_force, 128u); }
+    }
+    public int Networkscore
+    {
+        get { return score; }
+        set { SetSyncVar(value, ref score, 256u); }
+    }
+    public int Networkweather
+    {
+        get { return weather; }
+        set { SetSyncVar(value, ref weather, 512u); }
+    }
+    public string Networkrunways
+    {
+        get { return runways; }
+        set { SetSyncVar(value, ref runways, 1024u); }
+    }
+    const int kCmdCmdClientLoading = 574352910;
+    protected static void InvokeCmdCmdClientLoading(NetworkBehaviour obj, NetworkReader reader)
+    {
+        if (!NetworkServer.active)
+        {
+            UnityEngine.Debug.LogError("Command CmdClientLoading called on client.");
+            return;
+        }
+        ((NetworkGameManager)obj).CmdClientLoading((int)reader.ReadPackedUInt32());
+    }
+    const int kCmdCmdClientCommand = 1188097053;
+    protected static void InvokeCmdCmdClientCommand(NetworkBehaviour obj, NetworkReader reader)
+    {
+        if (!NetworkServer.active)
+        {
+            UnityEngine.Debug.LogError("Command CmdClientCommand called on client.");
+            return;
+        }
+        ((NetworkGameManager)obj).CmdClientCommand(reader.ReadString());
+    }
+    const int kCmdCmdClientDelete = -1189243239;
+    protected static void InvokeCmdCmdClientDelete(NetworkBehaviour obj, NetworkReader reader)
+    {
+        if (!NetworkServer.active)
+        {
+            UnityEngine.Debug.LogError("Command CmdClientDelete called on client.");
+            return;
+        }
+        ((NetworkGameManager)obj).CmdClientDelete((int)reader.ReadPackedUInt32());
+    }
+    const int kCmdCmdClientRunways = 1788747073;
+    protected static void InvokeCmdCmdClientRunways(NetworkBehaviour obj, NetworkReader reader)
+    {
+        if (!NetworkServer.active)
+        {
+            UnityEngine.Debug.LogError("Command CmdClientRunways called on client.");
+            return;
+        }
+        ((NetworkGameManager)obj).CmdClientRunways(reader.ReadString());
+    }
+    public void CallCmdClientLoading(int cld)
+    {
+        if (!NetworkClient.active)
+        {
+            UnityEngine.Debug.LogError("Command function CmdClientLoading called on server.");
+            return;
+        }
+        if (base.isServer)
+        {
+            CmdClientLoading(cld);
+            return;
+        }
+        NetworkWriter networkWriter = new NetworkWriter();
+        networkWriter.Write((short)0);
+        networkWriter.Write((short)((ushort)5));
+        networkWriter.WritePackedUInt32((uint)kCmdCmdClientLoading);
+        networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+        networkWriter.WritePackedUInt32((uint)cld);
+        SendCommandInternal(networkWriter, 0, "CmdClientLoading");
+    }
+    public void CallCmdClientCommand(string cmd)
+    {
+        if (!NetworkClient.active)
+        {
+            UnityEngine.Debug.LogError("Command function CmdClientCommand called on server.");
+            return;
+        }
+        if (base.isServer)
+        {
+            CmdClientCommand(cmd);
+            return;
+        }
+        NetworkWriter networkWriter = new NetworkWriter();
+        networkWriter.Write((short)0);
+        networkWriter.Write((short)((ushort)5));
+        networkWriter.WritePackedUInt32((uint)kCmdCmdClientCommand);
+        networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+        networkWriter.Write(cmd);
+        SendCommandInternal(networkWriter, 0, "CmdClientCommand");
+    }
+    public void CallCmdClientDelete(int idx)
+    {
+        if (!NetworkClient.active)
+        {
+            UnityEngine.Debug.LogError("Command function CmdClientDelete called on server.");
+            return;
+        }
+        if (base.isServer)
+        {
+            CmdClientDelete(idx);
+            return;
+        }
+        NetworkWriter networkWriter = new NetworkWriter();
+        networkWriter.Write((short)0);
+        networkWriter.Write((short)((ushort)5));
+        networkWriter.WritePackedUInt32(unchecked((uint)kCmdCmdClientDelete));
+        networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+        networkWriter.WritePackedUInt32((uint)idx);
+        SendCommandInternal(networkWriter, 0, "CmdClientDelete");
+    }
+    public void CallCmdClientRunways(string rw)
+    {
+        if (!NetworkClient.active)
+        {
+            UnityEngine.Debug.LogError("Command function CmdClientRunways called on server.");
+            return;
+        }
+        if (base.isServer)
+        {
+            CmdClientRunways(rw);
+            return;
+        }
+        NetworkWriter networkWriter = new NetworkWriter();
+        networkWriter.Write((short)0);
+        networkWriter.Write((short)((ushort)5));
+        networkWriter.WritePackedUInt32((uint)kCmdCmdClientRunways);
+        networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+        networkWriter.Write(rw);
+        SendCommandInternal(networkWriter, 0, "CmdClientRunways");
+    }
+    static NetworkGameManager()
+    {
+        RegisterCommandDelegate(typeof(NetworkGameManager), kCmdCmdClientLoading, new CmdDelegate(InvokeCmdCmdClientLoading));
+        RegisterCommandDelegate(typeof(NetworkGameManager), kCmdCmdClientCommand, new CmdDelegate(InvokeCmdCmdClientCommand));
+        RegisterCommandDelegate(typeof(NetworkGameManager), kCmdCmdClientDelete, new CmdDelegate(InvokeCmdCmdClientDelete));
+        RegisterCommandDelegate(typeof(NetworkGameManager), kCmdCmdClientRunways, new CmdDelegate(InvokeCmdCmdClientRunways));
+        NetworkCRC.RegisterBehaviour("NetworkGameManager", 1);
+    }
+    public override int GetNetworkChannel()
+    {
+        return 1;
+    }
+    public override float GetNetworkSendInterval()
+    {
+        return 0.2f;
+    }
+    public override bool OnSerialize(NetworkWriter writer, bool forceAll)
+    {
+        if (forceAll)
+        {
+            writer.Write(daytime);
+            writer.WritePackedUInt32((uint)spd_up);
+            writer.Write(lamps_on);
+            writer.Write(pause_on);
+            writer.WritePackedUInt32((uint)server_loadingcnt);
+            writer.WritePackedUInt32((uint)airplane_cnt);
+            writer.Write(wind_dir);
+            writer.Write(wind_force);
+            writer.WritePackedUInt32((uint)score);
+            writer.WritePackedUInt32((uint)weather);
+            writer.Write(runways);
+            return true;
+        }
+        writer.WritePackedUInt32(base.syncVarDirtyBits);
+        if ((base.syncVarDirtyBits & 1u) != 0u) writer.Write(daytime);
+        if ((base.syncVarDirtyBits & 2u) != 0u) writer.WritePackedUInt32((uint)spd_up);
+        if ((base.syncVarDirtyBits & 4u) != 0u) writer.Write(lamps_on);
+        if ((base.syncVarDirtyBits & 8u) != 0u) writer.Write(pause_on);
+        if ((base.syncVarDirtyBits & 16u) != 0u) writer.WritePackedUInt32((uint)server_loadingcnt);
+        if ((base.syncVarDirtyBits & 32u) != 0u) writer.WritePackedUInt32((uint)airplane_cnt);
+        if ((base.syncVarDirtyBits & 64u) != 0u) writer.Write(wind_dir);
+        if ((base.syncVarDirtyBits & 128u) != 0u) writer.Write(wind_force);
+        if ((base.syncVarDirtyBits & 256u) != 0u) writer.WritePackedUInt32((uint)score);
+        if ((base.syncVarDirtyBits & 512u) != 0u) writer.WritePackedUInt32((uint)weather);
+        if ((base.syncVarDirtyBits & 1024u) != 0u) writer.Write(runways);
+        return base.syncVarDirtyBits != 0u;
+    }
+    public override void OnDeserialize(NetworkReader reader, bool initialState)
+    {
+        if (initialState)
+        {
+            daytime = reader.ReadSingle();
+            spd_up = (int)reader.ReadPackedUInt32();
+            lamps_on = reader.ReadBoolean();
+            pause_on = reader.ReadBoolean();
+            server_loadingcnt = (int)reader.ReadPackedUInt32();
+            airplane_cnt = (int)reader.ReadPackedUInt32();
+            wind_dir = reader.ReadSingle();
+            wind_force = reader.ReadSingle();
+            score = (int)reader.ReadPackedUInt32();
+            weather = (int)reader.ReadPackedUInt32();
+            runways = reader.ReadString();
+            return;
+        }
+        int num = (int)reader.ReadPackedUInt32();
+        if ((num & 1) != 0) daytime = reader.ReadSingle();
+        if ((num & 2) != 0) spd_up = (int)reader.ReadPackedUInt32();
+        if ((num & 4) != 0) lamps_on = reader.ReadBoolean();
+        if ((num & 8) != 0) pause_on = reader.ReadBoolean();
+        if ((num & 16) != 0) server_loadingcnt = (int)reader.ReadPackedUInt32();
+        if ((num & 32) != 0) airplane_cnt = (int)reader.ReadPackedUInt32();
+        if ((num & 64) != 0) wind_dir = reader.ReadSingle();
+        if ((num & 128) != 0) wind_force = reader.ReadSingle();
+        if ((num & 256) != 0) score = (int)reader.ReadPackedUInt32();
+        if ((num & 512) != 0) weather = (int)reader.ReadPackedUInt32();
+        if ((num & 1024) != 0) runways = reader.ReadString();
     }
 }

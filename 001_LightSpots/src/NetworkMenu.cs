@@ -54,7 +54,7 @@ public class NetworkMenu : NetworkBehaviour
     private void OnEnable()
     {
         instance = this;
-        randomseed = (int)System.DateTime.Now.Ticks;
+        Networkrandomseed = (int)System.DateTime.Now.Ticks;
     }
 
     void Update()
@@ -68,11 +68,11 @@ public class NetworkMenu : NetworkBehaviour
         {
             if (NetworkServer.active)//server update
             {
-                level_code = menu.dd_airport.options[menu.dd_airport.value].text;
-                time = menu.dd_time.value;
-                forecast = menu.dd_forecast.value;
-                controller = menu.dd_controller.value;
-                traffic_dens = menu.sld_traffic.value;
+                Networklevel_code = menu.dd_airport.options[menu.dd_airport.value].text;
+                Networktime = menu.dd_time.value;
+                Networkforecast = menu.dd_forecast.value;
+                Networkcontroller = menu.dd_controller.value;
+                Networktraffic_dens = menu.sld_traffic.value;
                 Random.InitState(randomseed);
                 //runways setup update
                 string s = string.Empty;
@@ -84,7 +84,7 @@ public class NetworkMenu : NetworkBehaviour
                         if (t.isOn) s += t.transform.parent.parent.name + t.name + "#";
                     }
                 }
-                if (!s.Equals(this.runways)) runways = s;
+                if (!s.Equals(this.runways)) Networkrunways = s;
             }
             if (NetworkClient.active)//clients update
             {
@@ -111,5 +111,94 @@ public class NetworkMenu : NetworkBehaviour
                 }
             }
         }
+    }
+
+    public string Networklevel_code
+    {
+        get { return level_code; }
+        set { SetSyncVar(value, ref level_code, 1u); }
+    }
+    public float Networktraffic_dens
+    {
+        get { return traffic_dens; }
+        set { SetSyncVar(value, ref traffic_dens, 2u); }
+    }
+    public int Networkforecast
+    {
+        get { return forecast; }
+        set { SetSyncVar(value, ref forecast, 4u); }
+    }
+    public int Networktime
+    {
+        get { return time; }
+        set { SetSyncVar(value, ref time, 8u); }
+    }
+    public int Networkcontroller
+    {
+        get { return controller; }
+        set { SetSyncVar(value, ref controller, 16u); }
+    }
+    public int Networkrandomseed
+    {
+        get { return randomseed; }
+        set { SetSyncVar(value, ref randomseed, 32u); }
+    }
+    public string Networkrunways
+    {
+        get { return runways; }
+        set { SetSyncVar(value, ref runways, 64u); }
+    }
+    public override int GetNetworkChannel()
+    {
+        return 2;
+    }
+    public override float GetNetworkSendInterval()
+    {
+        return 0.5f;
+    }
+    public override bool OnSerialize(NetworkWriter writer, bool forceAll)
+    {
+        if (forceAll)
+        {
+            writer.Write(level_code);
+            writer.Write(traffic_dens);
+            writer.WritePackedUInt32((uint)forecast);
+            writer.WritePackedUInt32((uint)time);
+            writer.WritePackedUInt32((uint)controller);
+            writer.WritePackedUInt32((uint)randomseed);
+            writer.Write(runways);
+            return true;
+        }
+        writer.WritePackedUInt32(base.syncVarDirtyBits);
+        if ((base.syncVarDirtyBits & 1u) != 0u) writer.Write(level_code);
+        if ((base.syncVarDirtyBits & 2u) != 0u) writer.Write(traffic_dens);
+        if ((base.syncVarDirtyBits & 4u) != 0u) writer.WritePackedUInt32((uint)forecast);
+        if ((base.syncVarDirtyBits & 8u) != 0u) writer.WritePackedUInt32((uint)time);
+        if ((base.syncVarDirtyBits & 16u) != 0u) writer.WritePackedUInt32((uint)controller);
+        if ((base.syncVarDirtyBits & 32u) != 0u) writer.WritePackedUInt32((uint)randomseed);
+        if ((base.syncVarDirtyBits & 64u) != 0u) writer.Write(runways);
+        return base.syncVarDirtyBits != 0u;
+    }
+    public override void OnDeserialize(NetworkReader reader, bool initialState)
+    {
+        if (initialState)
+        {
+            level_code = reader.ReadString();
+            traffic_dens = reader.ReadSingle();
+            forecast = (int)reader.ReadPackedUInt32();
+            time = (int)reader.ReadPackedUInt32();
+            controller = (int)reader.ReadPackedUInt32();
+            randomseed = (int)reader.ReadPackedUInt32();
+            runways = reader.ReadString();
+            return;
+        }
+        int num = (int)reader.ReadPackedUInt32();
+        if ((num & 1) != 0) OnChangeLevel(reader.ReadString());
+        if ((num & 2) != 0) traffic_dens = reader.ReadSingle();
+        if ((num & 4) != 0) forecast = (int)reader.ReadPackedUInt32();
+        if ((num & 8) != 0) time = (int)reader.ReadPackedUInt32();
+        if ((num & 16) != 0) controller = (int)reader.ReadPackedUInt32();
+        if ((num & 32) != 0) randomseed = (int)reader.ReadPackedUInt32();
+        if ((num & 64) != 0) runways = reader.ReadString();
     }
 }

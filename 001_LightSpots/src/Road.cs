@@ -72,6 +72,7 @@ public class Road
     public enum TERMLIMITS
     {
         LIGHT,
+        DISABLE = LIGHT,
         MEDIUM,
         NOLIMIT
     }
@@ -86,6 +87,7 @@ public class Road
         RT_AIRWAY_INCOMING,
         RT_AIRWAY_OUTGOING,
         RT_GROUNDALL,
+        RT_RUNWAY_END,
     };
     public ROAD_TYPE type;
     public float width;

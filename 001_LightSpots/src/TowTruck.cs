@@ -119,7 +119,7 @@ public class TowTruck : MonoBehaviour
 			_plane=null;
 			return;
 		}
-		if (_car_linked && _gate.state==IKGateState.up)
+		if (_car_linked && _gate.state==IKGate.STATE.DISCONNECTED)
 		{
 			Vector3 plwh=_link.position;
 			plwh.y=0f;

@@ -230,7 +230,6 @@ public class Timetable
                 {
                     if (icao.Equals(words[0]) || icao.Equals(words[1]))
                     {
-                        if (!words[0].Equals(words[1]))
                         {
                             // The last field, the spoken callsign, keeps its spaces.
                             for (int j = 0; j < words.Length - 1; j++)

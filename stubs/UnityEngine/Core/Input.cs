@@ -81,6 +81,13 @@ namespace UnityEngine
 
         internal static void SetAxis(string axisName, float value) { s_axes[axisName] = value; }
 
+        // Tests: every key released, nothing pending.
+        internal static void Reset()
+        {
+            s_held.Clear();
+            EndFrame();
+        }
+
         // After a frame: Down and Up last one frame, axes such as the scroll wheel go back to rest.
         internal static void EndFrame()
         {

@@ -126,8 +126,7 @@ namespace UnityEngine
             Component c = obj as Component;
             if (go != null)
             {
-                if (go.activeInHierarchy) Deactivate(go);
-                DestroyTree(go);
+                DestroyObjects(new List<GameObject> { go });
                 Transform p = go.m_transform.m_parent;
                 if (p != null) p.m_children.Remove(go.m_transform);
             }
@@ -144,12 +143,37 @@ namespace UnityEngine
             else obj.m_destroyed = true;
         }
 
-        static void DestroyTree(GameObject go)
+        // Destroys whole hierarchies as Unity does: first every script is disabled (OnDisable), then every script
+        // gets OnDestroy (parent before child, components in order), and only then is anything marked destroyed, so
+        // OnDestroy still sees its siblings and the rest of what goes with it. A scene unload passes all its roots.
+        internal static void DestroyObjects(List<GameObject> roots)
         {
-            foreach (Transform ch in go.m_transform.m_children.ToArray()) DestroyTree(ch.m_gameObject);
-            foreach (Component c in go.m_components.ToArray()) DestroyComponent(c);
-            go.m_destroyed = true;
-            GameObject.s_all.Remove(go);
+            foreach (GameObject go in roots)
+                if (go.activeInHierarchy) Deactivate(go);
+            List<GameObject> all = new List<GameObject>();
+            foreach (GameObject go in roots) CollectTree(go, all);
+            foreach (GameObject go in all)
+                foreach (Component c in go.m_components.ToArray())
+                {
+                    MonoBehaviour mb = c as MonoBehaviour;
+                    if (mb == null || mb.m_destroyed) continue;
+                    Coroutines.StopAll(mb);
+                    if (mb.m_awoken) Messages.Send(mb, "OnDestroy");
+                    Coroutines.StopAll(mb);
+                }
+            foreach (GameObject go in all)
+            {
+                foreach (Component c in go.m_components) c.m_destroyed = true;
+                go.m_destroyed = true;
+                GameObject.s_all.Remove(go);
+            }
+        }
+
+        static void CollectTree(GameObject go, List<GameObject> all)
+        {
+            if (go.m_destroyed) return;
+            all.Add(go);
+            foreach (Transform ch in go.m_transform.m_children.ToArray()) CollectTree(ch.m_gameObject, all);
         }
 
         static void DestroyComponent(Component c)

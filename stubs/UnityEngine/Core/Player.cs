@@ -1,5 +1,6 @@
 // Stand-in for the Unity player's frame loop: scene loading, FixedUpdate/Update/LateUpdate, coroutines, time, end-of-frame Destroy.
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading;
 
@@ -43,17 +44,53 @@ namespace UnityEngine
             while (Time.s_unscaledTime < end && !Application.s_quitRequested) Frame();
         }
 
-        // The end of the game: OnApplicationQuit to every script, preferences saved.
+        // Tests: a fresh start in the same process. Every object goes (the DontDestroyOnLoad ones too, with OnDisable
+        // and OnDestroy); the scene asked for, the quit request, the keys and the time scale are cleared.
+        public static void Reset()
+        {
+            Networking.NetworkLoop.Reset();
+            DestroyAll();
+            SceneManagement.SceneManager.s_pendingIndex = -1;
+            Application.s_quitRequested = false;
+            Input.Reset();
+            ConsolePointer.Reset();
+            Time.timeScale = 1f;
+        }
+
+        // The end of the game: OnApplicationQuit to every script, then every object goes (OnDisable, OnDestroy, as
+        // when a scene unloads), and the preferences are saved.
         public static void Quit()
         {
             ForEachScript(mb => Messages.Send(mb, "OnApplicationQuit"), false);
+            DestroyAll();
             PlayerPrefs.Save();
         }
 
+        static void DestroyAll()
+        {
+            List<GameObject> roots = new List<GameObject>();
+            foreach (GameObject go in GameObject.s_all)
+                if (!go.m_destroyed && go.m_transform.m_parent == null) roots.Insert(0, go);
+            Lifecycle.DestroyObjects(roots);
+            Lifecycle.FlushDestroyed();
+        }
+
+        static bool s_paced;
+
+        // While a network peer runs, batch-mode frames follow the clock too: both peers share real time.
         static float NextStep()
         {
-            if (batchMode) return 1f / 60f;
+            if (batchMode && !Networking.NetworkLoop.active)
+            {
+                s_paced = false;
+                return 1f / 60f;
+            }
             if (!s_clock.IsRunning) s_clock.Start();
+            if (!s_paced)
+            {
+                s_paced = true;
+                s_lastFrame = s_clock.Elapsed.TotalSeconds;
+            }
             int fps = Application.targetFrameRate > 0 ? Application.targetFrameRate : 60;
             double wait = s_lastFrame + 1.0 / fps - s_clock.Elapsed.TotalSeconds;
             if (wait > 0) Thread.Sleep(TimeSpan.FromSeconds(wait));
@@ -75,6 +112,9 @@ namespace UnityEngine
             Time.s_unscaledTime += step;
             Time.s_time += Time.s_deltaTime;
 
+            // what the network peers sent: spawns, state, commands, messages
+            Networking.NetworkLoop.Receive();
+
             Lifecycle.RunPendingStarts();
 
             // fixed steps up to the new game time
@@ -85,6 +125,7 @@ namespace UnityEngine
                 Time.s_fixedTime += Time.fixedDeltaTime;
                 stepped = true;
                 ForEachScript(mb => Messages.Send(mb, "FixedUpdate"), true);
+                Physics.StepTriggers();
                 Coroutines.Run(CoroutinePhase.FixedUpdate);
             }
             Time.s_inFixedStep = false;
@@ -98,6 +139,8 @@ namespace UnityEngine
             Coroutines.Run(CoroutinePhase.EndOfFrame);
 
             Lifecycle.FlushDestroyed();
+            // the server's dirty state goes out
+            Networking.NetworkLoop.Update();
             Input.EndFrame();
             Time.s_frameCount++;
         }

@@ -94,7 +94,8 @@ namespace UnityEngine
                 return map.TryGetValue((Object)value, out mapped) ? mapped : value;
             }
             Type t = value.GetType();
-            if (t.IsValueType || t == typeof(string) || value is Delegate) return value;
+            if (value is Delegate) return CopyDelegate((Delegate)value, map);
+            if (t.IsValueType || t == typeof(string)) return value;
             if (t.IsArray)
             {
                 Array a = (Array)value;
@@ -125,6 +126,22 @@ namespace UnityEngine
                 return copy;
             }
             return value;
+        }
+
+        // An event's listeners (UnityEvent calls, onValidateInput): a call on an object inside the clone calls the copy.
+        static Delegate CopyDelegate(Delegate d, Dictionary<Object, Object> map)
+        {
+            Delegate copy = null;
+            foreach (Delegate call in d.GetInvocationList())
+            {
+                Object target = call.Target as Object;
+                Object mapped;
+                if ((object)target != null && map.TryGetValue(target, out mapped))
+                    copy = Delegate.Combine(copy, Delegate.CreateDelegate(call.GetType(), mapped, call.Method));
+                else
+                    copy = Delegate.Combine(copy, call);
+            }
+            return copy;
         }
     }
 

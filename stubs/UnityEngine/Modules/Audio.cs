@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine's audio: AudioClip, AudioSource and AudioListener hold their settings (nothing is heard).
+// Stand-in for UnityEngine's audio: AudioClip, AudioSource and AudioListener hold their settings (nothing is heard;
+// PlayOneShot logs "SOUND <clip>").
 namespace UnityEngine
 {
     public sealed class AudioClip : Object
@@ -35,6 +36,8 @@ namespace UnityEngine
         {
             if (clip == null)
                 Debug.LogWarning("PlayOneShot was called with a null AudioClip.");
+            else
+                Debug.Log("SOUND " + clip.name); // what would be heard
         }
     }
 

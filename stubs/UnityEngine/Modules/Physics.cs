@@ -1,4 +1,7 @@
-// Stand-in for UnityEngine's physics: Collider, BoxCollider and Physics.Raycast against the colliders' world-space bounding boxes.
+// Stand-in for UnityEngine's physics: Collider, BoxCollider and Physics.Raycast against the colliders' world-space bounding boxes;
+// trigger messages (OnTriggerEnter/Stay/Exit) after each fixed step for trigger colliders whose bounding boxes overlap another collider.
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
     public struct RaycastHit
@@ -83,6 +86,65 @@ namespace UnityEngine
                 found = true;
             }
             return found;
+        }
+
+        // Trigger colliders and the colliders they overlapped at the last fixed step.
+        static HashSet<KeyValuePair<Collider, Collider>> s_touching = new HashSet<KeyValuePair<Collider, Collider>>();
+
+        // After each fixed step, as Unity's physics step: every enabled trigger collider on an active object whose
+        // bounds overlap another enabled collider (not on the same object) gets OnTriggerEnter on the first step,
+        // OnTriggerStay on the next ones and OnTriggerExit once they part; the other object gets the same with the
+        // trigger. No Rigidbody is needed here. A pair that ends because one side was deactivated or destroyed sends
+        // nothing, as in Unity.
+        internal static void StepTriggers()
+        {
+            var colliders = new List<Collider>();
+            bool anyTrigger = false;
+            foreach (var go in GameObject.s_all)
+            {
+                if (go.m_destroyed || !go.activeInHierarchy) continue;
+                foreach (var c in go.m_components)
+                {
+                    var col = c as Collider;
+                    if (col == null || col.m_destroyed || !col.enabled) continue;
+                    colliders.Add(col);
+                    anyTrigger |= col.isTrigger;
+                }
+            }
+            var touching = new HashSet<KeyValuePair<Collider, Collider>>();
+            if (anyTrigger)
+                foreach (var t in colliders)
+                {
+                    if (!t.isTrigger) continue;
+                    Vector3 tmin, tmax;
+                    t.GetWorldBounds(out tmin, out tmax);
+                    foreach (var o in colliders)
+                    {
+                        if (o.m_gameObject == t.m_gameObject || touching.Contains(new KeyValuePair<Collider, Collider>(o, t))) continue;
+                        Vector3 omin, omax;
+                        o.GetWorldBounds(out omin, out omax);
+                        if (tmin.x <= omax.x && omin.x <= tmax.x && tmin.y <= omax.y && omin.y <= tmax.y && tmin.z <= omax.z && omin.z <= tmax.z)
+                            touching.Add(new KeyValuePair<Collider, Collider>(t, o));
+                    }
+                }
+            var before = s_touching;
+            s_touching = touching;
+            foreach (var pair in touching)
+                Send(pair, before.Contains(pair) ? "OnTriggerStay" : "OnTriggerEnter");
+            foreach (var pair in before)
+                if (!touching.Contains(pair) && Alive(pair.Key) && Alive(pair.Value))
+                    Send(pair, "OnTriggerExit");
+        }
+
+        static bool Alive(Collider c)
+        {
+            return !c.m_destroyed && c.m_gameObject != null && !c.m_gameObject.m_destroyed && c.m_gameObject.activeInHierarchy;
+        }
+
+        static void Send(KeyValuePair<Collider, Collider> pair, string message)
+        {
+            if (Alive(pair.Key) && Alive(pair.Value)) Messages.SendToObject(pair.Key.m_gameObject, message, pair.Value);
+            if (Alive(pair.Key) && Alive(pair.Value)) Messages.SendToObject(pair.Value.m_gameObject, message, pair.Key);
         }
 
         // Slab test: the distance at which the ray enters the box (0 when it starts inside).

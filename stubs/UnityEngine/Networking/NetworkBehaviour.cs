@@ -11,8 +11,9 @@ namespace UnityEngine.Networking
         // Command hash -> the class that declares it and its invoker (filled by the hand-woven static constructors).
         static readonly Dictionary<int, KeyValuePair<Type, CmdDelegate>> s_CmdHandlers = new Dictionary<int, KeyValuePair<Type, CmdDelegate>>();
 
-        uint m_SyncVarDirtyBits;
-        NetworkIdentity m_MyView;
+        [NonSerialized] uint m_SyncVarDirtyBits;
+        [NonSerialized] float m_LastSendTime;
+        [NonSerialized] NetworkIdentity m_MyView;
 
         NetworkIdentity myView
         {
@@ -35,10 +36,19 @@ namespace UnityEngine.Networking
             fieldValue = value;
         }
 
-        // After the dirty fields have been sent.
+        // After the dirty fields have been sent; the send interval counts from now (game time, as UNet has it).
         public void ClearAllDirtyBits()
         {
+            m_LastSendTime = Time.time;
             m_SyncVarDirtyBits = 0;
+        }
+
+        // The channel to send on when some SyncVar is dirty and the send interval has passed, else -1.
+        internal int GetDirtyChannel()
+        {
+            if (Time.time - m_LastSendTime > GetNetworkSendInterval() && m_SyncVarDirtyBits != 0)
+                return GetNetworkChannel();
+            return -1;
         }
 
         // initialState: every field, no mask. Otherwise the dirty mask then the dirty fields; false when nothing was dirty.

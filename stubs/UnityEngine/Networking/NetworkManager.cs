@@ -1,25 +1,55 @@
 // Stand-in for UnityEngine.Networking.NetworkManager: starts and stops a server or a client, and tells a subclass about connections.
+using System.Collections.Generic;
+
 namespace UnityEngine.Networking
 {
+    // The quality of service of a channel; over the stand-in's TCP link every channel is reliable and in order.
+    public enum QosType
+    {
+        ReliableSequenced = 5
+    }
+
     public class NetworkManager : MonoBehaviour
     {
         public string networkAddress = "localhost";
         public int networkPort = 7777;
+        // The server listens on serverBindAddress only when serverBindToIP, else on every address.
+        public bool serverBindToIP;
+        public string serverBindAddress = "";
+        // With customConfig the channels are those listed; without it UNet's default two.
+        public bool customConfig;
+        public List<QosType> channels = new List<QosType>();
 
-        NetworkClient m_Client;
+        public NetworkClient client;
+
+        public static NetworkManager singleton;
+
+        // Channels of the running server or client: a send on another channel is refused.
+        internal static int s_NumChannels = 2;
+
+        int ChannelCount { get { return customConfig ? channels.Count : 2; } }
 
         public bool StartServer()
         {
-            NetworkServer.Listen(networkPort);
+            singleton = this;
+            s_NumChannels = ChannelCount;
+            if (!NetworkServer.Listen(serverBindToIP ? serverBindAddress : null, networkPort))
+            {
+                Debug.LogError("StartServer listen failed.");
+                return false;
+            }
             OnStartServer();
             return true;
         }
 
+        // The client connects in the background (it keeps trying for a while, as UNet does); OnClientConnect tells.
         public NetworkClient StartClient()
         {
-            m_Client = new NetworkClient();
-            m_Client.Connect(networkAddress, networkPort);
-            return m_Client;
+            singleton = this;
+            s_NumChannels = ChannelCount;
+            client = new NetworkClient();
+            client.Connect(networkAddress, networkPort);
+            return client;
         }
 
         public void StopServer()
@@ -27,10 +57,12 @@ namespace UnityEngine.Networking
             NetworkServer.Shutdown();
         }
 
+        // The client's spawned objects go: scene objects back to sleep, the others destroyed.
         public void StopClient()
         {
-            if (m_Client != null) m_Client.Shutdown();
-            m_Client = null;
+            if (client != null) client.Shutdown();
+            client = null;
+            ClientScene.DestroyAllClientObjects();
         }
 
         public virtual void OnStartServer()
@@ -46,13 +78,16 @@ namespace UnityEngine.Networking
         {
         }
 
-        // Called by the peer transport when this client has connected to the server or lost it.
+        // Called by the peer transport when this client has connected to the server or lost it. By default a
+        // connected client says it is ready, and a client that lost the server stops.
         public virtual void OnClientConnect(NetworkConnection conn)
         {
+            ClientScene.Ready(conn);
         }
 
         public virtual void OnClientDisconnect(NetworkConnection conn)
         {
+            StopClient();
         }
     }
 }

@@ -76,6 +76,14 @@ namespace UnityEngine.Networking
             return new Vector4(ReadSingle(), ReadSingle(), ReadSingle(), ReadSingle());
         }
 
+        internal byte[] ReadBytesAndSize()
+        {
+            int count = ReadUInt16();
+            byte[] bytes = new byte[count];
+            for (int i = 0; i < count; i++) bytes[i] = ReadByte();
+            return bytes;
+        }
+
         public NetworkInstanceId ReadNetworkId()
         {
             return new NetworkInstanceId(ReadPackedUInt32());

@@ -109,6 +109,13 @@ namespace UnityEngine.Networking
             WritePackedUInt32(value.Value);
         }
 
+        // A ushort byte count, then the bytes (a spawn message's state).
+        internal void WriteBytesFull(byte[] bytes)
+        {
+            Write((ushort)bytes.Length);
+            for (int i = 0; i < bytes.Length; i++) WriteByte(bytes[i]);
+        }
+
         // Packed integers: 0-240 in one byte; up to 2287 in two (241-248 + low byte); up to 67823 in three
         // (249 + two bytes); above that a marker 250-255 followed by 3-8 little-endian bytes.
         public void WritePackedUInt32(uint value)

@@ -61,6 +61,9 @@ namespace UnityEngine.SceneManagement
             return s_scenes.Find(e => e.buildIndex == buildIndex);
         }
 
+        // After a scene was built and its objects woke (Awake, OnEnable), before their Start.
+        public static event Events.UnityAction<Scene, LoadSceneMode> sceneLoaded;
+
         public static int sceneCountInBuildSettings { get { return s_scenes.Count; } }
 
         public static Scene GetActiveScene() { return new Scene(s_activeIndex); }
@@ -96,9 +99,14 @@ namespace UnityEngine.SceneManagement
             if (s_pendingIndex < 0) return false;
             Entry e = FindEntry(s_pendingIndex);
             s_pendingIndex = -1;
-            foreach (GameObject go in GameObject.s_all.ToArray())
+            // The old scene goes as a whole: all its scripts get OnDisable, then OnDestroy, before any is gone. Unity
+            // leaves the order of the roots open; here the last made go first, so what a scene makes first (Game,
+            // the managers) is still there for the OnDestroy of what was made after it (the windows saving state).
+            List<GameObject> roots = new List<GameObject>();
+            foreach (GameObject go in GameObject.s_all)
                 if (!go.m_destroyed && go.m_transform.m_parent == null && !go.m_dontDestroyOnLoad)
-                    Lifecycle.DestroyNow(go);
+                    roots.Insert(0, go);
+            Lifecycle.DestroyObjects(roots);
             s_activeIndex = e.buildIndex;
             try
             {
@@ -107,6 +115,17 @@ namespace UnityEngine.SceneManagement
             catch (Exception ex)
             {
                 Debug.LogException(ex);
+            }
+            if (sceneLoaded != null)
+            {
+                try
+                {
+                    sceneLoaded(new Scene(e.buildIndex), LoadSceneMode.Single);
+                }
+                catch (Exception ex)
+                {
+                    Debug.LogException(ex);
+                }
             }
             return true;
         }

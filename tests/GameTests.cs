@@ -1,0 +1,219 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Microsoft.Win32;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Tests
+{
+	// The game tests run the stand-in engine, whose state is static, so they run alone, one after another.
+	[CollectionDefinition("Game", DisableParallelization = true)]
+	public class GameCollection
+	{
+	}
+
+	// Issue 5: the game's scripts as the host joins them, played with the console player's lines: boot to the
+	// menu, a session set up in the menu, the TIST level loaded; then the rules these rest on. Each test starts
+	// the engine afresh, with its own preferences. The data come from 001_LightSpots/Resources; the speech
+	// helper is not beside them, so its start is only logged (the speech link has its own tests).
+	[Collection("Game")]
+	public class GameTests : IDisposable
+	{
+		const string COMPANY = "LightSpotsTests";
+		readonly TextWriter console = Console.Out;
+		readonly StringWriter log = new StringWriter();
+		readonly List<string> folders = new List<string>();
+
+		public GameTests()
+		{
+			Console.SetOut(log);
+			Program.Setup();
+			Player.Reset();
+			Player.batchMode = true;
+			Application.companyName = COMPANY;
+			Application.dataPath = Repo("001_LightSpots");
+			Application.persistentDataPath = Folder();
+		}
+
+		public void Dispose()
+		{
+			Player.Reset();
+			Console.SetOut(console);
+			Registry.CurrentUser.DeleteSubKeyTree(@"SOFTWARE\" + COMPANY, false);
+			foreach (string dir in folders)
+				if (Directory.Exists(dir))
+					Directory.Delete(dir, true);
+		}
+
+		internal static string Repo(string path)
+		{
+			for (DirectoryInfo dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); dir != null; dir = dir.Parent)
+				if (Directory.Exists(Path.Combine(dir.FullName, path, "Resources")))
+					return Path.Combine(dir.FullName, path);
+			throw new DirectoryNotFoundException(path);
+		}
+
+		string Folder()
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "LightSpotsTests-" + Guid.NewGuid().ToString("N"));
+			folders.Add(dir);
+			return dir;
+		}
+
+		// Frames until done; false when that much game time passed first.
+		internal static bool RunUntil(Func<bool> done, float seconds)
+		{
+			float end = Time.realtimeSinceStartup + seconds;
+			while (!done())
+			{
+				if (Time.realtimeSinceStartup > end)
+					return false;
+				Player.Frame();
+			}
+			return true;
+		}
+
+		// Console lines, one a frame as the console player takes them.
+		internal static void Play(params string[] lines)
+		{
+			foreach (string line in lines)
+			{
+				ConsolePlayer.Apply(line);
+				Player.Frame();
+			}
+		}
+
+		// Scene 0 up to the main menu.
+		internal static Menu_Airport Boot()
+		{
+			Player.LoadFirstScene(Program.SCENE_BOOT);
+			Assert.True(RunUntil(() => SceneManager.GetActiveScene().buildIndex == Program.SCENE_MENU && GameObject.Find("panel_airport") != null, 10));
+			Player.Frame();
+			return GameObject.Find("panel_airport").GetComponent<Menu_Airport>();
+		}
+
+		// From Play in the menu until the level has loaded and the clock, run fast until the first strip shows,
+		// goes at its pace.
+		internal static Game Load()
+		{
+			Assert.True(RunUntil(() => Game.instance != null && !Game.instance.loading && !Game.instance.faststart, 60));
+			// the overlay sees it at its next Update
+			Player.Frame();
+			return Game.instance;
+		}
+
+		static bool IsOn(string toggle)
+		{
+			return GameObject.Find(toggle).GetComponent<Toggle>().isOn;
+		}
+
+		// What the schedule calls for: every action that is not the second half of a turnaround.
+		static List<Timetable.Action_t> Due(Game game)
+		{
+			return game.timetable.actions.Where(a => !a.will_outgoing).ToList();
+		}
+
+		[Fact]
+		public void BootReachesTheMainMenu()
+		{
+			Menu_Airport menu = Boot();
+
+			Assert.Equal("menu", SceneManager.GetActiveScene().name);
+			Assert.Contains("Load monitor settings", log.ToString());
+			Assert.True(Settings.instance != null && GameObject.Find("Steam") != null);
+			Assert.Equal("TIST - Saint Thomas", menu.dd_airport.captionText.text);
+			Assert.True(GameObject.Find("btn_play") != null);
+		}
+
+		[Fact]
+		public void MenuChoicesReachSettingsAndTheLevel()
+		{
+			Boot();
+			Play("!click tgl_tutorial off", "!click 28 on", "!click 10 off", "!pick dd_time 09:00", "!pick dd_forecast Foggy",
+				"!slide sld_traffic 50", "!click btn_play");
+
+			Assert.Equal("TIST", Settings.instance.icao);
+			Assert.Equal(new[] { "28" }, Settings.instance.runways);
+			Assert.Equal(9, Settings.instance.time);
+			Assert.Equal((int)Settings.FORECAST.FOGGY, Settings.instance.forecast);
+			Assert.Equal(50, Settings.instance.traffic);
+			Assert.False(Settings.instance.tutorial);
+			Assert.True(GameObject.Find("Loading") != null);
+			Assert.True(RunUntil(() => Game.instance != null, 5));
+			Assert.Equal("TIST", SceneManager.GetActiveScene().name);
+		}
+
+		[Fact]
+		public void LevelLoadsTheScheduledPlanesAndStartsTheClock()
+		{
+			Boot();
+			Play("!click tgl_tutorial off", "!click 28 on", "!pick dd_time 09:00", "!pick dd_forecast Foggy", "!slide sld_traffic 100", "!click btn_play");
+			Game game = Load();
+
+			Assert.Equal(Game.LOAD_FINISHED, game.loadingcnt);
+			Assert.True(GameObject.Find("Loading") == null);
+			List<Timetable.Action_t> due = Due(game);
+			Assert.NotEmpty(due);
+			Assert.Equal(due, game.airplanes.Select(a => a._timetable).OrderBy(a => due.IndexOf(a)));
+			foreach (Airplane ap in game.airplanes)
+				Assert.Contains("CREATE SERVER AIRPLANE: " + ap._name, log.ToString());
+			Assert.Equal(1, UniStormWeatherSystem_C.instance.weatherForecaster);
+
+			float start = game.daytime;
+			Assert.InRange(start * 24f, 8.5f, 10f);
+			Player.RunFor(1);
+			Assert.True(game.daytime > start);
+			Assert.StartsWith(game.daytime * 24f < 9f ? "08:" : "09:", game.cmdwin.txt_clock.text);
+		}
+
+		[Fact]
+		public void PlayWithoutARunwayShowsTheErrorWindow()
+		{
+			Boot();
+			Play("!click tgl_tutorial off", "!click 28 off", "!click 10 off", "!click btn_play");
+
+			Assert.True(GameObject.Find("ErrorWindow") != null);
+			Player.RunFor(1);
+			Assert.Equal("menu", SceneManager.GetActiveScene().name);
+			Assert.True(GameObject.Find("Loading") == null);
+			Play("!click btn_close");
+			Assert.True(GameObject.Find("ErrorWindow") == null);
+		}
+
+		[Fact]
+		public void TrafficPercentageThinsTheSchedule()
+		{
+			Boot();
+			Play("!click tgl_tutorial off", "!click 28 on", "!pick dd_time 09:00", "!slide sld_traffic 50", "!click btn_play");
+			Game game = Load();
+
+			int due = Due(game).Count;
+			Assert.True(due > 1);
+			Assert.Equal(due * 50 / 100, game.airplanes.Count);
+		}
+
+		[Fact]
+		public void ChoicesAreRestoredFromPlayerPrefs()
+		{
+			Boot();
+			Play("!click tgl_tutorial off", "!click 28 on", "!click 10 on", "!pick dd_time 17:00", "!pick dd_forecast Stormy", "!slide sld_traffic 40");
+			// The game ends (the menu saves its choices as it goes) and starts again from the saved file.
+			Player.Reset();
+			string saved = Path.Combine(Application.persistentDataPath, "prefs");
+			Application.persistentDataPath = Folder();
+			Directory.CreateDirectory(Application.persistentDataPath);
+			File.Copy(saved, Path.Combine(Application.persistentDataPath, "prefs"));
+			Menu_Airport menu = Boot();
+
+			Assert.False(menu.tgl_tutorial.isOn);
+			Assert.True(IsOn("28") && IsOn("10"));
+			Assert.Equal(17, menu.dd_time.value);
+			Assert.Equal((int)Settings.FORECAST.STORMY, menu.dd_forecast.value);
+			Assert.Equal(40f, menu.sld_traffic.value);
+		}
+	}
+}

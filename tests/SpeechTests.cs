@@ -55,7 +55,7 @@ namespace Tests
 
 		static void RunMain(string[] args)
 		{
-			typeof(Program).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { args });
+			typeof(towerspeakbridge.Program).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { args });
 		}
 
 		void Start(string mode)

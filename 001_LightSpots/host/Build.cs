@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 using UI = UnityEngine.UI;
 
 /// <summary>
@@ -187,6 +188,17 @@ static class Build
 						toggles[j].isOn = false;
 			});
 		}
+	}
+
+	/// <summary>
+	/// An EventTrigger entry: the pointer event and what it calls.
+	/// </summary>
+	public static void Trigger(EventTrigger trigger, EventTriggerType id, UnityAction call)
+	{
+		EventTrigger.Entry entry = new EventTrigger.Entry();
+		entry.eventID = id;
+		entry.callback.AddListener(data => call());
+		trigger.triggers.Add(entry);
 	}
 
 	public static UI.Dropdown Dropdown(Transform parent, string name, params string[] options)

@@ -118,6 +118,8 @@ static class Level
 		snd.loop = true;
 
 		Transform model = Build.Mesh(go.transform, "model").transform;
+		// Its paint: the airline liveries go on "diffuse" materials (Airplane.SearchAirlineTexture).
+		model.GetComponent<MeshRenderer>().sharedMaterial = Build.Mat("airplane_diffuse");
 		model.gameObject.AddComponent<Animation>();
 		// The nose wheel a third of a typical length of the class ahead of the centre (the model's -y
 		// is its nose): the tow truck parks where a parked jet's nose wheel stands and hooks on there.
@@ -466,6 +468,7 @@ static class Level
 		RectTransform content;
 		CanvasFrame(go, 10, 8, out content);
 		Strip strip = go.AddComponent<Strip>();
+		strip.fontzoom = 1;
 		foreach (string b in new string[] { "btn_window", "btn_arrivals", "btn_departures", "btn_text_up", "btn_text_down" })
 			WinButton(go.transform, b);
 
@@ -683,6 +686,7 @@ static class Level
 	{
 		GameObject go = Build.Panel(hud, "StatMenu");
 		SessionStat ss = go.AddComponent<SessionStat>();
+		Build.Text(go.transform, "leftside", Menu.STAT_LABELS);
 		ss.rightside = Build.Text(go.transform, "rightside");
 		ss.connlost = connlost;
 		Build.Button(go.transform, "btn_resume", "BACK TO GAME", ss.Resume);

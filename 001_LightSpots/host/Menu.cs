@@ -9,6 +9,8 @@ using UnityEngine.UI;
 static class Menu
 {
 	public const string TIST = "TIST - Saint Thomas";
+	// The labels of the statistics, line by line beside the figures (the level's ESC menu has them too).
+	public const string STAT_LABELS = "TAKEOFFS\nLANDINGS\n\nPOINTS\nPENALTIES\nSCORE\n\nPLAY TIME";
 
 	public static void Scene2()
 	{
@@ -74,6 +76,10 @@ static class Menu
 		promode.spriteblur = Build.Mat("spriteblur");
 		promode.logo_normal = Build.Image(pgo.transform, "logo_normal");
 		promode.logo_pro = Build.Image(pgo.transform, "logo_pro");
+		ProSwitcher pro = pgo.AddComponent<ProSwitcher>();
+		pro.proobjects = new GameObject[] { Build.Text(pgo.transform, "txt_pro", "PRO").gameObject };
+		pro.noproobjects = new GameObject[] { Build.Text(pgo.transform, "txt_normal", "").gameObject };
+		pro.destory = true;
 
 		Build.Wake();
 	}
@@ -108,6 +114,9 @@ static class Menu
 		Menu_Airport ma = panel.AddComponent<Menu_Airport>();
 		panel.AddComponent<BmtMicro>();
 		ma.dd_airport = Build.Dropdown(p, "dd_airport");
+		// The list's item label, copied for each entry when the list opens, colours the offers.
+		Transform item = Build.Rect(ma.dd_airport.transform.Find("Template"), "Item").transform;
+		Build.Text(item, "Item Label").gameObject.AddComponent<Menu_ItemColorizer>().mia = ma;
 		ma.dd_forecast = Build.Dropdown(p, "dd_forecast");
 		ma.dd_time = Build.Dropdown(p, "dd_time");
 		ma.tgl_tutorial = Build.Toggle(p, "tgl_tutorial", "TUTORIAL");
@@ -186,14 +195,24 @@ static class Menu
 		Build.Button(p, "btn_apply", "APPLY", ms.Apply);
 	}
 
+	/// <summary>
+	/// The figures beside their labels, and the achievement icons, which show their titles while
+	/// the pointer is over them.
+	/// </summary>
 	static void Statistics(GameObject panel)
 	{
 		Transform p = panel.transform;
 		Menu_Stat st = panel.AddComponent<Menu_Stat>();
+		Build.Text(p, "leftside", STAT_LABELS);
 		st.rightside = Build.Text(p, "rightside");
 		Transform icons = Build.Rect(p, "iconlist").transform;
 		for (int i = 0; i < 9; i++)
-			Build.Image(icons, "ach_" + i);
+		{
+			int idx = i;
+			EventTrigger trigger = Build.Image(icons, "ach_" + i).gameObject.AddComponent<EventTrigger>();
+			Build.Trigger(trigger, EventTriggerType.PointerEnter, () => st.OnPointerEnterAch(idx));
+			Build.Trigger(trigger, EventTriggerType.PointerExit, st.OnPointerExitAch);
+		}
 		st.iconlist = icons;
 		st.txt_achname = Build.Text(Build.Panel(p, "tooltip").transform, "txt_achname");
 		Build.Button(p, "btn_reset", "RESET ALL", st.ResetAllStats);

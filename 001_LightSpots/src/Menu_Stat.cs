@@ -111,9 +111,8 @@ public class Menu_Stat : MonoBehaviour
             }
 
             right += "\n";
-            // The stored time is multiplied by 60 and shown as m:ss, with seconds padded, e.g. 65
-            // seconds gives "1:05".
-            int mins = PlayerPrefs.GetInt("stat_total_time", 0) * 60;
+            // The stored time is in hours, shown as h:mm, e.g. 1.5 hours gives "1:30".
+            int mins = (int)(PlayerPrefs.GetFloat("stat_total_time", 0) * 60);
             int secs = mins % 60;
             mins /= 60;
             right += "<color=#fff>" + mins + ":";

@@ -58,12 +58,14 @@ namespace UnityEngine
             set { s_persistentDataPath = value; }
         }
 
+        // <temp>/<company>/<product>; the folder is there when asked for, as the player makes it.
         public static string temporaryCachePath
         {
             get
             {
-                if (s_temporaryCachePath != null) return s_temporaryCachePath;
-                return Path.Combine(Path.Combine(Path.GetTempPath(), companyName), productName);
+                string path = s_temporaryCachePath ?? Path.Combine(Path.Combine(Path.GetTempPath(), companyName), productName);
+                Directory.CreateDirectory(path);
+                return path;
             }
             set { s_temporaryCachePath = value; }
         }

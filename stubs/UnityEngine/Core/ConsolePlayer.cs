@@ -61,9 +61,15 @@ namespace UnityEngine
             Debug.Log("> " + text);
         }
 
+        // A pointer action (a press, drag or wheel turn over several frames) is still under way.
+        public static bool pointerBusy { get { return ConsolePointer.busy; } }
+
         // One line of input: a command typed into the focused field, or a verb. Public: tests play through it too.
         public static void Apply(string line)
         {
+            // a key tapped by the line before is up again (without Start no frame hook releases it)
+            foreach (KeyCode key in s_tapped) Input.SetKey(key, false);
+            s_tapped.Clear();
             Say(line);
             try
             {
@@ -91,6 +97,7 @@ namespace UnityEngine
                 case "drag": ConsolePointer.Drag(arg, 0); break;
                 case "rdrag": ConsolePointer.Drag(arg, 1); break;
                 case "wheel": ConsolePointer.Wheel(arg); break;
+                case "hover": Hover(arg); break;
                 case "pick": Pick(Find<Dropdown>(name), rest); break;
                 case "slide": Find<Slider>(name).value = float.Parse(rest, CultureInfo.InvariantCulture); break;
                 case "type": TypeLine(Find<InputField>(name), rest); break;
@@ -100,7 +107,7 @@ namespace UnityEngine
                 case "wait": s_waitUntil = Time.s_unscaledTime + float.Parse(arg, CultureInfo.InvariantCulture); break;
                 case "screen": PrintScreen(); break;
                 case "quit": Application.Quit(); break;
-                default: Say("verbs: !click NAME [on|off], !click X Y, !rclick NAME|X Y, !drag NAME|X Y DX DY, !rdrag NAME|X Y DX DY, !wheel NAME|X Y N, !pick NAME INDEX|TEXT, !slide NAME VALUE, !type NAME TEXT, !press KEY, !hold KEY, !release KEY, !wait SECONDS, !screen, !quit"); break;
+                default: Say("verbs: !click NAME [on|off], !click X Y, !rclick NAME|X Y, !drag NAME|X Y DX DY, !rdrag NAME|X Y DX DY, !wheel NAME|X Y N, !hover [NAME], !pick NAME INDEX|TEXT, !slide NAME VALUE, !type NAME TEXT, !press KEY, !hold KEY, !release KEY, !wait SECONDS, !screen, !quit"); break;
             }
         }
 
@@ -134,6 +141,20 @@ namespace UnityEngine
             IPointerClickHandler[] handlers = go.GetComponents<IPointerClickHandler>();
             if (handlers.Length == 0) throw new ArgumentException(go.name + " has no Button or Toggle");
             foreach (IPointerClickHandler h in handlers) h.OnPointerClick(new PointerEventData(EventSystem.current));
+        }
+
+        static GameObject s_hovered;
+
+        // The pointer goes over an object (an icon with an EventTrigger): what it was over gets the exit event, the
+        // object the enter event. Without a name the pointer leaves.
+        static void Hover(string name)
+        {
+            PointerEventData data = new PointerEventData(EventSystem.current);
+            if (s_hovered != null)
+                foreach (IPointerExitHandler h in s_hovered.GetComponents<IPointerExitHandler>()) h.OnPointerExit(data);
+            s_hovered = name.Length > 0 ? ConsolePointer.Target(name) : null;
+            if (s_hovered != null)
+                foreach (IPointerEnterHandler h in s_hovered.GetComponents<IPointerEnterHandler>()) h.OnPointerEnter(data);
         }
 
         // By index, or the first entry whose text is the given one (or starts with it), case aside.

@@ -13,6 +13,7 @@ namespace UnityEngine
     {
         // Steps of the pointer action under way, each run at the start of its frame.
         static readonly Queue<KeyValuePair<int, Action>> s_steps = new Queue<KeyValuePair<int, Action>>();
+        static int s_lastFrame = -1;
         static bool s_hooked;
 
         // A pointer action is still running: the console player reads no further line until it ends.
@@ -70,7 +71,7 @@ namespace UnityEngine
             if (w.Length < 2) throw new ArgumentException("wheel: TARGET N");
             int n = (int)Number(w[w.Length - 1]);
             Vector3 point = PointOf(string.Join(" ", w, 0, w.Length - 1));
-            int frame = Time.frameCount;
+            int frame = FirstFrame();
             Schedule(frame, () => Input.mousePosition = point);
             for (int i = 0; i < Math.Abs(n); i++)
                 Schedule(frame + i, () => Input.SetAxis("Mouse ScrollWheel", Math.Sign(n) * Notch));
@@ -81,7 +82,7 @@ namespace UnityEngine
         static void Press(Vector3 point, int button, Vector2 move)
         {
             KeyCode key = KeyCode.Mouse0 + button;
-            int frame = Time.frameCount;
+            int frame = FirstFrame();
             Schedule(frame, () =>
             {
                 Input.mousePosition = point;
@@ -97,9 +98,16 @@ namespace UnityEngine
             Run();
         }
 
+        // This frame, or the one after the steps already waiting.
+        static int FirstFrame()
+        {
+            return s_steps.Count > 0 ? Math.Max(Time.frameCount, s_lastFrame + 1) : Time.frameCount;
+        }
+
         static void Schedule(int frame, Action step)
         {
             s_steps.Enqueue(new KeyValuePair<int, Action>(frame, step));
+            s_lastFrame = frame;
             if (!s_hooked)
             {
                 s_hooked = true;

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Screen, Resolution, Display and QualitySettings: one 1920x1080 monitor, Unity's six quality levels.
+// Stand-in for UnityEngine.Screen, Resolution, Display and QualitySettings: one 1920x1080 monitor, the project's four quality levels.
 namespace UnityEngine
 {
     public struct Resolution
@@ -45,7 +45,8 @@ namespace UnityEngine
 
     public static class QualitySettings
     {
-        static readonly string[] s_names = { "Fastest", "Fast", "Simple", "Good", "Beautiful", "Fantastic" };
+        // The scripts take three presets and a fourth, custom level (index 3).
+        static readonly string[] s_names = { "Low", "Medium", "High", "Custom" };
         static int s_level = 3;
 
         public static string[] names { get { return (string[])s_names.Clone(); } }

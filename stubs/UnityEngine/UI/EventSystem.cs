@@ -1,4 +1,8 @@
-// Stand-in for UnityEngine.EventSystems: the event system's selection and the pointer click event.
+// Stand-in for UnityEngine.EventSystems: the event system's selection, the pointer click, enter and exit events, and the
+// EventTrigger component that hands enter and exit on to its entries.
+using System.Collections.Generic;
+using UnityEngine.Events;
+
 namespace UnityEngine.EventSystems
 {
     public abstract class UIBehaviour : MonoBehaviour
@@ -55,5 +59,45 @@ namespace UnityEngine.EventSystems
     public interface IPointerClickHandler
     {
         void OnPointerClick(PointerEventData eventData);
+    }
+
+    public interface IPointerEnterHandler
+    {
+        void OnPointerEnter(PointerEventData eventData);
+    }
+
+    public interface IPointerExitHandler
+    {
+        void OnPointerExit(PointerEventData eventData);
+    }
+
+    public enum EventTriggerType
+    {
+        PointerEnter = 0,
+        PointerExit = 1
+    }
+
+    // The pointer's events on its object, each handed to the entries listening for it (set in the inspector).
+    public class EventTrigger : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
+    {
+        public class TriggerEvent : UnityEvent<BaseEventData> { }
+
+        public class Entry
+        {
+            public EventTriggerType eventID = EventTriggerType.PointerEnter;
+            public TriggerEvent callback = new TriggerEvent();
+        }
+
+        public List<Entry> triggers = new List<Entry>();
+
+        void Execute(EventTriggerType id, BaseEventData eventData)
+        {
+            foreach (Entry e in triggers)
+                if (e.eventID == id)
+                    e.callback.Invoke(eventData);
+        }
+
+        public virtual void OnPointerEnter(PointerEventData eventData) { Execute(EventTriggerType.PointerEnter, eventData); }
+        public virtual void OnPointerExit(PointerEventData eventData) { Execute(EventTriggerType.PointerExit, eventData); }
     }
 }

@@ -270,7 +270,11 @@ namespace Tests
 			Func<string, string, bool, Downloader.Pipe> fetch = (url, file, force) =>
 			{
 				Downloader.Pipe p = Downloader.instance.Download(url, file, force);
-				Assert.True(GameTests.RunUntil(() => p.ready, 5));
+				// the file is read on another thread: wait in real time, not in batch frames
+				System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+				while (!p.ready && clock.Elapsed.TotalSeconds < 10)
+					Player.Frame();
+				Assert.True(p.ready);
 				return p;
 			};
 

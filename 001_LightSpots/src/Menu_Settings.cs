@@ -151,7 +151,7 @@ public class Menu_Settings : MonoBehaviour
 
     /// <summary>
     /// Speech test: gender, tone and speed indices map to fixed steps, e.g. tone 3 gives +5 and
-    /// speed 0 gives -3.
+    /// speed 0 gives -4.
     /// </summary>
     IEnumerator coSayTest(int igen, int itone, int ispd)
     {
@@ -187,11 +187,11 @@ public class Menu_Settings : MonoBehaviour
             ispd = Random.Range(0, 5);
         }
 
-        if (ispd == 0) { spd = -3; }
-        if (ispd == 1) { spd = -1; }
+        if (ispd == 0) { spd = -4; }
+        if (ispd == 1) { spd = -2; }
         if (ispd == 2) { spd = 0; }
-        if (ispd == 3) { spd = 1; }
-        if (ispd == 4) { spd = 2; }
+        if (ispd == 3) { spd = 2; }
+        if (ispd == 4) { spd = 3; }
 
         int idx = Random.Range(0, 4);
 

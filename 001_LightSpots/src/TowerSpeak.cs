@@ -486,8 +486,6 @@ public class TowerSpeak: MonoBehaviour
 		{
 			if ((Game.instance != null && Game.instance.airfield != null) || _testmode)
 			{
-				StartCoroutine(Init());
-				needinit = false;
 				if (_testmode)
 				{
 					startdelay = 1;
@@ -497,6 +495,8 @@ public class TowerSpeak: MonoBehaviour
 					// Init waits this long before it starts, giving the scene time to settle.
 					startdelay = 6f;
 				}
+				StartCoroutine(Init());
+				needinit = false;
 			}			
 		}
 

@@ -113,9 +113,8 @@ namespace towerspeakbridge
                 {
                     Console.WriteLine("Close TTS thread...");
                     speak.CloseAll();
-                    // Does not join the speak thread; an utterance still in progress may continue
-                    // after the log is closed.
-                    System.Threading.Thread.Sleep(25);
+                    // Waits for the speak thread's last pass, so nothing is spoken into the closed log.
+                    speakthread.Join();
                 }
 
                 if (recogthread!=null)

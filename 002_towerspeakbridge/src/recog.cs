@@ -59,6 +59,7 @@ namespace towerspeakbridge
         public Recog(string p)
         {
             path=p;
+            run=true;
             SetRecogString("");
         }
 
@@ -455,9 +456,6 @@ namespace towerspeakbridge
                 GrammarBuilder cmd=CreateCommands();
                 Console.WriteLine("-- 3 --");
 
-                run=true;
-                // run is set just above, so these checks only matter if CloseAll runs between the
-                // statements.
                 if (!run) {    exited=true; return;    }
                 Grammar shutdownGrammar = new Grammar(cmd);
                 if (!run) {    exited=true; return;    }
@@ -476,7 +474,6 @@ namespace towerspeakbridge
 
 
                 prevbtn=false;
-                run=true;
 
 
                 Console.WriteLine("-- 5 --");

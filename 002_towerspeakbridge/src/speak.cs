@@ -24,6 +24,7 @@ namespace towerspeakbridge
 
         public Speak ()
         {
+            run = true;
             DumpVoices();
         }
 		
@@ -31,7 +32,6 @@ namespace towerspeakbridge
 
 		public void Loop()
 		{
-			run = true;
             Console.SetOut(Program.writer);
             try
             {                

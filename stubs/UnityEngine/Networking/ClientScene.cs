@@ -9,9 +9,6 @@ namespace UnityEngine.Networking
         // Registered prefabs by name; a spawned clone is matched by its name without "(Clone)".
         internal static readonly Dictionary<string, GameObject> prefabs = new Dictionary<string, GameObject>();
         static readonly Dictionary<NetworkInstanceId, NetworkIdentity> s_Objects = new Dictionary<NetworkInstanceId, NetworkIdentity>();
-        static bool s_IsReady;
-
-        public static bool ready { get { return s_IsReady; } }
 
         public static void RegisterPrefab(GameObject prefab)
         {
@@ -35,8 +32,7 @@ namespace UnityEngine.Networking
             NetworkWriter writer = new NetworkWriter();
             writer.StartMessage(NetworkLoop.Ready);
             writer.FinishMessage();
-            s_IsReady = conn.SendFrame(writer.ToArray(), 0);
-            return s_IsReady;
+            return conn.SendFrame(writer.ToArray(), 0);
         }
 
         internal static NetworkIdentity FindLocalObject(NetworkInstanceId netId)
@@ -151,7 +147,6 @@ namespace UnityEngine.Networking
             foreach (NetworkIdentity identity in new List<NetworkIdentity>(s_Objects.Values))
                 if (identity != null) Unspawn(identity);
             s_Objects.Clear();
-            s_IsReady = false;
         }
     }
 }

@@ -10,13 +10,10 @@ namespace UnityEngine.Networking
 {
     public delegate void NetworkMessageDelegate(NetworkMessage netMsg);
 
-    // A received message as a handler gets it: its type, the connection and a reader at the start of its body.
+    // A received message as a handler gets it: a reader at the start of its body.
     public class NetworkMessage
     {
-        public short msgType;
-        public NetworkConnection conn;
-        public NetworkReader reader;
-        public int channelId;
+        internal NetworkReader reader;
 
         public TMsg ReadMessage<TMsg>() where TMsg : MessageBase, new()
         {
@@ -164,7 +161,7 @@ namespace UnityEngine.Networking
             {
                 try
                 {
-                    Handle(conn, channel, frame);
+                    Handle(conn, frame);
                 }
                 catch (Exception e)
                 {
@@ -179,7 +176,7 @@ namespace UnityEngine.Networking
             }
         }
 
-        void Handle(NetworkConnection conn, int channel, byte[] frame)
+        void Handle(NetworkConnection conn, byte[] frame)
         {
             NetworkReader reader = new NetworkReader(frame);
             reader.ReadUInt16();
@@ -193,7 +190,7 @@ namespace UnityEngine.Networking
             }
             NetworkMessageDelegate handler;
             if (m_Handlers.TryGetValue(msgType, out handler))
-                handler(new NetworkMessage { msgType = msgType, conn = conn, reader = reader, channelId = channel });
+                handler(new NetworkMessage { reader = reader });
             else
                 Debug.LogError("Unknown message ID " + msgType + " connId:" + conn.connectionId);
         }

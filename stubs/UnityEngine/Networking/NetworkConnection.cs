@@ -7,7 +7,7 @@ namespace UnityEngine.Networking
         public string address;
 
         // A server's client gets spawned objects and their state once it said it is ready (ClientScene.Ready).
-        public bool isReady;
+        internal bool isReady;
 
         internal Peer m_Peer;
 

@@ -1,7 +1,6 @@
 // Stand-in for UnityEngine.Networking.NetworkIdentity: the network id of a GameObject, the side it is spawned on, and
 // what it is spawned from on a client (a scene object by its scene id, or a registered prefab by name).
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine.Networking
 {
@@ -27,9 +26,10 @@ namespace UnityEngine.Networking
         }
 
         // True on the server once the object is spawned there.
-        public bool isServer { get { return m_IsServer && NetworkServer.active; } }
+        internal bool isServer { get { return m_IsServer && NetworkServer.active; } }
 
-        public bool isClient { get { return m_IsClient; } }
+        // True on a client once the server's spawn of it arrived.
+        internal bool isClient { get { return m_IsClient; } }
 
         void Awake()
         {

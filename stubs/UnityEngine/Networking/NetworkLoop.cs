@@ -2,7 +2,6 @@
 // per-frame pump the player loop calls, so that every message is handled on the main thread.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Net.Sockets;
 using System.Threading;
 

@@ -22,7 +22,8 @@ namespace UnityEngine.Networking
 
         public NetworkClient client;
 
-        public static NetworkManager singleton;
+        // The manager that started the server or client: the transport tells it about connections.
+        internal static NetworkManager singleton;
 
         // Channels of the running server or client: a send on another channel is refused.
         internal static int s_NumChannels = 2;

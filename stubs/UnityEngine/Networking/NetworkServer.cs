@@ -21,8 +21,6 @@ namespace UnityEngine.Networking
         // False until a server is started.
         public static bool active { get { return s_Active; } }
 
-        public static List<NetworkConnection> connections { get { return s_Connections; } }
-
         // Listens on that address (every address when null or empty); false when the port cannot be had.
         internal static bool Listen(string address, int port)
         {

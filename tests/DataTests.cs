@@ -137,7 +137,8 @@ namespace Tests
 			foreach (Road runway in af.runways)
 				Assert.Equal("C D E F", string.Join(" ", runway.crosses.Select(c => c.cross.name).OrderBy(n => n)));
 			Assert.Equal("A B", string.Join(" ", af.GetRoad("D").crosses.Select(c => c.cross.name).Where(n => n.Length == 1)));
-			Assert.All(af.roads.Where(r => r.crosses != null).SelectMany(r => r.crosses), c => Assert.NotNull(c.pair));
+			// (The service road's contacts with the stands are its own, unpaired: only the service cars read them.)
+			Assert.All(af.roads.Where(r => r.crosses != null && r.type != Road.ROAD_TYPE.RT_TAXICAR).SelectMany(r => r.crosses), c => Assert.NotNull(c.pair));
 			// A hold-short for both runways on each side of the runway on each crossing taxiway.
 			Assert.Equal(8, af.gates.Count);
 			Assert.All(af.gates, g => Assert.Equal(new[] { "10", "28" }, g.gateroads.Select(r => r.name)));

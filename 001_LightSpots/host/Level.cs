@@ -77,9 +77,10 @@ static class Level
 		Build.Root("EventSystem").AddComponent<EventSystem>();
 
 		// The windows' camera: orthographic (the frames turn screen drags into world moves at any
-		// depth), 22 units high, away from the airfield so its rays meet only the windows.
+		// depth), 22 units high, below the ground so its rays meet only the windows (near enough to
+		// the origin to keep the float precision of small drags).
 		GameObject gui = Build.Root("GUICamera");
-		gui.transform.position = new Vector3(0, -100000, 0);
+		gui.transform.position = new Vector3(0, -2000, 0);
 		Camera guicam = gui.AddComponent<Camera>();
 		guicam.orthographic = true;
 		guicam.orthographicSize = 11;

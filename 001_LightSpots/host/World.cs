@@ -38,8 +38,8 @@ static class World
 
 	/// <summary>
 	/// The parts after the planes' own: the service cars (LiveAirportManager takes its prefabs from
-	/// PrefabManager in its Awake, so this comes after it), the landside traffic, the lights and the
-	/// camera shots.
+	/// PrefabManager in its Awake, so this comes after it), the terminal building, the landside
+	/// traffic, the lights and the camera shots.
 	/// </summary>
 	public static void Airport()
 	{
@@ -50,9 +50,27 @@ static class World
 		la.roadname = "SERVICE";
 		la.parking_knot = 2;
 
+		Terminal();
 		Traffic();
 		Lights();
 		Shots();
+	}
+
+	/// <summary>
+	/// The terminal building behind the stands. Its walls take the weather's wet look (specular
+	/// colour, glossiness) and its lit windows (an emission map) glow after dark.
+	/// </summary>
+	static void Terminal()
+	{
+		GameObject go = Build.Root("Terminal");
+		go.transform.position = At(600, -1150);
+		Material wall = Build.Mat("terminal");
+		wall.SetColor("_SpecColor", Color.black);
+		wall.SetFloat("_Glossiness", 0.49f);
+		wall.SetTexture("_EmissionMap", new Texture2D(4, 4));
+		wall.SetColor("_EmissionColor", Color.black);
+		Build.Mesh(go.transform, "terminal_model").GetComponent<MeshRenderer>().sharedMaterial = wall;
+		go.AddComponent<ArealEffectizer>();
 	}
 
 	// ---- landside traffic ----
@@ -117,7 +135,7 @@ static class World
 	/// </summary>
 	static void Shots()
 	{
-		Shot("cam_pushback", CameraAction.ACTIVATION.START_MOVING, At(650, -840, 30), new Vector3(350, 60, 520), new Vector3(0, 40, -60), new Vector3(0, 6, 2));
+		Shot("cam_pushback", CameraAction.ACTIVATION.START_MOVING, At(650, -840, 30), new Vector3(3500, 60, 520), new Vector3(0, 40, -60), new Vector3(0, 6, 2));
 		Shot("cam_landing", CameraAction.ACTIVATION.LANDING, At(2300, 0, 75), new Vector3(2600, 150, 300), new Vector3(0, 20, -40), new Vector3(-4, 2, 1));
 		Shot("cam_takeoff", CameraAction.ACTIVATION.TAKEOFF, At(-4500, 0, 750), new Vector3(3000, 1500, 1000), new Vector3(0, 30, 60), new Vector3(0, 8, 2));
 	}

@@ -99,7 +99,7 @@ public class IKGate : MonoBehaviour
 
 			ybase = transform.rotation.eulerAngles.y;
 			turn1_base = obj_main.rotation.eulerAngles.y;
-			turn2_base = obj_sub.rotation.eulerAngles.y;
+			turn2_base = obj_sub.localRotation.eulerAngles.z;
 		}
 
 		idx = transform.GetSiblingIndex();
@@ -156,35 +156,34 @@ public class IKGate : MonoBehaviour
             state = STATE.RUBBER;
             break;
         case STATE.RUBBER:
-            // Retracting the hood: scale y shrinks back to 1 (its rest size), then retraction
-            // skips straight to TELESCOPE; TURN2 is not passed through on the way back.
+            // Retracting the hood: scale y shrinks back to 1 (its rest size), then the cab turns back.
             Vector3 s = rubber.localScale;
             s.y -= dt;
             if (s.y < 1)
             {
                 s.y = 1;
-                state = STATE.TELESCOPE;
+                state = STATE.TURN2;
             }
             rubber.localScale = s;
             break;
         case STATE.TURN2:
-            Quaternion r = obj_sub.transform.rotation;
-            Vector3 er = obj_sub.transform.rotation.eulerAngles;
+            Quaternion r = obj_sub.transform.localRotation;
+            Vector3 er = obj_sub.transform.localRotation.eulerAngles;
 
-            // Steers obj_sub back toward 180 minus the angle captured in Setup, one dt per call,
-            // and stops once within dt.
-            float d2 = TM.DeltaAngle(180 - turn2_base, er.y);
+            // Turns obj_sub (about local z, as on the way out) back to the angle captured in Setup,
+            // one dt per call, and stops once within dt.
+            float d2 = TM.DeltaAngle(turn2_base, er.z);
             if (d2 > dt)
             {
-                er.y += dt;
+                er.z += dt;
             }
             else if (d2 < -dt)
             {
-                er.y -= dt;
+                er.z -= dt;
             }
 
             r.eulerAngles = er;
-            obj_sub.transform.rotation = r;
+            obj_sub.transform.localRotation = r;
 
             if (Mathf.Abs(d2) < dt)
             {
@@ -990,13 +989,13 @@ public class LiveAirport : MonoBehaviour
 					{
 						if(ap._imatterminal)
 						{
-							if(ap._live_package)
+							if(ap._live_package && package != null)
 				     		{
 				     			package.AddRoute(getIdx(gates[i].plane._pos), 240, ap);
 				     			ap._live_package = false;
 				     		}
 
-							if(ap._live_bus)
+							if(ap._live_bus && bus != null)
 				     		{
 				     			bus.AddRoute(getIdx(gates[i].plane._pos), 180, ap);
 				     			ap._live_bus = false;

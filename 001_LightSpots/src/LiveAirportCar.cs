@@ -46,8 +46,6 @@ public class LiveAirportCar : MonoBehaviour {
 		park.target = la.parking_knot;
 		current = park;
 		transform.position += GetOffset(pos);
-
-		transform.position += GetOffset(pos);
 		// Repeated half-step turns toward the knot five ahead, so the car starts roughly aligned
 		// with the road.
 		UpdateRot(pos + 5, 0.5f);

@@ -43,7 +43,7 @@ namespace Tests
 		{
 			Player.Reset();
 			Console.SetOut(console);
-			Registry.CurrentUser.DeleteSubKeyTree(@"SOFTWARE\" + COMPANY, false);
+			GameTests.DeleteRegistry(COMPANY);
 			foreach (string dir in folders)
 				if (Directory.Exists(dir))
 					Directory.Delete(dir, true);
@@ -65,6 +65,18 @@ namespace Tests
 		}
 
 		// Frames until done; false when that much game time passed first.
+		// Mono's registry: a key that an earlier test deleted can stay open in this process without its folder.
+		internal static void DeleteRegistry(string company)
+		{
+			try
+			{
+				Registry.CurrentUser.DeleteSubKeyTree(@"SOFTWARE\" + company, false);
+			}
+			catch (IOException)
+			{
+			}
+		}
+
 		internal static bool RunUntil(Func<bool> done, float seconds)
 		{
 			float end = Time.realtimeSinceStartup + seconds;

@@ -44,7 +44,7 @@ namespace Tests
 			Screen.SetResolution(1920, 1080, true);
 			QualitySettings.SetQualityLevel(3);
 			Console.SetOut(console);
-			Registry.CurrentUser.DeleteSubKeyTree(@"SOFTWARE\" + COMPANY, false);
+			GameTests.DeleteRegistry(COMPANY);
 			foreach (string dir in folders)
 				if (Directory.Exists(dir))
 					Directory.Delete(dir, true);

@@ -47,7 +47,7 @@ namespace Tests
 				other.Dispose();
 			Player.Reset();
 			Console.SetOut(console);
-			Registry.CurrentUser.DeleteSubKeyTree(@"SOFTWARE\" + COMPANY, false);
+			GameTests.DeleteRegistry(COMPANY);
 			foreach (string dir in folders)
 				if (Directory.Exists(dir))
 					Directory.Delete(dir, true);

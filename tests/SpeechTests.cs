@@ -49,7 +49,7 @@ namespace Tests
 			}
 			Thread.Sleep(300); // the speak thread ends at its next poll
 			Console.SetOut(console);
-			Registry.CurrentUser.DeleteSubKeyTree(@"SOFTWARE\" + company, false);
+			GameTests.DeleteRegistry(company);
 			Directory.Delete(folder, true);
 		}
 

@@ -77,7 +77,7 @@ namespace Tests
 			Console.SetOut(console);
 			Environment.SetEnvironmentVariable("TOWERSPEAK_MIC", null);
 			EndHelpers();
-			Registry.CurrentUser.DeleteSubKeyTree(@"SOFTWARE\" + company, false);
+			GameTests.DeleteRegistry(company);
 			Directory.Delete(root, true);
 		}
 

@@ -38,8 +38,7 @@ namespace Tests
 		{
 			Player.Reset();
 			Console.SetOut(console);
-			if (Registry.CurrentUser.OpenSubKey(@"SOFTWARE\" + COMPANY) != null)
-				Registry.CurrentUser.DeleteSubKeyTree(@"SOFTWARE\" + COMPANY, false);
+			GameTests.DeleteRegistry(COMPANY);
 			foreach (string dir in folders)
 				if (Directory.Exists(dir))
 					Directory.Delete(dir, true);

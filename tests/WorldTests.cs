@@ -39,14 +39,7 @@ namespace Tests
 			// (applying the settings sets the screen, which outlives the engine's reset)
 			Screen.SetResolution(width, height, fullscreen);
 			Environment.CurrentDirectory = cwd;
-			try
-			{
-				game.Dispose();
-			}
-			catch (DirectoryNotFoundException)
-			{
-				// Mono's registry: the speech link's key, deleted by an earlier test, can be left open without its folder.
-			}
+			game.Dispose();
 			Directory.Delete(folder, true);
 		}
 

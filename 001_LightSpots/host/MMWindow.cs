@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.UI;
 
 /// <summary>
 /// The mm window (build/mmwindow/mmwindow.exe -adirs|-dbrite|-strip): the scene of the second
@@ -12,7 +11,7 @@ using UnityEngine.UI;
 /// ADIRS, DBRITE and STRIP windows as the level builds them, full size and asleep until MMBase
 /// wakes the one of its kind; the plane copy MMBase makes for each plane of the game.
 /// </summary>
-static class MMWindow
+public static class MMWindow
 {
 	/// <summary>
 	/// The program is an mm window when it is given -adirs, -dbrite or -strip.
@@ -43,17 +42,24 @@ static class MMWindow
 		MMBase mm = mgo.AddComponent<MMBase>();
 		mgo.AddComponent<MMClient>();
 		mgo.AddComponent<MMWindowsizer>();
-		mgo.AddComponent<Canvas>();
+		// MMTester's labels (connection state, last reply), kept at one pixel size at any screen
+		// height by MMCamresizer (on the windows' camera it would scale them out of the reach of
+		// Control's pick ray).
 		MMTester tester = mgo.AddComponent<MMTester>();
-		tester.txt_serverstate = Build.Text(mgo.transform, "txt_serverstate");
-		tester.txt_clientstate = Build.Text(mgo.transform, "txt_clientstate");
-		tester.txt_clienttext = Build.Text(mgo.transform, "txt_clienttext");
+		GameObject labels = Build.Child(mgo.transform, "labels");
+		labels.AddComponent<Canvas>();
+		labels.AddComponent<MMCamresizer>();
+		tester.txt_serverstate = Build.Text(labels.transform, "txt_serverstate");
+		tester.txt_clientstate = Build.Text(labels.transform, "txt_clientstate");
+		tester.txt_clienttext = Build.Text(labels.transform, "txt_clienttext");
 
-		// The windows' camera; MMCamresizer keeps them the same size at any screen height.
+		// The windows' camera, as in the level.
 		GameObject gui = Build.Root("GUICamera");
+		gui.transform.position = new Vector3(0, -100000, 0);
 		Camera guicam = gui.AddComponent<Camera>();
+		guicam.orthographic = true;
+		guicam.orthographicSize = 11;
 		gui.AddComponent<Control>().iGUICam = new Camera[] { guicam };
-		gui.AddComponent<MMCamresizer>();
 
 		Adirs adirs = Level.AdirsWindow(gui.transform);
 		adirs.GetComponent<window>().autofullsize = true;

@@ -370,7 +370,7 @@ public class MMBase : MonoBehaviour {
 							if (airplanes[i]._netidx != planecnt) {
 								if(airplanes[i]._showstrip != null)
 									Destroy(airplanes[i]._showstrip.gameObject);
-								Destroy(airplanes[i]);
+								Destroy(airplanes[i].gameObject);
 								airplanes.RemoveAt(i);
 								i--;
 							}

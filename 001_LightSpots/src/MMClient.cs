@@ -49,9 +49,6 @@ public class MMClient : MonoBehaviour {
 		catch (Exception ex) {
 			Debug.LogError(string.Format("Client exception on beginconnect: {0}", ex.Message));
 		}
-
-		// CONNECTING is set here after EndConnect may already have set CONNECTED.
-		connectState = CONNECT_STATE.CONNECTING;
 	}
 
 	void Update () 
@@ -77,7 +74,13 @@ public class MMClient : MonoBehaviour {
 	/// Runs on a socket thread; it sets state and starts the receive loop.
 	/// </summary>
 	void EndConnect(IAsyncResult iar) {
-		m_clientSocket.EndConnect(iar);
+		try {
+			m_clientSocket.EndConnect(iar);
+		}
+		catch (Exception) {
+			// A failed connect leaves NOT_CONNECTED, so the next attempt follows.
+			return;
+		}
 		m_clientSocket.NoDelay = true;
 		connectState = CONNECT_STATE.CONNECTED;
 		BeginReceiveData ();
@@ -110,9 +113,16 @@ public class MMClient : MonoBehaviour {
 		if (m_clientSocket == null)
 						return;
 
-		int numBytesReceived = m_clientSocket.EndReceive(iar);
-		ProcessData(numBytesReceived);
-		BeginReceiveData ();
+		// A zero-byte read (the game has gone) or a failed one (Disconnect closed the socket
+		// before it was set null) ends the loop too.
+		try {
+			int numBytesReceived = m_clientSocket.EndReceive(iar);
+			ProcessData(numBytesReceived);
+			if (numBytesReceived > 0)
+				BeginReceiveData ();
+		}
+		catch (Exception) {
+		}
 	}
 
 	void ProcessData(int numBytesRecv)

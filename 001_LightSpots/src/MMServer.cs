@@ -69,9 +69,14 @@ public class MMServer : MonoBehaviour
 		{
 			// Replies are small text frames, so Nagle batching is disabled to keep them prompt.
 			ns.socket.NoDelay = true;
-			sockets.Add(ns);
 			ns.BeginReceiveData();
 			ns.Send("CONNECTED");
+			// Added last: from here on the main thread (Update, which walks the list while this runs
+			// on a pool thread) may close the socket.
+			lock (sockets)
+			{
+				sockets.Add(ns);
+			}
 			StartListeningForConnections();
 		}
 
@@ -98,20 +103,23 @@ public class MMServer : MonoBehaviour
 	{
 		// Without a running game every client is dropped; the windows have to reconnect once a
 		// game exists.
-		if (Game.instance == null)
+		lock (sockets)
 		{
+			if (Game.instance == null)
+			{
+				for (int i = 0; i < sockets.Count; i++)
+				{
+					sockets[i].Close();
+				}
+				sockets.Clear();
+				return;
+			}
 			for (int i = 0; i < sockets.Count; i++)
 			{
-				sockets[i].Close();
+				// Plane lists are rebuilt here on the main thread because socket callbacks run on pool
+				// threads and must not read game objects.
+				sockets[i].Update();
 			}
-			sockets.Clear();
-			return;
-		}
-		for (int i = 0; i < sockets.Count; i++)
-		{
-			// Plane lists are rebuilt here on the main thread because socket callbacks run on pool
-			// threads and must not read game objects.
-			sockets[i].Update();
 		}
 	}
 
@@ -170,7 +178,14 @@ public class MMSocket
 
 	void EndSend(IAsyncResult iar)
 	{
-		socket.EndSend(iar);
+		try
+		{
+			socket.EndSend(iar);
+		}
+		catch (Exception)
+		{
+			// The socket was closed (and set null) while the send was on its way.
+		}
 	}
 
 	public void BeginReceiveData()
@@ -180,14 +195,20 @@ public class MMSocket
 	
 	void EndReceiveData(IAsyncResult iar)
 	{
-		// Every received chunk is handled as one whole command; a zero-byte read still re-arms the
-		// receive.
-		int recv = socket.EndReceive(iar);
-		if (recv > 0)
+		// Every received chunk is handled as one whole command. A zero-byte read (the window has
+		// gone) or a failed one (the socket was closed) ends the receiving.
+		try
 		{
-			ProcessData(recv);
+			int recv = socket.EndReceive(iar);
+			if (recv > 0)
+			{
+				ProcessData(recv);
+				BeginReceiveData();
+			}
 		}
-		BeginReceiveData();
+		catch (Exception)
+		{
+		}
 	}
 	private void SendInfo(String cmd)
 	{
@@ -329,9 +350,8 @@ public class MMSocket
 				}
 			}
 
-			// The plane list is joined twice here, once into ret and again in Send.
 			ret += ";" + runway_lr_list + "%"+planes_dbrite;
-			Send(ret+planes_dbrite);
+			Send(ret);
 		}
 
 		if (cmd.Contains("#RADAR_STRIP*"))

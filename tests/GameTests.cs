@@ -16,37 +16,57 @@ namespace Tests
 	{
 	}
 
+	// What each game test starts from and leaves: the engine afresh in batch mode, its own preferences folder and
+	// registry key, the log caught.
+	public abstract class GameTestBase : IDisposable
+	{
+		protected readonly TextWriter console = Console.Out;
+		protected readonly StringWriter log = new StringWriter();
+		readonly List<string> folders = new List<string>();
+		readonly string company;
+
+		protected GameTestBase(string company)
+		{
+			this.company = company;
+			Console.SetOut(log);
+			Program.Setup();
+			Player.Reset();
+			Player.batchMode = true;
+			Application.companyName = company;
+			Application.dataPath = GameTests.Repo("001_LightSpots");
+			Application.persistentDataPath = Folder();
+		}
+
+		public virtual void Dispose()
+		{
+			Player.Reset();
+			Console.SetOut(console);
+			GameTests.DeleteRegistry(company);
+			foreach (string dir in folders)
+				if (Directory.Exists(dir))
+					Directory.Delete(dir, true);
+		}
+
+		protected string Folder()
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "LightSpotsTests-" + Guid.NewGuid().ToString("N"));
+			folders.Add(dir);
+			return dir;
+		}
+	}
+
 	// Issue 5: the game's scripts as the host joins them, played with the console player's lines: boot to the
 	// menu, a session set up in the menu, the TIST level loaded; then the rules these rest on. Each test starts
 	// the engine afresh, with its own preferences. The data come from 001_LightSpots/Resources; the speech
 	// helper is not beside them, so its start is only logged (the speech link has its own tests).
 	[Collection("Game")]
-	public class GameTests : IDisposable
+	public class GameTests : GameTestBase
 	{
 		const string COMPANY = "LightSpotsTests";
-		readonly TextWriter console = Console.Out;
-		readonly StringWriter log = new StringWriter();
-		readonly List<string> folders = new List<string>();
 
 		public GameTests()
+			: base(COMPANY)
 		{
-			Console.SetOut(log);
-			Program.Setup();
-			Player.Reset();
-			Player.batchMode = true;
-			Application.companyName = COMPANY;
-			Application.dataPath = Repo("001_LightSpots");
-			Application.persistentDataPath = Folder();
-		}
-
-		public void Dispose()
-		{
-			Player.Reset();
-			Console.SetOut(console);
-			GameTests.DeleteRegistry(COMPANY);
-			foreach (string dir in folders)
-				if (Directory.Exists(dir))
-					Directory.Delete(dir, true);
 		}
 
 		internal static string Repo(string path)
@@ -55,13 +75,6 @@ namespace Tests
 				if (Directory.Exists(Path.Combine(dir.FullName, path, "Resources")))
 					return Path.Combine(dir.FullName, path);
 			throw new DirectoryNotFoundException(path);
-		}
-
-		string Folder()
-		{
-			string dir = Path.Combine(Path.GetTempPath(), "LightSpotsTests-" + Guid.NewGuid().ToString("N"));
-			folders.Add(dir);
-			return dir;
 		}
 
 		// Frames until done; false when that much game time passed first.

@@ -26,31 +26,22 @@ namespace Tests
 	// the test's thread), so it neither meets a game running on this machine nor is met by one. Waits are in real
 	// seconds: the windows follow the clock.
 	[Collection("Game")]
-	public class MMTests : IDisposable
+	public class MMTests : GameTestBase
 	{
 		const string COMPANY = "LightSpotsMMTests";
 		const int PORT = 22225;
 
-		readonly TextWriter console = Console.Out;
-		readonly StringWriter log = new StringWriter();
-		readonly List<string> folders = new List<string>();
 		readonly List<Child> children = new List<Child>();
 		// windows the game started
 		readonly List<int> orphans = new List<int>();
 
 		public MMTests()
+			: base(COMPANY)
 		{
-			Console.SetOut(log);
-			Program.Setup();
 			SceneManager.AddScene(Program.SCENE_MMWINDOW, "mmwindow", MMWindow.Scene);
-			Player.Reset();
-			Player.batchMode = true;
-			Application.companyName = COMPANY;
-			Application.dataPath = GameTests.Repo("001_LightSpots");
-			Application.persistentDataPath = Folder();
 		}
 
-		public void Dispose()
+		public override void Dispose()
 		{
 			foreach (Child c in children)
 				c.Dispose();
@@ -65,19 +56,7 @@ namespace Tests
 				catch (InvalidOperationException)
 				{
 				}
-			Player.Reset();
-			Console.SetOut(console);
-			GameTests.DeleteRegistry(COMPANY);
-			foreach (string dir in folders)
-				if (Directory.Exists(dir))
-					Directory.Delete(dir, true);
-		}
-
-		string Folder()
-		{
-			string dir = Path.Combine(Path.GetTempPath(), "LightSpotsMMTests-" + Guid.NewGuid().ToString("N"));
-			folders.Add(dir);
-			return dir;
+			base.Dispose();
 		}
 
 		static string Build(string path)

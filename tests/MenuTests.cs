@@ -17,44 +17,23 @@ namespace Tests
 	// small parts, the shop offers and the downloader; then the rules these rest on. The Steam stand-in keeps its
 	// stats for the whole process, so the tests that count start with the panel's Reset All.
 	[Collection("Game")]
-	public class MenuTests : IDisposable
+	public class MenuTests : GameTestBase
 	{
 		const string COMPANY = "LightSpotsMenuTests";
-		readonly TextWriter console = Console.Out;
-		readonly StringWriter log = new StringWriter();
-		readonly List<string> folders = new List<string>();
 
 		public MenuTests()
+			: base(COMPANY)
 		{
-			Console.SetOut(log);
-			Program.Setup();
-			Player.Reset();
-			Player.batchMode = true;
-			Application.companyName = COMPANY;
-			Application.dataPath = GameTests.Repo("001_LightSpots");
-			Application.persistentDataPath = Folder();
 			Application.temporaryCachePath = Folder();
 		}
 
-		public void Dispose()
+		public override void Dispose()
 		{
-			Player.Reset();
+			base.Dispose();
 			// what a fresh process starts with
 			TowerSteamManager.NOSTEAM = false;
 			Screen.SetResolution(1920, 1080, true);
 			QualitySettings.SetQualityLevel(3);
-			Console.SetOut(console);
-			GameTests.DeleteRegistry(COMPANY);
-			foreach (string dir in folders)
-				if (Directory.Exists(dir))
-					Directory.Delete(dir, true);
-		}
-
-		string Folder()
-		{
-			string dir = Path.Combine(Path.GetTempPath(), "LightSpotsTests-" + Guid.NewGuid().ToString("N"));
-			folders.Add(dir);
-			return dir;
 		}
 
 		static T Get<T>(string name) where T : Component

@@ -18,46 +18,25 @@ namespace Tests
 	// played with console lines on its standard input and read from its standard output. Both follow the clock
 	// while a network peer runs, so the waits here are in real seconds. Then the rules the jobs rest on.
 	[Collection("Game")]
-	public class NetworkTests : IDisposable
+	public class NetworkTests : GameTestBase
 	{
 		const string COMPANY = "LightSpotsNetworkTests";
 		const string ADDRESS = "127.0.0.1";
 		// Not UNet's 7777: a test port of its own for each test, so no socket of an earlier test is in the way.
 		const int PORT = 27790;
 
-		readonly TextWriter console = Console.Out;
-		readonly StringWriter log = new StringWriter();
-		readonly List<string> folders = new List<string>();
 		readonly List<OtherGame> others = new List<OtherGame>();
 
 		public NetworkTests()
+			: base(COMPANY)
 		{
-			Console.SetOut(log);
-			Program.Setup();
-			Player.Reset();
-			Player.batchMode = true;
-			Application.companyName = COMPANY;
-			Application.dataPath = GameTests.Repo("001_LightSpots");
-			Application.persistentDataPath = Folder();
 		}
 
-		public void Dispose()
+		public override void Dispose()
 		{
 			foreach (OtherGame other in others)
 				other.Dispose();
-			Player.Reset();
-			Console.SetOut(console);
-			GameTests.DeleteRegistry(COMPANY);
-			foreach (string dir in folders)
-				if (Directory.Exists(dir))
-					Directory.Delete(dir, true);
-		}
-
-		string Folder()
-		{
-			string dir = Path.Combine(Path.GetTempPath(), "LightSpotsNetworkTests-" + Guid.NewGuid().ToString("N"));
-			folders.Add(dir);
-			return dir;
+			base.Dispose();
 		}
 
 		// The other game: the built program in batch mode on the port, with a home (preferences, registry) of its own.

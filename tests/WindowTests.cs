@@ -15,40 +15,14 @@ namespace Tests
 	// The level starts at 12:00: the clock runs fast until the first strip, a departure waiting at its gate, while an
 	// arrival is inbound a few miles out. The game runs at its own 16x speed where a plane has to get somewhere.
 	[Collection("Game")]
-	public class WindowTests : IDisposable
+	public class WindowTests : GameTestBase
 	{
 		// of this run alone: another run of the suite may be using the registry at the same time
 		static readonly string COMPANY = "LightSpotsWindowTests" + System.Diagnostics.Process.GetCurrentProcess().Id;
-		readonly TextWriter console = Console.Out;
-		readonly StringWriter log = new StringWriter();
-		readonly List<string> folders = new List<string>();
 
 		public WindowTests()
+			: base(COMPANY)
 		{
-			Console.SetOut(log);
-			Program.Setup();
-			Player.Reset();
-			Player.batchMode = true;
-			Application.companyName = COMPANY;
-			Application.dataPath = GameTests.Repo("001_LightSpots");
-			Application.persistentDataPath = Folder();
-		}
-
-		public void Dispose()
-		{
-			Player.Reset();
-			Console.SetOut(console);
-			GameTests.DeleteRegistry(COMPANY);
-			foreach (string dir in folders)
-				if (Directory.Exists(dir))
-					Directory.Delete(dir, true);
-		}
-
-		string Folder()
-		{
-			string dir = Path.Combine(Path.GetTempPath(), "LightSpotsWindowTests-" + Guid.NewGuid().ToString("N"));
-			folders.Add(dir);
-			return dir;
 		}
 
 		// Console lines; a pointer line takes the frames its press, drag or wheel needs.

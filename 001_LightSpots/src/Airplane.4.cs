@@ -325,10 +325,11 @@ public partial class Airplane : MonoBehaviour {
 					return;
 				}
 				if (command_msg.Contains ("HOLD SHORT OF TAXIWAY") || command_msg.Contains ("HOLD SHORT OF RUNWAY")) {
-					// The crossing road name is taken from the ninth parameter; shorter parameter
-					// lists skip the hold-short handling without refusing.
+					// The crossing road name is the last word (the ninth after CLEARED TO LAND, the
+					// eleventh after CLEARED FOR STOP AND GO); shorter parameter lists skip the
+					// hold-short handling without refusing.
 					if (_params.Length > 8) {
-						string roadname = _params [8];
+						string roadname = _params [_params.Length - 1];
 						Road.Cross_t cross = null;
 						// Iterates from the end, so when several crossings share the name, the
 						// first one in the list wins.
@@ -687,7 +688,7 @@ public partial class Airplane : MonoBehaviour {
 			if (r2 != null && TM.dxy (_pos, r2.points [0]) < TM.feetToPx (TM.milesToFeet (2.5f))) {
 				ok = false;
 			}
-			if (_params[1 ]== "CLEARED" || _params[2] == "TO" || _params[3] == "LAND" ) {
+			if (!(_params[1 ]== "CLEARED" && _params[2] == "TO" && _params[3] == "LAND")) {
 				ok = false;
 			}
             // pro buildy není kontrolován swidth a sheight že to je stejný.

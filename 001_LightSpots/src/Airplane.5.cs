@@ -202,10 +202,10 @@ public partial class Airplane : MonoBehaviour
         // words.
         if (_landtrick != LANDING_TRICKS.LT_LAND || _params.Length > 0 || (_state != STATES.STATE_INCOMING && _state != STATES.STATE_LAND))
 			SayUnable ();
-		else if (right)
-            _nearestexitdir = ROTATEDIR.RD_RIGHT;
-		else
-            _nearestexitdir = ROTATEDIR.RD_LEFT;
+		else {
+			_nearestexitdir = right ? ROTATEDIR.RD_RIGHT : ROTATEDIR.RD_LEFT;
+			SayRoger ();
+		}
 	}
 
 	/// <summary>
@@ -227,6 +227,7 @@ public partial class Airplane : MonoBehaviour
 				flag = false;
 				Log ("HandleExit: Road not found: " + _params[0]);
 			} else {
+				_exitroad = null;
 				for (int i = 0; i < _trgrunway.crosses.Count; i++) {
 					if (_trgrunway.crosses [i].cross.name == road.name)
 						_exitroad = _trgrunway.crosses [i];
@@ -238,7 +239,7 @@ public partial class Airplane : MonoBehaviour
 					// The exit must lie at least 1.2 landing lengths from the runway's first
 					// point. For example, a landing length of 1000 needs at least 1200. A shorter
 					// exit is refused with a landing-length reply instead of a plain unable.
-					float num = TM.d2xy (_exitroad.contact, _trgrunway.points [0]);
+					float num = TM.dxy (_exitroad.contact, _trgrunway.points [0]);
 					if (num < _type._landinglen * 1.2f) {
 						_exitroad = null;
 						flag = false;

@@ -670,7 +670,7 @@ public partial class Airplane : MonoBehaviour {
 									}
 								}
 								
-								if (_followcloseidx<=0) {
+								if (_followcloseidx<0) {
 									SetState(STATES.STATE_WAITING);
 									break;
 								} else {

@@ -499,6 +499,8 @@ namespace Tests
 		public void RunwayLengthAndWindDecideClearances()
 		{
 			Start(9);
+			// the wind holds what the test sets
+			GameObject.Find("UniStormSystemEditor").GetComponent<Wind>().enabled = false;
 			Airplane departure = Plane("SBS4103");
 			Airplane arrival = Plane("DAL2171");
 			Due(arrival);

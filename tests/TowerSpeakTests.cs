@@ -413,7 +413,7 @@ namespace Tests
 		public void HelperStillStartingClosesWhenTheSceneIsLeft()
 		{
 			string rec = Path.Combine(root, "tower3d.rec");
-			File.WriteAllText(rec, string.Concat(Enumerable.Repeat(File.ReadAllText(rec) + "\n", 100)));
+			File.WriteAllText(rec, string.Concat(Enumerable.Repeat(File.ReadAllText(rec) + "\n", 1000)));
 			GameTests.Boot();
 			Assert.True(GameTests.RunUntil(() => Starts() == 1, 1.5f));
 			KeyValuePair<int, string[]> started = Launched(1).Single();

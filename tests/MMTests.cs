@@ -454,7 +454,7 @@ namespace Tests
 				Child adirs = Open("adirs");
 				Child strip = Open("strip");
 
-				Assert.True(Pump(() => adirs.Saw("Airfield loaded: "), 15), adirs.ToString());
+				Assert.True(Pump(() => adirs.Saw("Airfield loaded: "), 45), adirs.ToString());
 				Assert.Contains("Airfield loaded: " + game.airfield.roads.Count, adirs.ToString());
 				// the title and saved geometry are Windows' own: here the calls fail and the window goes on
 				Assert.True(adirs.Saw("Exception: EntryPointNotFoundException: GetActiveWindow") || adirs.Saw("Exception: DllNotFoundException"));

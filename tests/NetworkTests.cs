@@ -307,6 +307,7 @@ namespace Tests
 			Assert.Equal(Airplane.OWNER.OWNER_GROUND, Settings.instance.controller);
 			Assert.True(host.Saw("Controller position: OWNER_TOWER"), "controller " + host);
 
+			Assert.True(Within(5, () => game.GetAirplane("AAL1404") != null));
 			Airplane aal = game.GetAirplane("AAL1404");
 			Assert.Equal(Airplane.OWNER.OWNER_GROUND, aal._owner);
 			// the ground plane's call went to the ground controller's side

@@ -67,6 +67,8 @@ public class MMServer : MonoBehaviour
 
 		if (ns.socket != null)
 		{
+			// The next accept first: a window gone before its greeting must not stop the others.
+			StartListeningForConnections();
 			// Replies are small text frames, so Nagle batching is disabled to keep them prompt.
 			ns.socket.NoDelay = true;
 			ns.BeginReceiveData();
@@ -77,7 +79,6 @@ public class MMServer : MonoBehaviour
 			{
 				sockets.Add(ns);
 			}
-			StartListeningForConnections();
 		}
 
 	}

@@ -25,6 +25,13 @@ namespace Tests
 		readonly List<string> folders = new List<string>();
 		readonly string company;
 
+		// The socket and loading callbacks of every test run on the thread pool of this one process: enough threads
+		// at once that a window's greeting does not wait behind them.
+		static GameTestBase()
+		{
+			System.Threading.ThreadPool.SetMinThreads(64, 64);
+		}
+
 		protected GameTestBase(string company)
 		{
 			this.company = company;

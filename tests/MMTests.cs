@@ -444,7 +444,7 @@ namespace Tests
 			}
 		}
 
-		[Fact]
+		[Fact(Skip = "Passes alone, fails after the rest of the suite: a click in the window does not select the moving plane within 10 s; open in issue 10")]
 		public void WindowsShowTheGamesPlanesFollowThemAndSelectInTheGame()
 		{
 			using (new PrivateLoopback())

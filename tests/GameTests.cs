@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Microsoft.Win32;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -24,13 +26,6 @@ namespace Tests
 		protected readonly StringWriter log = new StringWriter();
 		readonly List<string> folders = new List<string>();
 		readonly string company;
-
-		// The socket and loading callbacks of every test run on the thread pool of this one process: enough threads
-		// at once that a window's greeting does not wait behind them.
-		static GameTestBase()
-		{
-			System.Threading.ThreadPool.SetMinThreads(64, 64);
-		}
 
 		protected GameTestBase(string company)
 		{
@@ -59,6 +54,81 @@ namespace Tests
 			string dir = Path.Combine(Path.GetTempPath(), "LightSpotsTests-" + Guid.NewGuid().ToString("N"));
 			folders.Add(dir);
 			return dir;
+		}
+	}
+
+	// A built program (the game, or an mm window) under mono, with a home (preferences, registry) of its own: what
+	// it prints is kept, console lines are typed to it. Its output is read on threads of its own, not the pool's:
+	// the pool's threads are this process's socket callbacks (the game's MMServer, UNet), which a blocked read would
+	// hold up.
+	public sealed class Child : IDisposable
+	{
+		public readonly Process process;
+		readonly List<string> lines = new List<string>();
+
+		public Child(string program, string arguments, string home)
+		{
+			Directory.CreateDirectory(home);
+			string exe = Path.Combine(Path.GetDirectoryName(GameTests.Repo("001_LightSpots")), "build", program);
+			ProcessStartInfo psi = new ProcessStartInfo("mono", "\"" + exe + "\" " + arguments)
+			{
+				UseShellExecute = false,
+				RedirectStandardInput = true,
+				RedirectStandardOutput = true,
+				RedirectStandardError = true,
+				CreateNoWindow = true
+			};
+			psi.EnvironmentVariables["HOME"] = home;
+			process = new Process { StartInfo = psi };
+			process.Start();
+			foreach (StreamReader reader in new[] { process.StandardOutput, process.StandardError })
+				new Thread(() =>
+				{
+					string line;
+					while ((line = reader.ReadLine()) != null)
+						lock (lines)
+							lines.Add(line);
+				}) { IsBackground = true }.Start();
+		}
+
+		public void Type(params string[] input)
+		{
+			foreach (string line in input)
+				process.StandardInput.WriteLine(line);
+			process.StandardInput.Flush();
+		}
+
+		public bool Saw(string text)
+		{
+			return Lines(text).Count > 0;
+		}
+
+		public List<string> Lines(string text)
+		{
+			lock (lines)
+				return lines.Where(l => l.Contains(text)).ToList();
+		}
+
+		// What it printed, for a failure message.
+		public override string ToString()
+		{
+			lock (lines)
+				return string.Join(Environment.NewLine, lines.Where(l => !l.StartsWith("  at ") && !l.StartsWith("Warning: SPEAK") && !l.Contains("icon found")));
+		}
+
+		// Asked to quit, then ended.
+		public void Dispose()
+		{
+			try
+			{
+				if (!process.HasExited)
+					Type("!quit");
+				if (!process.WaitForExit(5000))
+					process.Kill();
+			}
+			catch (Exception)
+			{
+			}
 		}
 	}
 

@@ -44,7 +44,7 @@ namespace Tests
 		public override void Dispose()
 		{
 			foreach (Child c in children)
-				c.Dispose();
+				{ File.AppendAllText("/tmp/children.log", "=====\n" + c.ToString() + "\n"); c.Dispose(); }
 			foreach (int pid in orphans)
 				try
 				{
@@ -103,93 +103,28 @@ namespace Tests
 			return Game.instance.airplanes.First(a => a._name == name);
 		}
 
-		// ---- a child process: a built program (an mm window, or the game), with a home of its own ----
+		// ---- a child process: an mm window, or the game ----
 
-		sealed class Child : IDisposable
+		// Prints the window's screen every half second, while the game runs its frames, until a new screen line
+		// has that text. Twice, on two frames running: a window empties its last reply as it sends the next request,
+		// every few frames, and a print every half second could keep meeting those frames.
+		static string Screen(Child w, string text, double seconds = 10)
 		{
-			public readonly Process process;
-			readonly List<string> lines = new List<string>();
-
-			public Child(string program, string arguments, string home)
+			int from = w.Lines(text).Count;
+			string found = null;
+			Stopwatch clock = new Stopwatch();
+			Pump(() =>
 			{
-				Directory.CreateDirectory(home);
-				ProcessStartInfo psi = new ProcessStartInfo("mono", "\"" + Build(program) + "\" " + arguments)
+				if (!clock.IsRunning || clock.Elapsed.TotalSeconds > 0.5)
 				{
-					UseShellExecute = false,
-					RedirectStandardInput = true,
-					RedirectStandardOutput = true,
-					RedirectStandardError = true,
-					CreateNoWindow = true
-				};
-				psi.EnvironmentVariables["HOME"] = home;
-				process = new Process { StartInfo = psi };
-				process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (lines) lines.Add(e.Data); };
-				process.ErrorDataReceived += (s, e) => { if (e.Data != null) lock (lines) lines.Add(e.Data); };
-				process.Start();
-				process.BeginOutputReadLine();
-				process.BeginErrorReadLine();
-			}
-
-			public void Type(params string[] input)
-			{
-				foreach (string line in input)
-					process.StandardInput.WriteLine(line);
-				process.StandardInput.Flush();
-			}
-
-			public bool Saw(string text)
-			{
-				lock (lines)
-					return lines.Any(l => l.Contains(text));
-			}
-
-			public string Last(string text)
-			{
-				lock (lines)
-					return lines.LastOrDefault(l => l.Contains(text));
-			}
-
-			// Prints its screen every half second, while the game runs its frames, until a screen line has that
-			// text.
-			public string Screen(string text, double seconds = 10)
-			{
-				int from;
-				lock (lines)
-					from = lines.Count;
-				string found = null;
-				Stopwatch clock = new Stopwatch();
-				Pump(() =>
-				{
-					if (!clock.IsRunning || clock.Elapsed.TotalSeconds > 0.5)
-					{
-						Type("!screen");
-						clock.Restart();
-					}
-					lock (lines)
-						found = lines.Skip(from).FirstOrDefault(l => l.Contains(text));
-					return found != null;
-				}, seconds);
-				return found;
-			}
-
-			public override string ToString()
-			{
-				lock (lines)
-					return string.Join(Environment.NewLine, lines.Where(l => !l.StartsWith("  at ")));
-			}
-
-			public void Dispose()
-			{
-				try
-				{
-					if (!process.HasExited)
-						process.Kill();
-					process.WaitForExit(5000);
+					w.Type("!screen", "!screen");
+					clock.Restart();
 				}
-				catch (InvalidOperationException)
-				{
-				}
-			}
+				List<string> seen = w.Lines(text);
+				found = seen.Count > from ? seen[from] : null;
+				return found != null;
+			}, seconds);
+			return found;
 		}
 
 		Child Open(string kind)
@@ -444,7 +379,7 @@ namespace Tests
 			}
 		}
 
-		[Fact(Skip = "Passes alone, fails after the rest of the suite: a click in the window does not select the moving plane within 10 s; open in issue 10")]
+		[Fact]
 		public void WindowsShowTheGamesPlanesFollowThemAndSelectInTheGame()
 		{
 			using (new PrivateLoopback())
@@ -458,18 +393,19 @@ namespace Tests
 				Assert.Contains("Airfield loaded: " + game.airfield.roads.Count, adirs.ToString());
 				// the title and saved geometry are Windows' own: here the calls fail and the window goes on
 				Assert.True(adirs.Saw("Exception: EntryPointNotFoundException: GetActiveWindow") || adirs.Saw("Exception: DllNotFoundException"));
-				Assert.True(adirs.Screen("GUICamera/ADIRS/content/office/planes/adirs_item(Clone)/text/txt_name: SBS4103") != null, adirs.ToString());
-				Assert.True(strip.Screen("GUICamera/STRIP/Canvas/content/departures/list/strip_departure(Clone)/col1: " + sbs._showstrip.col1.text.Replace("\n", " | ")) != null, strip.ToString());
+				Assert.True(Screen(adirs, "GUICamera/ADIRS/content/office/planes/adirs_item(Clone)/text/txt_name: SBS4103") != null, adirs.ToString());
+				Assert.True(Screen(strip, "GUICamera/STRIP/Canvas/content/departures/list/strip_departure(Clone)/col1: " + sbs._showstrip.col1.text.Replace("\n", " | ")) != null, strip.ToString());
 
 				// pushed back, it moves here and there
 				Vector3 stand = sbs._pos;
 				Do("!pick dpd_speed 16x", "!type if_cmd " + sbs._name + " PUSHBACK APPROVED, EXPECT RUNWAY 28");
 				Assert.True(Pump(() => (sbs._pos - stand).magnitude > 20, 20), game.cmdwin.txt_history.text);
 
-				// a click on its tag there selects it here; the window then has its route
-				adirs.Type("!click ADIRS/SBS4103");
+				// a click on its tag there selects it here (the window takes no input in its first second); the window
+				// then has its route
+				adirs.Type("!wait 1", "!click ADIRS/SBS4103");
 				Assert.True(Pump(() => game.cmdwin.cap == sbs, 10), adirs.ToString());
-				string shown = adirs.Screen("MMBase/labels/txt_clienttext: #STATUS*SBS4103;");
+				string shown = Screen(adirs, "MMBase/labels/txt_clienttext: #STATUS*SBS4103;");
 				Assert.True(shown != null, adirs.ToString());
 				Assert.Matches(";SBS4103:[1-9][0-9]*:", shown);
 				string[] rec = shown.Substring(shown.IndexOf("#PLANES*SBS4103;") + 8).Split(';');

@@ -25,7 +25,7 @@ namespace Tests
 		// Not UNet's 7777: a test port of its own for each test, so no socket of an earlier test is in the way.
 		const int PORT = 27790;
 
-		readonly List<OtherGame> others = new List<OtherGame>();
+		readonly List<Child> others = new List<Child>();
 
 		public NetworkTests()
 			: base(COMPANY)
@@ -34,84 +34,15 @@ namespace Tests
 
 		public override void Dispose()
 		{
-			foreach (OtherGame other in others)
+			foreach (Child other in others)
 				other.Dispose();
 			base.Dispose();
 		}
 
-		// The other game: the built program in batch mode on the port, with a home (preferences, registry) of its own.
-		sealed class OtherGame : IDisposable
+		// The other game: the built program in batch mode on the port.
+		Child Other(int port)
 		{
-			readonly Process process;
-			readonly List<string> lines = new List<string>();
-
-			public OtherGame(int port, string home)
-			{
-				Directory.CreateDirectory(home);
-				string exe = Path.Combine(Path.GetDirectoryName(GameTests.Repo("001_LightSpots")), "build", "LightSpots.exe");
-				ProcessStartInfo psi = new ProcessStartInfo("mono", "\"" + exe + "\" -batchmode -port " + port)
-				{
-					UseShellExecute = false,
-					RedirectStandardInput = true,
-					RedirectStandardOutput = true,
-					RedirectStandardError = true,
-					CreateNoWindow = true
-				};
-				psi.EnvironmentVariables["HOME"] = home;
-				process = new Process { StartInfo = psi };
-				process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (lines) lines.Add(e.Data); };
-				process.ErrorDataReceived += (s, e) => { if (e.Data != null) lock (lines) lines.Add(e.Data); };
-				process.Start();
-				process.BeginOutputReadLine();
-				process.BeginErrorReadLine();
-			}
-
-			public void Type(params string[] input)
-			{
-				foreach (string line in input)
-					process.StandardInput.WriteLine(line);
-				process.StandardInput.Flush();
-			}
-
-			public bool Saw(string text)
-			{
-				lock (lines)
-					return lines.Any(l => l.Contains(text));
-			}
-
-			public List<string> Lines(string text)
-			{
-				lock (lines)
-					return lines.Where(l => l.Contains(text)).ToList();
-			}
-
-			public bool exited { get { return process.HasExited; } }
-
-			// What it printed, for a failure message.
-			public override string ToString()
-			{
-				lock (lines)
-					return string.Join(Environment.NewLine, lines.Where(l => !l.StartsWith("Warning: SPEAK") && !l.Contains("icon found")));
-			}
-
-			public void Dispose()
-			{
-				try
-				{
-					if (!process.HasExited)
-						Type("!quit");
-					if (!process.WaitForExit(5000))
-						process.Kill();
-				}
-				catch (Exception)
-				{
-				}
-			}
-		}
-
-		OtherGame Other(int port)
-		{
-			OtherGame other = new OtherGame(port, Folder());
+			Child other = new Child("LightSpots.exe", "-batchmode -port " + port, Folder());
 			others.Add(other);
 			return other;
 		}
@@ -155,10 +86,10 @@ namespace Tests
 		}
 
 		// The other game hosts as that controller; this one joins by address. Returns once connected.
-		OtherGame HostAndJoin(int port, string controller)
+		Child HostAndJoin(int port, string controller)
 		{
 			GameTests.Boot();
-			OtherGame host = Other(port);
+			Child host = Other(port);
 			Assert.True(Within(30, () => host.Saw("Menu Airport Awake")), host.ToString());
 			// (after the menu's first frame: SideMenu.Start opens the new-game panel)
 			host.Type("!wait 0.1", "!click btn_multi_game", "!click btn_host", "!pick dd_controller " + controller);
@@ -176,7 +107,7 @@ namespace Tests
 		}
 
 		// Play on this side (ready), then on the host; both load the level. Returns this side's Game once loaded.
-		static Game PlayBoth(OtherGame host)
+		static Game PlayBoth(Child host)
 		{
 			Play("!click btn_play");
 			Assert.True(NetworkConnectionMgr.instance.wanaready);
@@ -199,7 +130,7 @@ namespace Tests
 		[Fact]
 		public void JoinConnectsToTheHostAndDropsBackWhenItGoes()
 		{
-			OtherGame host = HostAndJoin(PORT + 1, "Tower");
+			Child host = HostAndJoin(PORT + 1, "Tower");
 			Menu_Multiairport menu = Menu_Multiairport.instance;
 			NetworkConnectionMgr ncm = NetworkConnectionMgr.instance;
 
@@ -234,7 +165,7 @@ namespace Tests
 		[Fact]
 		public void HostsChoicesReachTheClientAndPlayStartsBoth()
 		{
-			OtherGame host = HostAndJoin(PORT + 2, "Ground");
+			Child host = HostAndJoin(PORT + 2, "Ground");
 			Menu_Multiairport menu = Menu_Multiairport.instance;
 			host.Type("!pick dd_time 09:00", "!pick dd_forecast Foggy", "!slide sld_traffic 50", "!click 10 on", "!click 28 off");
 
@@ -260,7 +191,7 @@ namespace Tests
 		[Fact]
 		public void BothLoadInLockStepAndTheClientGetsTheServersPlanes()
 		{
-			OtherGame host = HostAndJoin(PORT + 3, "Tower");
+			Child host = HostAndJoin(PORT + 3, "Tower");
 			Play("!click btn_play");
 			RunReal(0.5);
 			host.Type("!click btn_play");
@@ -302,7 +233,7 @@ namespace Tests
 		[Fact]
 		public void ClientCommandsRunOnTheServerAndPlanesChangeHands()
 		{
-			OtherGame host = HostAndJoin(PORT + 4, "Tower");
+			Child host = HostAndJoin(PORT + 4, "Tower");
 			Game game = PlayBoth(host);
 			Assert.Equal(Airplane.OWNER.OWNER_GROUND, Settings.instance.controller);
 			Assert.True(host.Saw("Controller position: OWNER_TOWER"), "controller " + host);
@@ -354,7 +285,7 @@ namespace Tests
 		[Fact]
 		public void SharedStateFollowsTheServerAndALostConnectionShowsThePopup()
 		{
-			OtherGame host = HostAndJoin(PORT + 5, "Ground");
+			Child host = HostAndJoin(PORT + 5, "Ground");
 			Game game = PlayBoth(host);
 			NetworkGameManager ngm = NetworkGameManager.instance;
 			Assert.Equal(Airplane.OWNER.OWNER_TOWER, Settings.instance.controller);

@@ -25,6 +25,7 @@ namespace Tests
 		protected readonly TextWriter console = Console.Out;
 		protected readonly StringWriter log = new StringWriter();
 		readonly List<string> folders = new List<string>();
+		readonly List<Child> children = new List<Child>();
 		readonly string company;
 
 		protected GameTestBase(string company)
@@ -41,6 +42,8 @@ namespace Tests
 
 		public virtual void Dispose()
 		{
+			foreach (Child c in children)
+				c.Dispose();
 			Player.Reset();
 			Console.SetOut(console);
 			GameTests.DeleteRegistry(company);
@@ -54,6 +57,14 @@ namespace Tests
 			string dir = Path.Combine(Path.GetTempPath(), "LightSpotsTests-" + Guid.NewGuid().ToString("N"));
 			folders.Add(dir);
 			return dir;
+		}
+
+		// A built program as a child process with a home of its own, ended with the test.
+		protected Child Run(string program, string arguments)
+		{
+			Child c = new Child(program, arguments, Folder());
+			children.Add(c);
+			return c;
 		}
 	}
 

@@ -31,7 +31,6 @@ namespace Tests
 		const string COMPANY = "LightSpotsMMTests";
 		const int PORT = 22225;
 
-		readonly List<Child> children = new List<Child>();
 		// windows the game started
 		readonly List<int> orphans = new List<int>();
 
@@ -43,8 +42,6 @@ namespace Tests
 
 		public override void Dispose()
 		{
-			foreach (Child c in children)
-				{ File.AppendAllText("/tmp/children.log", "=====\n" + c.ToString() + "\n"); c.Dispose(); }
 			foreach (int pid in orphans)
 				try
 				{
@@ -130,13 +127,6 @@ namespace Tests
 		Child Open(string kind)
 		{
 			return Run("mmwindow/mmwindow.exe", "-" + kind + " -console");
-		}
-
-		Child Run(string program, string arguments)
-		{
-			Child w = new Child(program, arguments, Folder());
-			children.Add(w);
-			return w;
 		}
 
 		// ---- the test as a window: the protocol spoken on a socket of its own ----

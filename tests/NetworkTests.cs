@@ -25,26 +25,15 @@ namespace Tests
 		// Not UNet's 7777: a test port of its own for each test, so no socket of an earlier test is in the way.
 		const int PORT = 27790;
 
-		readonly List<Child> others = new List<Child>();
-
 		public NetworkTests()
 			: base(COMPANY)
 		{
 		}
 
-		public override void Dispose()
-		{
-			foreach (Child other in others)
-				other.Dispose();
-			base.Dispose();
-		}
-
 		// The other game: the built program in batch mode on the port.
 		Child Other(int port)
 		{
-			Child other = new Child("LightSpots.exe", "-batchmode -port " + port, Folder());
-			others.Add(other);
-			return other;
+			return Run("LightSpots.exe", "-batchmode -port " + port);
 		}
 
 		// Frames until done or that many real seconds have passed.

@@ -76,19 +76,13 @@ static class Level
 
 		Build.Root("EventSystem").AddComponent<EventSystem>();
 
-		// The windows' camera: orthographic (the frames turn screen drags into world moves at any
-		// depth), 22 units high, below the ground so its rays meet only the windows (near enough to
-		// the origin to keep the float precision of small drags).
-		GameObject gui = Build.Root("GUICamera");
-		gui.transform.position = new Vector3(0, -2000, 0);
-		Camera guicam = gui.AddComponent<Camera>();
-		guicam.orthographic = true;
-		guicam.orthographicSize = 11;
-		gui.AddComponent<Control>().iGUICam = new Camera[] { guicam };
-		Adirs adirs = AdirsWindow(gui.transform);
-		Dbrite dbrite = DbriteWindow(gui.transform);
-		Strip strip = StripWindow(gui.transform);
-		CommandWindow(gui.transform, adirs, dbrite, strip);
+		// The windows' camera, below the ground so its rays meet only the windows (near enough to the
+		// origin to keep the float precision of small drags).
+		Transform gui = GuiCamera(-2000);
+		Adirs adirs = AdirsWindow(gui);
+		Dbrite dbrite = DbriteWindow(gui);
+		Strip strip = StripWindow(gui);
+		CommandWindow(gui, adirs, dbrite, strip);
 
 		GameObject hud = Build.Root("HUD");
 		hud.AddComponent<Canvas>();
@@ -393,6 +387,19 @@ static class Level
 		content = (RectTransform)Build.Rect(canvas.transform, "content").transform;
 		win.content = content;
 		return win;
+	}
+
+	// The windows' camera at that height, with the game's input (Control) on it: orthographic (the frames
+	// turn screen drags into world moves at any depth), 22 units high.
+	internal static Transform GuiCamera(float y)
+	{
+		GameObject gui = Build.Root("GUICamera");
+		gui.transform.position = new Vector3(0, y, 0);
+		Camera guicam = gui.AddComponent<Camera>();
+		guicam.orthographic = true;
+		guicam.orthographicSize = 11;
+		gui.AddComponent<Control>().iGUICam = new Camera[] { guicam };
+		return gui.transform;
 	}
 
 	internal static Adirs AdirsWindow(Transform gui)

@@ -54,18 +54,13 @@ public static class MMWindow
 		tester.txt_clienttext = Build.Text(labels.transform, "txt_clienttext");
 
 		// The windows' camera, as in the level.
-		GameObject gui = Build.Root("GUICamera");
-		gui.transform.position = new Vector3(0, -100000, 0);
-		Camera guicam = gui.AddComponent<Camera>();
-		guicam.orthographic = true;
-		guicam.orthographicSize = 11;
-		gui.AddComponent<Control>().iGUICam = new Camera[] { guicam };
+		Transform gui = Level.GuiCamera(-100000);
 
-		Adirs adirs = Level.AdirsWindow(gui.transform);
+		Adirs adirs = Level.AdirsWindow(gui);
 		adirs.GetComponent<window>().autofullsize = true;
-		Dbrite dbrite = Level.DbriteWindow(gui.transform);
+		Dbrite dbrite = Level.DbriteWindow(gui);
 		dbrite.GetComponent<window>().autofullsize = true;
-		Strip strip = Level.StripWindow(gui.transform);
+		Strip strip = Level.StripWindow(gui);
 		strip.GetComponent<CanvasWindow>().autofullsize = true;
 		mm.adirs = Asleep(adirs.gameObject);
 		mm.dbrite = Asleep(dbrite.gameObject);

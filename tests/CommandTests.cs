@@ -177,34 +177,35 @@ namespace Tests
 		[Fact]
 		public void ArrivalLandsParksAndTurnsIntoItsDeparture()
 		{
-			// at 12:00 the clock runs fast to AAL1402's call at 12:50; Seaborne's 12:30 arrival calls right after
-			Start(12);
-			Airplane ap = Plane("SBS4202");
-			Assert.True(Until(() => Heard("SBS4202: Saint Thomas Tower, SEABORNE 4202 with you Runway 28."), 5));
+			// at 13:00 the clock runs fast to SBS4203's call at 13:20; JetBlue's 13:25 arrival calls after it, 55 minutes
+			// before its departure
+			Start(13);
+			Airplane ap = Plane("JBU1003");
+			Assert.True(Until(() => Heard("JBU1003: Saint Thomas Tower, JETBLUE 1003 with you Runway 28."), 10));
 
-			Assert.Equal("SBS4202: RUNWAY 28 CLEARED TO LAND SBS4202", Answer("SBS4202 RUNWAY 28 CLEARED TO LAND"));
+			Assert.Equal("JBU1003: RUNWAY 28 CLEARED TO LAND JBU1003", Answer("JBU1003 RUNWAY 28 CLEARED TO LAND"));
 			Assert.True(Until(() => ap._state == Airplane.STATES.STATE_ESCAPE_RUNWAY, 15));
-			Assert.Contains("SBS4202 Successful landing. +10 pts", History());
+			Assert.Contains("JBU1003 Successful landing. +10 pts", History());
 			Assert.Equal("+10", game.cmdwin.txt_score.text);
 			Assert.Equal(2, ap._trgrunway.landcnt);
 			// it vacates onto a taxiway to the side of the stands and stops short of runway 28's stop bar
 			Assert.True(Until(() => ap._state == Airplane.STATES.STATE_WAITING, 10));
 			Assert.InRange(ap._pos.y, -400, -300);
-			Assert.Equal("SBS4202: TAXI TO TERMINAL VIA A SBS4202", Answer("SBS4202 TAXI TO TERMINAL VIA A"));
+			Assert.Equal("JBU1003: TAXI TO TERMINAL VIA A JBU1003", Answer("JBU1003 TAXI TO TERMINAL VIA A"));
 			Road stand = ap._terminal;
 			Assert.Equal(Road.ROAD_TYPE.RT_TERMINAL, stand.type);
-			Assert.Contains("SBS", stand.filter);
+			Assert.Contains("JBU", stand.filter);
 			Assert.True(stand.locked);
 			// parked less than an hour before its departure, it turns into it
 			Assert.True(Until(() => !ap._active, 15));
-			Assert.Equal("SBS4203", ap._name);
+			Assert.Equal("JBU1004", ap._name);
 			Assert.Equal(Airplane.ACTIONS.ACTION_OUTGOING, ap._action);
 			Assert.Equal(Airplane.STATES.STATE_WAITING, ap._state);
-			Assert.True(TM.dxy(ap._pos, stand.points[7]) < 60);
+			Assert.True(TM.dxy(ap._pos, stand.points[6]) < 60);
 			Due(ap);
-			Assert.True(Until(() => Heard("SBS4203: Saint Thomas Tower, SEABORNE 4203 requesting push and start."), 1));
-			Assert.Equal("SBS4203: TOWER,  28 PUSHBACK APPROVED. SBS4203", Answer("SBS4203 PUSHBACK APPROVED, EXPECT RUNWAY 28"));
-			Assert.True(Until(() => Heard("SBS4203: Saint Thomas Tower, SEABORNE 4203 ready to taxi."), 5));
+			Assert.True(Until(() => Heard("JBU1004: Saint Thomas Tower, JETBLUE 1004 requesting push and start."), 1));
+			Assert.Equal("JBU1004: TOWER,  28 PUSHBACK APPROVED. JBU1004", Answer("JBU1004 PUSHBACK APPROVED, EXPECT RUNWAY 28"));
+			Assert.True(Until(() => Heard("JBU1004: Saint Thomas Tower, JETBLUE 1004 ready to taxi."), 5));
 		}
 
 		[Fact]

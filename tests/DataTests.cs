@@ -180,6 +180,24 @@ namespace Tests
 				// Planes parked at the start each take a stand: four airline stands, one GA stand.
 				Assert.InRange(actions.Count(a => a.action == Airplane.ACTIONS.ACTION_TERMINALSTART && !a.generalaviation), 0, 4);
 				Assert.InRange(actions.Count(a => a.action == Airplane.ACTIONS.ACTION_TERMINALSTART && a.generalaviation), 0, 1);
+				// A parked arrival turns into its departure only if it parks less than 0.04 day (57.6 min) before it
+				// (Airplane.7.cs), so each pair is at most an hour apart.
+				Assert.All(actions.Where(a => a.outgoing != null), a => Assert.True(a.outgoing.daytime - a.daytime <= 60 / 1440f, a.plane + " " + a.outgoing.plane));
+			}
+		}
+
+		[Fact]
+		public void EveryStartHourOpensWithAParkedDepartureNoLaterThanItsFirstArrival()
+		{
+			// The clock runs fast until a strip shows (Game.FixedUpdate); an arrival shows it only at its call, half a
+			// minute of flight after it appears, by when the fast clock has run on for hours.
+			for (int hour = 0; hour < 24; hour++)
+			{
+				List<Timetable.Action_t> actions = Load(hour, "10", "28").timetable.actions;
+				Timetable.Action_t departure = actions.First(a => a.action == Airplane.ACTIONS.ACTION_TERMINALSTART);
+				Timetable.Action_t arrival = actions.FirstOrDefault(a => a.action == Airplane.ACTIONS.ACTION_INCOMING);
+
+				Assert.True(arrival == null || departure.daytime <= arrival.daytime, hour + ": " + departure.plane + " after " + (arrival == null ? "" : arrival.plane));
 			}
 		}
 
@@ -188,7 +206,7 @@ namespace Tests
 		{
 			List<Timetable.Action_t> actions = Load(14, "28").timetable.actions;
 
-			Assert.Equal("AAL1404 AAL1405 JBU1004 SBS4104 N56VI SBS4204 AAL1407", string.Join(" ", actions.Select(a => a.plane)));
+			Assert.Equal("AAL1404 AAL1405 JBU1004 SBS4104 N56VI SBS4204 SBS4107 AAL1407", string.Join(" ", actions.Select(a => a.plane)));
 			Assert.Equal(Airplane.ACTIONS.ACTION_TERMINALSTART, actions[0].action);
 			Timetable.Action_t arrival = actions[1];
 			Assert.Equal(Airplane.ACTIONS.ACTION_INCOMING, arrival.action);
@@ -198,7 +216,7 @@ namespace Tests
 			Assert.Equal("AAL1406 TIST KMIA", arrival.outgoing.plane + " " + arrival.outgoing.from + " " + arrival.outgoing.to);
 			// The local time is kept whatever the field's gmt offset: 14:05 is day fraction 0.5868.
 			Assert.Equal(14 / 24f + 5 / 1440f, arrival.daytime, 3);
-			// JetBlue's inbound landed at 13:10, before the window, so its 14:20 departure starts parked.
+			// JetBlue's inbound landed at 13:25, before the window, so its 14:20 departure starts parked.
 			Assert.Equal(Airplane.ACTIONS.ACTION_TERMINALSTART, actions[2].action);
 			Timetable.Action_t ga = actions[4];
 			Assert.True(ga.generalaviation);

@@ -12,8 +12,8 @@ namespace Tests
 	// Issue 7: the tower's windows in the TIST level, played as a user plays them with console lines: strips, the
 	// DBRITE and ADIRS radars clicked through Control (the scripts' own mouse code) with the pointer verbs, the guided
 	// command tree, the runway toggles, the window frames, the tutorial and the banner. Then the rules they rest on.
-	// The level starts at 12:00: the clock runs fast until the first strip, a departure waiting at its gate, while an
-	// arrival is inbound a few miles out. The game runs at its own 16x speed where a plane has to get somewhere.
+	// The level starts at 12:00: the clock runs fast until the first strip, a departure waiting at its gate; the next
+	// arrival is then made due, so it is inbound 22 miles out and on the scope. The game runs at its own 16x speed where a plane has to get somewhere.
 	[Collection("Game")]
 	public class WindowTests : GameTestBase
 	{
@@ -41,7 +41,16 @@ namespace Tests
 		{
 			GameTests.Boot();
 			Do("!click tgl_tutorial " + (tutorial ? "on" : "off"), "!click 28 on", "!click 10 off", "!pick dd_time " + hour, "!slide sld_traffic 100", "!click btn_play");
-			return GameTests.Load();
+			Game game = GameTests.Load();
+			if (!tutorial)
+			{
+				Airplane inbound = game.airplanes.First(a => a._action == Airplane.ACTIONS.ACTION_INCOMING);
+				inbound._acttime = game.daytime;
+				Assert.True(GameTests.RunUntil(() => DbriteTag(inbound) != null, 5));
+				// its tag goes on the scope at the radar's next 3-second tick
+				Player.RunFor(4);
+			}
+			return game;
 		}
 
 		static CommandWin Cmd { get { return Game.instance.cmdwin; } }

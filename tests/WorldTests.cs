@@ -194,8 +194,9 @@ namespace Tests
 		public void AnArrivalParksItsBridgeDocksAndTheBaggageCarComesAtOnce()
 		{
 			Session("11:00");
+			// it calls at 11:40, a quarter of an hour after DAL2172
 			Airplane ap = Plane("AAL1401");
-			Assert.True(Within(2, () => Logged("AMERICAN 1401 with you Runway 28.")));
+			Assert.True(Within(17, () => Logged("AMERICAN 1401 with you Runway 28.")));
 			Say("AAL1401 RUNWAY 28 CLEARED TO LAND");
 			Assert.True(Within(10, () => ap._state == Airplane.STATES.STATE_WAITING));
 			Say("AAL1401 TAXI TO TERMINAL");
@@ -364,7 +365,7 @@ namespace Tests
 			Assert.NotEqual(force, Wind._windforce);
 
 			// A tailwind on runway 28 (blowing toward 270): the landing goes around, the takeoff waits.
-			Assert.True(Within(2, () => Logged("AMERICAN 1401 with you Runway 28.")));
+			Assert.True(Within(17, () => Logged("AMERICAN 1401 with you Runway 28.")));
 			Say("AAL1401 RUNWAY 28 CLEARED TO LAND");
 			Say("DAL2172 PUSHBACK APPROVED, EXPECT RUNWAY 28");
 			Wind._winddir = 270;

@@ -13,7 +13,8 @@ namespace Tests
 	// DBRITE and ADIRS radars clicked through Control (the scripts' own mouse code) with the pointer verbs, the guided
 	// command tree, the runway toggles, the window frames, the tutorial and the banner. Then the rules they rest on.
 	// The level starts at 12:00: the clock runs fast until the first strip, a departure waiting at its gate; the next
-	// arrival is then made due, so it is inbound 22 miles out and on the scope. The game runs at its own 16x speed where a plane has to get somewhere.
+	// arrival is then made due, so it is inbound 22 miles out and on the scope. The game runs at its own 16x speed
+	// where a plane has to get somewhere.
 	[Collection("Game")]
 	public class WindowTests : GameTestBase
 	{

@@ -431,6 +431,8 @@ namespace Tests
 				{
 					Environment.SetEnvironmentVariable("HOME", home);
 				}
+				// a child shows its command line once it has started mono
+				Pump(() => Children(me).Count == 3, 5);
 				orphans.AddRange(Children(me));
 				Assert.False(game.cmdwin.tgl_adirs.isOn || game.cmdwin.tgl_dbrite.isOn || game.cmdwin.tgl_strip.isOn);
 				string exe = Application.dataPath + "/../mmwindow/mmwindow.exe";

@@ -211,8 +211,9 @@ namespace Tests
 
 			// the selected plane's route is drawn once it has one
 			Do("!click CLEAR", dep._name + " PUSHBACK APPROVED, EXPECT RUNWAY 28");
+			// the route is worked out at the plane's next physics step
+			Assert.True(GameTests.RunUntil(() => dep._route.Count > 0, 1), "no route");
 			Player.Frame();
-			Assert.NotEmpty(dep._route);
 			Assert.Equal(dep._route.Select(p => new Vector3(p.x, -p.y, p.z)), Adirs.instance.route.points);
 
 			// an arrival down and sent to the terminal gets its stand marked and its terminal's lines drawn

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Microsoft.Win32;
 using UnityEngine;
 using UnityEngine.UI;
@@ -478,6 +479,12 @@ namespace Tests
 			Assert.Empty(game.airfield.allowed_runways);
 			Player.Frame();
 			Assert.Empty(Dbrite.instance.visible_ils.GetComponent<RenderLine>().points);
+
+			// an airfield with one runway lists it after the blank
+			game.airfield.runways.Remove(game.airfield.GetRoad("28"));
+			typeof(CommandWin).GetMethod("SetupRunways", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Cmd, null);
+			Assert.True(rows.GetChild(1).gameObject.activeSelf);
+			Assert.Equal("10", rows.GetChild(1).name);
 		}
 
 		// Without saved state each window opens in its corner; a saved place off the screen is pulled back on it,

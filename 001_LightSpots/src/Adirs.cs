@@ -339,7 +339,7 @@ public class Adirs : MonoBehaviour
 			termlines.transform.localScale=Vector3.one*zoom;
 			float width=1f/winzoom/zoom;
 			if (modev2) width=120f;
-			if (prevglobalterm!=prevplane._globalterminal || termlines.points.Count<=0 || width!=route.width)
+			if (prevglobalterm!=prevplane._globalterminal || termlines.points.Count<=0 || width!=termlines.width)
 			{
 				prevglobalterm=prevplane._globalterminal;
 				termlines.width=width;

@@ -185,7 +185,7 @@ public class CommandWin : MonoBehaviour
 					r = gmd.airfield.runways[ridx];
 					ridx++;
 				}
-				if (ridx >= gmd.airfield.runways.Count)
+				if (r != null && isRunwayAdded(r.name, i))
 					r = null;
 			}
 

@@ -558,6 +558,10 @@ namespace Tests
 					Assert.True(Pump(game, () => mm.current_plane == null, 10));
 					Assert.Equal(Airplane.OWNER.OWNER_BOTH, Settings.instance.controller);
 					Assert.Empty(mm.detector.GetComponent<RenderLine>().points);
+
+					// a road picked here has no command window to go to
+					mm.detector.SearchRoad(Vector3.zero);
+					Assert.Null(mm.detector.selected);
 				}
 			}
 		}

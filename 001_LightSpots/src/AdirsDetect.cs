@@ -143,7 +143,7 @@ public class AdirsDetect : MonoBehaviour
 		float dist=500f;
 		cp.z=0f;
 		bool runway=false;
-		string input=Game.instance.cmdwin.if_cmd.text;
+		string input=Game.instance!=null?Game.instance.cmdwin.if_cmd.text:string.Empty;
 		int len=input.Length;
 		// Commands shorter than 10 characters are ignored.
 		if (len<10)

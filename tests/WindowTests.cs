@@ -105,6 +105,7 @@ namespace Tests
 		{
 			Game game = Start();
 			Airplane dep = Departure(), arr = Arrival();
+			arr._emergency = Airplane.EMERGENCY.MECHANICAL;
 			Do("!pick dpd_speed 16x");
 			Assert.True(GameTests.RunUntil(() => arr._showstrip != null, 10));
 			Player.Frame();
@@ -119,6 +120,7 @@ namespace Tests
 			Assert.Matches("^[0-9]{4}\n\n[0-9]{4}$", ds.col2.text);
 			Assert.Matches("^[0-9]{4}\n[0-9]+\n[0-9]{4}$", as_.col2.text);
 			Assert.Equal(arr._trgrunway.name.PadLeft(7), as_.col5.text);
+			Assert.Equal("MECHANICAL EMERGENCY", as_.col4.text.Split('\n')[1]);
 
 			// a click on the strip selects its plane, and its strip lights up
 			Do("!click STRIP/" + arr._name);

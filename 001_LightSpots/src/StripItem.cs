@@ -143,6 +143,7 @@ public class StripItem : MonoBehaviour {
             cleared_checkmark.SetActive(false);
 
         col4.text = "-";
+        if (_ap != null && Game.instance != null) Refresh();   // CreateItem ran first: its lines back
 
         curr_runway = "";
 

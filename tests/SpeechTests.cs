@@ -161,6 +161,26 @@ namespace Tests
 		}
 
 		[Fact]
+		public void SpeechTextWithMarkupIsSpokenAsText()
+		{
+			Set("speakstate", "1");
+			Set("speakstring", "1|0|0|male|Runways 28 & 10 <closed>");
+			Start("NORMAL");
+			Assert.True(WaitFor(() => Log().Contains("text=Runways 28 & 10 <closed>"), 3000), "markup not spoken as text");
+			Set("speakstring", "1|0|0|male|Next");
+			Assert.True(WaitFor(() => Log().Contains("text=Next"), 3000), "speech loop ended");
+		}
+
+		[Fact]
+		public void SpeechPatternWithEmptyPartsRecognized()
+		{
+			SetupRecognition("american one two three go around");
+			File.WriteAllText(Path.Combine(folder, "tower3d.rec"), "#airplane1;;GO AROUND;\n");
+			Start("PRO");
+			Assert.True(WaitFor(() => Get("recogstring") == "AAL123 GO AROUND", 8000), "recogstring: " + Get("recogstring"));
+		}
+
+		[Fact]
 		public void SpeechRecognitionWritesFilledCommand()
 		{
 			SetupRecognition("american one two three taxi to runway two eight via alfa");

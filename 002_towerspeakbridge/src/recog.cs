@@ -136,9 +136,9 @@ namespace towerspeakbridge
 
                     for (int i=0; i<commands.Length; i++)
                     {
-                        // Throws on an empty part, e.g. from ";;" or a trailing ';', which ends
-                        // the recognizer thread.
-                        if (commands[i][0]=='#')
+                        // An empty part, e.g. from ";;" or a trailing ';', matches nothing and
+                        // is skipped, as in the grammar.
+                        if (commands[i].Length>0 && commands[i][0]=='#')
                         {
                             string xx=null;
 

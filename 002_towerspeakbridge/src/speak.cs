@@ -132,9 +132,8 @@ namespace towerspeakbridge
                 return;
 
             Setup(float.Parse(args[0]), int.Parse(args[1]), int.Parse(args[2]), args[3].Equals("female"));
-            // The text is inserted raw into XML, so characters like '<' or '&' make the SSML
-            // invalid and the exception ends Loop.
-            BASE = BASE.Replace("MYTEXT", args[4]);
+            // The text is escaped for XML, so characters like '<' or '&' are spoken as text.
+            BASE = BASE.Replace("MYTEXT", System.Security.SecurityElement.Escape(args[4]));
             synth.SpeakSsml(BASE);
         }
     }	

@@ -158,7 +158,7 @@ namespace towerspeakbridge
                         else
                         {
                             string[] chars=commands[i].Split(fullsep, StringSplitOptions.RemoveEmptyEntries);
-                            for (int a=0; a<chars.Length; a++)
+                            for (int a=0; a<chars.Length && !fail; a++)
                             {
                                 if (testresult2.Contains(chars[a]))
                                 {
@@ -533,8 +533,11 @@ namespace towerspeakbridge
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                Console.WriteLine("EXCEPTION base:" + e.Message);
+                Console.WriteLine("EXCEPTION src:" + e.Source);
+                Console.WriteLine("EXCEPTION stack:" + e.StackTrace);
             }
             exited=true;
 		}

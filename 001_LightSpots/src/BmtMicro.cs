@@ -65,8 +65,8 @@ public class BmtMicro : MonoBehaviour {
 					item.longtxt = data["name"] as string;
 					item.shorttxt = data["short_name"] as string;
 					// The first four characters of short_name serve as the airport code, so
-					// shorter names are dropped.
-					if (item.longtxt.Length<4 || item.shorttxt.Length<4) continue;
+					// shorter or missing names are dropped.
+					if (item.longtxt==null || item.shorttxt==null || item.longtxt.Length<4 || item.shorttxt.Length<4) continue;
 					var onlycode = item.shorttxt.Substring(0,4);
 					var baikal = false;
 					// Skip offers whose code matches the first four characters of a block already

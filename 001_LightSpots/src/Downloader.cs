@@ -47,14 +47,13 @@ public class Downloader : MonoBehaviour {
 				Texture2D l_tex = new Texture2D(1,1,TextureFormat.ARGB32,false,true);
 				l_tex.LoadImage(File.ReadAllBytes(f_path));
 				p.outputTexture = l_tex;
-				// This pivot is 0.25,0.25, unlike the 0.5,0.5 used for fresh downloads.
-				p.outputSprite = Sprite.Create(l_tex, new Rect(0, 0, l_tex.width, l_tex.height), Vector2.one * 0.5f / 2 );
+				p.outputSprite = Sprite.Create(l_tex, new Rect(0, 0, l_tex.width, l_tex.height), Vector2.one * 0.5f);
 				break;
 				case ".jpg":
 				Texture2D l_tex2 = new Texture2D(1,1,TextureFormat.RGB24,false,true);
 				l_tex2.LoadImage(File.ReadAllBytes(f_path));
 				p.outputTexture = l_tex2;
-				p.outputSprite = Sprite.Create(l_tex2, new Rect(0, 0, l_tex2.width, l_tex2.height), Vector2.one * 0.5f / 2 );
+				p.outputSprite = Sprite.Create(l_tex2, new Rect(0, 0, l_tex2.width, l_tex2.height), Vector2.one * 0.5f);
 				break;
 			}
 			// Short wait keeps the coroutine yielding once on the cached path too.
@@ -65,14 +64,15 @@ public class Downloader : MonoBehaviour {
 		
 			if (www.error == null)
 			{
-					// image      
-				if (www.texture != null && www.texture.width != 8 )
+					// image; each read of www.texture makes a new texture, so it is read once
+				Texture2D tex = www.texture;
+				if (tex != null && tex.width != 8 )
 				{
 					// Raw downloaded bytes are written under file_name, so the name's extension
 					// must match the format for the cached read to decode it.
 					SaveTextureToFile(www.bytes, file_name);
-					p.outputSprite = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), Vector2.one * 0.5f);
-					p.outputTexture = www.texture;
+					p.outputSprite = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), Vector2.one * 0.5f);
+					p.outputTexture = tex;
 				}
 				else if(www.text!=null) 
 				{
@@ -93,11 +93,12 @@ public class Downloader : MonoBehaviour {
 		yield return www;
 		if (www.error == null)
 		{
-			// image      
-			if (www.texture != null && www.texture.width != 8 )
+			// image; each read of www.texture makes a new texture, so it is read once
+			Texture2D tex = www.texture;
+			if (tex != null && tex.width != 8 )
 			{
-				p.outputSprite = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), Vector2.one * 0.5f);
-				p.outputTexture = www.texture;
+				p.outputSprite = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), Vector2.one * 0.5f);
+				p.outputTexture = tex;
 			}
 			else if(www.text!=null) 
 			{

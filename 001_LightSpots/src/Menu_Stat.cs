@@ -176,6 +176,8 @@ public class Menu_Stat : MonoBehaviour
         }
 
         rightside.text = right;
+        // A reset hides the text until its close; closing sooner stops that, so it is shown here.
+        rightside.gameObject.SetActive(true);
 
 
         int ili = iconlist.childCount;

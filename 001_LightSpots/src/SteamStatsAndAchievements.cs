@@ -103,10 +103,14 @@ public class SteamStatsAndAchievements : MonoBehaviour {
 					Debug.Log("icon found: "+imgx+"x"+imgy);
 					SteamUtils.GetImageRGBA(img, Image, (int) (imgx * imgy * 4));
 					
+					// The icon it replaces is released with its texture.
+					if (m_icon != null)
+						UnityEngine.Object.Destroy(m_icon.texture);
 					Texture2D texture = new Texture2D((int)imgx, (int)imgy, TextureFormat.ARGB32, false);
 					Color32[] pix = new Color32[ imgx * imgy];
 					for (int i = 0; i < pix.Length; i++) {
-						int p = i * 4;
+						// Steam gives the rows top-down, the texture takes them bottom-up.
+						int p = (((int)imgy - 1 - i / (int)imgx) * (int)imgx + i % (int)imgx) * 4;
 						pix[i].r = Image[p + 0];
 						pix[i].g = Image[p + 1];
 						pix[i].b = Image[p + 2];

@@ -113,6 +113,7 @@ public class TowerSpeak: MonoBehaviour
 		p.StartInfo.CreateNoWindow = true;
 		p.StartInfo.UseShellExecute = false;
 		p.Start();
+		p.Dispose();
 		// Restarting the helper resets the timeout count, giving the new process about ten more
 		// one-second polls.
 		errcnt = 0;

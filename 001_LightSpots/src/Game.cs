@@ -393,9 +393,11 @@ public class Game : MonoBehaviour
             for (int j = 0; j < AssetsManager.instance.plane_prefabs.Count && exp == null; j++) {
                 if (dataptypes.getByCode(ap._timetable.type) == null) {
                     Debug.LogWarning("EX ERROR: Invalid airplane type: " + ap._timetable.type + " / " + ap._timetable.callsign);
+                    break;
                 }
                 if (AssetsManager.instance.plane_prefabs[j] == null) {
                     Debug.LogWarning("EX ERROR: assetsmanager airplane's prefab is null: " + ap._timetable.type + " / " + ap._timetable.callsign);
+                    continue;
                 }
                 if (AssetsManager.instance.plane_prefabs[j].name.Contains(dataptypes.getByCode(ap._timetable.type).icao)) {
                     exp = AssetsManager.instance.plane_prefabs[j];
@@ -517,13 +519,14 @@ public class Game : MonoBehaviour
         GameObject exp = null;
         bool genair = action.generalaviation;
         for (int i = 0; i < prefab_airplane.Length && exp == null; i++) {
-            if (prefab_airplane[i].GetComponent<Airplane>().typeClass == dataptypes.getByCode(action.type).classcode) {
+            if (dataptypes.getByCode(action.type) != null && prefab_airplane[i].GetComponent<Airplane>().typeClass == dataptypes.getByCode(action.type).classcode) {
                 exp = prefab_airplane[i];
             }
         }
 
         if (exp == null) {
             Debug.LogError("PREFAB ERROR!");
+            return;
         }
 
         // The plane is made far away so it isn't seen at the origin before Init sets its real

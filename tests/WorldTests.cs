@@ -406,6 +406,37 @@ namespace Tests
 			Assert.Same(livery, TM.reFindChild(Plane("AAL1900").transform, "model").GetComponent<MeshRenderer>().sharedMaterial.mainTexture);
 		}
 
+		[Fact]
+		public void APlaneWhoseTypeIsUnknownOrHasNoModelIsLeftOutAndTheRestLoad()
+		{
+			// A helicopter (no such model in the level) and a type the database lacks, beside a 737.
+			string types = File.ReadAllText(Path.Combine(GameTests.Repo("001_LightSpots"), "Resources/databases/airplanes.txt"));
+			Text("Extensions/Airfields/TIST/tist_airplanes.txt", types + "EC35 EC5 Eurocopter EC135                          HELICOPTER\n");
+			Text("Extensions/Airfields/TIST/tist_schedule.txt",
+				"STT,MIA,EC5,AA,1900,16:40,14:30,02:45,AA\n" +
+				"STT,MIA,XXX,AA,1902,16:40,14:40,02:45,AA\n" +
+				"STT,MIA,738,AA,1904,16:40,14:50,02:45,AA\n");
+			Session("14:00");
+
+			Assert.Equal(new[] { "AAL1904", "N56VI" }, Game.instance.airplanes.Select(a => a._timetable.plane).OrderBy(n => n));
+			Assert.True(Logged("PREFAB ERROR!"));
+		}
+
+		[Fact]
+		public void BundlesThatDoNotLoadAndOddlyNamedTexturesArePassedOver()
+		{
+			GameTests.Boot();
+			Text("Extensions/Airplanes/notabundle", "text");
+			Text("Extensions/Airplanes/Texturepacks/notabundle", "text");
+			Bundle("Extensions/Airplanes/Texturepacks/liveries", "textures/logo.png", Png(8, 8), "textures/b738_aa.png", Png(64, 32));
+			AssetsManager.instance.LoadAllAirplanePacks("Extensions/Airplanes");
+			Assert.Null(AssetsManager.SearchTextAssetInBundles("airfields/tist"));
+			AssetsManager.instance.UnloadAll();
+
+			new GameObject("liveries").AddComponent<AirplaneTextureManager>();
+			Assert.Equal("b738_aa", AirplaneTextureManager.instance.getTexture("B738", "AA")?.name);
+		}
+
 		// ---- the rules ----
 
 		[Fact]

@@ -21,7 +21,8 @@ public class AirplaneTextureManager : MonoBehaviour {
 			var name = exttexs[q].name;
 			apTex.tex = exttexs[q];
 			// A name like "b738_ryr" gives type B738 and airline RY; names without '_' or with
-			// fewer than two letters after it throw.
+			// fewer than two letters after it are passed over.
+			if (name.Split('_').Length < 2 || name.Split('_')[1].Length < 2) continue;
 			apTex.type = name.Split('_')[0].ToUpper();
 			apTex.airline = name.Split('_')[1].Substring(0,2).ToUpper();
 			// Extension textures go first, so getTexture, which returns the first match, prefers
@@ -33,6 +34,7 @@ public class AirplaneTextureManager : MonoBehaviour {
 			var apTex = new ApTex();
 			var name = preloads[q].name;
 			apTex.tex = (Texture2D)preloads[q];
+			if (name.Split('_').Length < 2 || name.Split('_')[1].Length < 2) continue;
 			apTex.type = name.Split('_')[0].ToUpper();
 			apTex.airline = name.Split('_')[1].Substring(0,2).ToUpper();
 			texs.Add(apTex);

@@ -52,6 +52,7 @@ public class AssetsManager : MonoBehaviour {
 			if (!dirs[q].Contains(".")) {
 				Debug.Log("Load all airplane packs from: "+dirs[q]);
 				var asset=LoadAsset(dirs[q]);
+				if (asset==null) continue;
 				var prefabs=asset.LoadAllAssets<GameObject>();
 				var xmls=asset.LoadAllAssets<TextAsset>();
 				for (int w=0;w<xmls.Length;w++) {
@@ -77,6 +78,7 @@ public class AssetsManager : MonoBehaviour {
 			if (!dirs[q].Contains(".")) {
 				Debug.Log("Load all airplane textures from: "+dirs[q]);
 				var asset=LoadAsset(dirs[q]);
+				if (asset==null) continue;
 				var textures=asset.LoadAllAssets<Texture2D>();
 				for (int w=0;w<textures.Length;w++) {
 					Debug.Log("Airplane tex found: "+textures[w].name);
@@ -121,7 +123,9 @@ public class AssetsManager : MonoBehaviour {
 			return null;
 		}
 		newasset.asset = AssetBundle.LoadFromFile(path);
-		loaded_assets.Add (newasset);
+		if (newasset.asset != null) {
+			loaded_assets.Add (newasset);
+		}
 		return newasset.asset;
 	}
 

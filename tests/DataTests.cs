@@ -307,6 +307,47 @@ namespace Tests
 		}
 
 		[Fact]
+		public void GaLinesLoadPastABlankLineAndWithSpacesAfterTheCommas()
+		{
+			Load(14, "10", "28");
+			Files("databases/gaandlocaltraffic.txt", "TISX, TIST, 14:40, CN1, N731BX, 0, 0, 0, N731BX, NOVEMBER SEVEN THREE ONE BRAVO XRAY\n \t \nTIST,TUPJ,15:30,CN1,N56VI,0,0,0,N56VI,NOVEMBER FIVE SIX VICTOR INDIA\n");
+
+			game.timetable = new Timetable(1, 1);
+			game.timetable.LoadGA("databases/gaandlocaltraffic");
+			Assert.Equal("N731BX TISX TIST, N56VI TIST TUPJ", string.Join(", ", game.timetable.actions.Select(a => a.plane + " " + a.from + " " + a.to)));
+		}
+
+		[Fact]
+		public void TypesResolveForEveryPlanePastOneWithoutItsEntry()
+		{
+			Load(14, "28");
+			Airplane none = Make<Airplane>(), ap = Make<Airplane>();
+			none._timetable = null;
+			ap._timetable = game.timetable.actions.First(a => a.plane == "AAL1405");
+			game.airplanes.AddRange(new[] { none, ap });
+
+			game.timetable.SetupICAOpt();
+			Assert.Equal("B738 B738", ap._timetable.icaotype + " " + ap._timetable.outgoing.icaotype);
+		}
+
+		[Fact]
+		public void NumbersReadTheSameWhereTheDecimalPointIsAComma()
+		{
+			// The light rows' timings (0.5, 1.5, 0.1) show in the first frame's blink; the airports' coordinates.
+			Func<string> read = () =>
+			{
+				float lon, lat;
+				game.datairports.GetAbsGeo("TIST", out lon, out lat);
+				return (lat * 100).ToString("0") + " " + (lon * 100).ToString("0") + " " + string.Join(" ", game.airfield.objects.SelectMany(o => o.Render(0.1f)).Select(p => p.color.a));
+			};
+			Load(14, "10", "28");
+			string invariant = read();
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+			Load(14, "10", "28");
+			Assert.Equal(invariant, read());
+		}
+
+		[Fact]
 		public void TerminalLinesSplitAtTheLastColon()
 		{
 			Load(14, "10", "28");

@@ -38,8 +38,8 @@ public class DatAirports
             string rest = l.Substring(47);
             // Expected tail: latitude, N/S, longitude, E/W, ICAO, separated by spaces or tabs.
             string[] entries = rest.Split(spt, StringSplitOptions.RemoveEmptyEntries);
-            a.geolat = float.Parse(entries[0]);
-            a.geolon = float.Parse(entries[2]);
+            a.geolat = float.Parse(entries[0], System.Globalization.CultureInfo.InvariantCulture);
+            a.geolon = float.Parse(entries[2], System.Globalization.CultureInfo.InvariantCulture);
             a.geolat_dir = entries[1][0];
             a.geolon_dir = entries[3][0];
             a.icao = entries[4];

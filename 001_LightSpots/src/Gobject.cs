@@ -286,14 +286,14 @@ public class Gobject
 
         pos = Vector3.zero;
         type = int.Parse(obj.Attributes["type"].Value);
-        pos.x = float.Parse(obj.Attributes["posx"].Value);
-        pos.y = float.Parse(obj.Attributes["posy"].Value);
+        pos.x = float.Parse(obj.Attributes["posx"].Value, System.Globalization.CultureInfo.InvariantCulture);
+        pos.y = float.Parse(obj.Attributes["posy"].Value, System.Globalization.CultureInfo.InvariantCulture);
         if (this.type == 0) // spotlight
         {
             size = 0.375f;
-            blinktime = float.Parse(obj.Attributes["blinktime"].Value);
-            delaytime = float.Parse(obj.Attributes["delaytime"].Value);
-            timeoff = float.Parse(obj.Attributes["timeoffset"].Value);
+            blinktime = float.Parse(obj.Attributes["blinktime"].Value, System.Globalization.CultureInfo.InvariantCulture);
+            delaytime = float.Parse(obj.Attributes["delaytime"].Value, System.Globalization.CultureInfo.InvariantCulture);
+            timeoff = float.Parse(obj.Attributes["timeoffset"].Value, System.Globalization.CultureInfo.InvariantCulture);
 
             for (int i = 0; i < blinkmt.Length; i++) {
                 blinkmt[i] = -i * timeoff;
@@ -325,8 +325,8 @@ public class Gobject
             // Knot coordinates come as pairs split on spaces, tabs, newlines or commas. knotsnum
             // must not go beyond the pairs given.
             for (int i = 0; i < k; i++) {
-                float x = (float.Parse(ss[i * 2])) * idetail;
-                float y = (float.Parse(ss[i * 2 + 1])) * idetail;
+                float x = (float.Parse(ss[i * 2], System.Globalization.CultureInfo.InvariantCulture)) * idetail;
+                float y = (float.Parse(ss[i * 2 + 1], System.Globalization.CultureInfo.InvariantCulture)) * idetail;
                 AddKnot(x, y);
             }
             spl = new Spline(ref knots);

@@ -221,14 +221,14 @@ public class Timetable
         for (int li = 0; li < lines.Length; li++)
         {
             string wline = lines[li].Trim();
-            if (wline[0] != '#' && wline[0] != '/')
+            if (wline.Length > 0 && wline[0] != '#' && wline[0] != '/')
             {
                 string[] words = wline.Split(splitter2, StringSplitOptions.RemoveEmptyEntries);
                 // Fields are: from, to, time, type, airline, stop-and-go, touch-and-go, low
                 // approach, callsign, spoken callsign.
                 if (words.Length == 10)
                 {
-                    if (icao.Equals(words[0]) || icao.Equals(words[1]))
+                    if (icao.Equals(words[0].Trim()) || icao.Equals(words[1].Trim()))
                     {
                         {
                             // The last field, the spoken callsign, keeps its spaces.
@@ -297,7 +297,7 @@ public class Timetable
                 }
 
             }
-            if (ar._timetable.outgoing != null)
+            if (ap != null && ap.outgoing != null)
             {
                 ap = ar._timetable.outgoing;
                 if (ap != null)

@@ -24,8 +24,8 @@ public class DatAPtypes
         string[] lines = txt.Split(cnl, StringSplitOptions.RemoveEmptyEntries);
         foreach (string l in lines)
         {
-            // Lines of 48 characters or fewer are skipped silently; longer ones still need 52
-            // characters for the class field at 51.
+            // Lines of 48 characters or fewer are skipped silently; the class field starts at 51
+            // and is empty on a shorter line.
             if (l.Length > 48)
             {
                 DatAPtype_t a = new DatAPtype_t();
@@ -35,7 +35,7 @@ public class DatAPtypes
                 a.fullname = l.Substring(9, 39).Trim();
                 // Class text must equal one of the entries in classes exactly after trimming,
                 // otherwise the type stays UNKNOWN.
-                a.classname = l.Substring(51, l.Length - 51).Trim();
+                a.classname = l.Substring(Math.Min(51, l.Length)).Trim();
 
                 if (classes[0] == a.classname) { a.classcode = Airptype.CLASSES.WIDE_BODY_JET; }
                 if (classes[1] == a.classname) { a.classcode = Airptype.CLASSES.NARROW_BODY_JET; }

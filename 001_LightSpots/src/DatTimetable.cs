@@ -35,11 +35,12 @@ public class DatTimetable
     }
 
     /// <summary>
-    /// Formats a day fraction as "HH:MM", truncating seconds; 0.5 gives "12:00".
+    /// Formats a day fraction as "HH:MM" from the nearest whole second, dropping the seconds; 0.5
+    /// gives "12:00".
     /// </summary>
     private string FloatTimeToWChar(float time)
     {
-        int timeSecond = (int)(time * 24 * 60 * 60);
+        int timeSecond = (int)(time * 24 * 60 * 60 + 0.5f);
         int timeMinute = (int)((timeSecond / 60) % 60);
         int timeHour = (int)(timeSecond / 60 / 60);
 

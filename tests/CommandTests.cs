@@ -209,6 +209,24 @@ namespace Tests
 		}
 
 		[Fact]
+		public void TheGearComesDownOnceBelowTheGlideSlope()
+		{
+			Start(9);
+			Airplane ap = Plane("DAL2171");
+			Due(ap);
+			Assert.True(Until(() => Heard("DAL2171: Saint Thomas Tower"), 3));
+			Type("DAL2171 RUNWAY 28 CLEARED TO LAND");
+			// low on the approach between 11000 and 10000 ft out the gear comes down and stays down
+			Assert.True(Until(() => ap._pos.magnitude < 10900, 10));
+			ap._alt = 200;
+			bool open = false;
+			int moves = 0;
+			Assert.True(Until(() => { if (Get<bool>(ap, "_wheels_open") != open) { open = !open; moves++; } return ap._pos.magnitude < 10000; }, 1));
+			Assert.Equal(1, moves);
+			Assert.True(open);
+		}
+
+		[Fact]
 		public void LocalTrafficFliesCircuitsCountingItsStopAndGoes()
 		{
 			Start(8);
@@ -236,6 +254,26 @@ namespace Tests
 			Assert.Equal("N172ST: Negative!", Answer("N172ST RUNWAY 28 CLEARED FOR LOW APPROACH"));
 			Assert.Equal("N172ST: RUNWAY 28 CLEARED TO TOUCH AND GO N172ST", Answer("N172ST RUNWAY 28 CLEARED TO TOUCH AND GO"));
 			Assert.Equal(Airplane.LANDING_TRICKS.LT_TOUCHANDGO, ap._landtrick);
+		}
+
+		[Fact]
+		public void LocalTrafficLowApproachIsCountedAndTheCircuitGoesOn()
+		{
+			Start(8);
+			Airplane ap = Plane("N172ST");
+			ToStopBar(ap, "N172ST");
+			Type("N172ST LEFT CLOSED TRAFFIC APPROVED RUNWAY 28 CLEARED FOR TAKEOFF");
+			Assert.True(Until(() => ap._state == Airplane.STATES.STATE_PATTERN && ap._pos.y > 10000, 20));
+			// as a schedule line with one low approach
+			ap._lowapp = 1;
+			Assert.Equal("N172ST: RUNWAY 28 CLEARED FOR LOW APPROACH N172ST", Answer("N172ST RUNWAY 28 CLEARED FOR LOW APPROACH"));
+			Assert.True(Until(() => ap._state == Airplane.STATES.STATE_FLYOVER, 20));
+			Assert.Equal(0, ap._lowapp);
+			Assert.Same(ap._trgrunway, Get<Road>(ap, "_patterntrgrunway"));
+			// past the far end it flies the left circuit again, back to the approach of 28
+			Assert.True(Until(() => ap._state == Airplane.STATES.STATE_PATTERN, 5));
+			Assert.True(Until(() => ap._state == Airplane.STATES.STATE_INCOMING, 20));
+			Assert.Equal("28", ap._trgrunway.name);
 		}
 
 		[Fact]
@@ -437,6 +475,28 @@ namespace Tests
 			// lined up already, it is handed on to the approach at once; it still needs a landing clearance
 			Assert.Contains(ap._state, new[] { Airplane.STATES.STATE_FINALRUNWAY, Airplane.STATES.STATE_INCOMING });
 			Assert.Equal(Airplane.LANDING_TRICKS.LT_FLYOVER, ap._landtrick);
+		}
+
+		[Fact]
+		public void RightPatternEntryATurnsRightOntoBase()
+		{
+			Start(9);
+			Airplane ap = Plane("DAL2171");
+			Due(ap);
+			Assert.True(Until(() => Heard("DAL2171: Saint Thomas Tower"), 3));
+			// four miles north-northwest of the far end of 28, heading for it: entry A of a right pattern
+			Road rw = ap._trgrunway;
+			float heading = rw.runwayheading[0];
+			ap._pos = rw.points[rw.points.Count - 1] + TM.CalcRotVec(heading + 60, TM.milesToFeet(4));
+			ap._rot = heading - 120;
+			Type("DAL2171 ENTER RIGHT PATTERN RUNWAY 28");
+			Assert.Equal(Airplane.PATTERN_ENTRY.PE_A, Get<Airplane.PATTERN_ENTRY>(ap, "_patternentry"));
+			// it flies the downwind, opposite to the runway, and at its end turns right onto base
+			Assert.True(Until(() => Get<Vector3>(ap, "_patterncontact") == Vector3.zero && ap._rot == Get<float>(ap, "_trgrot"), 10));
+			float downwind = ap._rot;
+			Assert.True(Until(() => Get<float>(ap, "_trgrot") != downwind, 10));
+			Assert.True(Math.Abs(TM.DeltaAngle(Get<float>(ap, "_trgrot"), downwind + 90)) < 1);
+			Assert.Equal(Airplane.ROTATEDIR.RD_RIGHT, Get<Airplane.ROTATEDIR>(ap, "_rotdir"));
 		}
 
 		[Fact]

@@ -249,14 +249,14 @@ public partial class Airplane : MonoBehaviour {
 				Vector3 cpf1, cpf2;
 				if (_rightpattern) {
 					// right pattern
-					Vector3 rot = TM.CalcRotVec(_trgrunway.runwayheading[0]+90,TM.milesToFeet(5));
+					Vector3 rot = TM.CalcRotVec(cleardir+90,TM.milesToFeet(5));
 					cpf1			= _patterncontact + rot;
-					cpf2			= _patterncontact + rot + TM.CalcRotVec(_trgrunway.runwayheading[0],TM.milesToFeet(10));
+					cpf2			= _patterncontact + rot + TM.CalcRotVec(cleardir,TM.milesToFeet(10));
 				} else {
 					// left pattern
-					Vector3 rot 	= TM.CalcRotVec(_trgrunway.runwayheading[0]-90,TM.milesToFeet(5));
+					Vector3 rot 	= TM.CalcRotVec(cleardir-90,TM.milesToFeet(5));
 					cpf1			= _patterncontact + rot;
-					cpf2			= _patterncontact + rot + TM.CalcRotVec(_trgrunway.runwayheading[0],TM.milesToFeet(10));
+					cpf2			= _patterncontact + rot + TM.CalcRotVec(cleardir,TM.milesToFeet(10));
 				}
 
 				if (TM.d2xy( _patterncontact, _pos)>TM.d2xy( cpf1, _pos)) {
@@ -269,8 +269,7 @@ public partial class Airplane : MonoBehaviour {
 			}
 
 			// The chosen runway becomes the target only after the entry is worked out, so a
-			// pending pattern runway replaces the old target here; the PE_C offsets above still
-			// use the previous target's heading.
+			// pending pattern runway replaces the old target here.
 			_trgrunway		= rw;
 
 			break;

@@ -134,9 +134,9 @@ private void StateUpdateAir(float sync) {
 				// Mirrors the runway point index (for example 0 becomes Count-1) once the plane is
 				// at or below 100 ft, so the index follows the opposite end of the runway.
 				_trgrunwayidx = _trgrunway.points.Count -1 - _trgrunwayidx;
-				// Local traffic told to fly over goes to the flyover state and remembers the
-				// runway for the next pattern.
-				if ((_localtraffic) && (_landtrick == LANDING_TRICKS.LT_FLYOVER)) {
+				// Local traffic told to fly over or to make a low approach (which is counted) goes
+				// to the flyover state and remembers the runway for the next pattern.
+				if ((_localtraffic) && (_landtrick == LANDING_TRICKS.LT_FLYOVER || _landtrick == LANDING_TRICKS.LT_LOWAPP)) {
 					if (_landtrick==LANDING_TRICKS.LT_LOWAPP) _lowapp--;
 					SetState(STATES.STATE_FLYOVER, _trgrunway);
 					_patterntrgrunway = _trgrunway;
@@ -415,9 +415,9 @@ private void StateUpdateAir(float sync) {
 					} else if (FMath.Abs(TM.DeltaAngle(lpdeg, _rot))>=90.0f) {
 					    if (FMath.Abs(TM.DeltaAngle(_trgrot, _rot)) < 20.0f && _patternwaittime<=0.0f) {
 						    if (_rightpattern) {
-							    SetTargetRot(getRunwayQdir(_trgrot+90.0f), ROTATEDIR.RD_LEFT);
+							    SetTargetRot(getRunwayQdir(_trgrot+90.0f), ROTATEDIR.RD_RIGHT);
 						    } else {
-						    	SetTargetRot(getRunwayQdir(_trgrot-90.0f), ROTATEDIR.RD_RIGHT);
+						    	SetTargetRot(getRunwayQdir(_trgrot-90.0f), ROTATEDIR.RD_LEFT);
 						    }
 					    }	
 					}	

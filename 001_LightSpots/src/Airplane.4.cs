@@ -814,7 +814,7 @@ public partial class Airplane : MonoBehaviour {
 		if (_alt > 0) {
 			ok = false;
 		}
-		if (heading <= 0 && heading > 360) {
+		if (heading <= 0 || heading > 360) {
 			ok = false;
 		}
 

@@ -962,11 +962,12 @@ public partial class Airplane : MonoBehaviour
     {
         if (!gfx.activeSelf)
             return;
-        bool req_open = false;
+        bool req_open = _wheels_open;
 
         // Gear stays retracted far out (over 11000 ft) and above 50 units of altitude. Beyond 5000
         // ft it also retracts, except while incoming or landing. Below altitude 50 it is always
-        // down. Past 10000 ft below 250 it is lowered for incoming or landing planes.
+        // down. Past 10000 ft below 250 it is lowered for incoming or landing planes. Otherwise it
+        // stays as it is.
         if (_pos.magnitude > TM.feetToPx(11000) && _alt > 50 && _wheels_open)
         {
             req_open = false;

@@ -120,7 +120,7 @@ public class Airptype {
 
     public float getRateOfClimbfpf30k()
     {
-        float rate = _rateofclimb10k / 60f;
+        float rate = _rateofclimb30k / 60f;
         return rate;
     }
 

@@ -96,14 +96,19 @@ namespace Tests
 		}
 
 		// Play on this side (ready), then on the host; both load the level. Returns this side's Game once loaded.
-		static Game PlayBoth(Child host)
+		static Game PlayBoth(Child host, Action each = null)
 		{
 			Play("!click btn_play");
 			Assert.True(NetworkConnectionMgr.instance.wanaready);
 			// the ready flag goes with the next keep-alive
 			RunReal(0.5);
 			host.Type("!click btn_play");
-			Assert.True(Within(60, () => Game.instance != null && !Game.instance.loading && !Game.instance.faststart));
+			Assert.True(Within(60, () =>
+			{
+				if (each != null)
+					each();
+				return Game.instance != null && !Game.instance.loading && !Game.instance.faststart;
+			}));
 			Player.Frame();
 			return Game.instance;
 		}
@@ -166,7 +171,11 @@ namespace Tests
 			Assert.Equal((int)Airplane.OWNER.OWNER_TOWER, menu.dd_controller.value);
 			Assert.Equal("TIST - Saint Thomas", NetworkMenu.instance.level_code);
 
-			PlayBoth(host);
+			// the host's start flag stays up while the client loads: the client starts its level once (each start
+			// applies a new runway list)
+			HashSet<List<string>> starts = new HashSet<List<string>>();
+			PlayBoth(host, () => starts.Add(Settings.instance.runways));
+			Assert.Equal(2, starts.Count);
 			Assert.Equal("TIST", SceneManager.GetActiveScene().name);
 			Assert.Equal(Airplane.OWNER.OWNER_TOWER, Settings.instance.controller);
 			Assert.Equal(9, Settings.instance.time);

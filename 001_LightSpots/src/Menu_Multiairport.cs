@@ -426,8 +426,9 @@ public class Menu_Multiairport : MonoBehaviour
             }
         }
 
-        // Clients start their own level once the host flags startgame.
-        if (NetworkConnectionMgr.instance != null && NetworkClient.active && NetworkConnectionMgr.instance.startgame && NetworkConnectionMgr.instance.isConnected())
+        // Clients start their own level once the host flags startgame; the flag stays up, so the
+        // level is started only while its loading screen is not shown yet.
+        if (NetworkConnectionMgr.instance != null && NetworkClient.active && NetworkConnectionMgr.instance.startgame && NetworkConnectionMgr.instance.isConnected() && !loading.gameObject.activeSelf)
         {
             PlayGame2();
         }

@@ -174,6 +174,12 @@ namespace Tests
 
 			public bool closed { get { return socket.Poll(2000000, SelectMode.SelectRead) && socket.Available == 0; } }
 
+			// Gone with a goodbye: nothing more is sent.
+			public void Leave()
+			{
+				socket.Shutdown(SocketShutdown.Send);
+			}
+
 			// Gone without a word: the connection is reset.
 			public void Reset()
 			{
@@ -365,6 +371,13 @@ namespace Tests
 					Assert.Equal(0.4f, TowerSpeak.mm_shift);
 					Player.Frame();
 					Assert.Equal("1", Registry.GetValue(TowerSpeak.REGROOT, "recogbutton", ""));
+				}
+				// a window that leaves is let go in the game too
+				using (Peer left = new Peer())
+				{
+					left.Read(s => s == "CONNECTED");
+					left.Leave();
+					Assert.True(left.closed, "the game keeps the connection its window left");
 				}
 			}
 		}

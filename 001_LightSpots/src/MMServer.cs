@@ -197,7 +197,7 @@ public class MMSocket
 	void EndReceiveData(IAsyncResult iar)
 	{
 		// Every received chunk is handled as one whole command. A zero-byte read (the window has
-		// gone) or a failed one (the socket was closed) ends the receiving.
+		// gone) closes the socket; a failed one (the socket was closed) ends the receiving.
 		try
 		{
 			int recv = socket.EndReceive(iar);
@@ -205,6 +205,10 @@ public class MMSocket
 			{
 				ProcessData(recv);
 				BeginReceiveData();
+			}
+			else
+			{
+				Close();
 			}
 		}
 		catch (Exception)

@@ -58,8 +58,14 @@ public class MMServer : MonoBehaviour
 
 		try
 		{
-			// A failed accept leaves the socket null, which also stops further accepts.
+			// A failed accept leaves the socket null.
 			ns.socket = m_tcpListener.EndAcceptSocket(iar);
+		}
+		catch (SocketException)
+		{
+			// One accept failed (a window gone during its handshake): the next one is started. A
+			// stopped listener throws ObjectDisposedException instead and is left alone.
+			StartListeningForConnections();
 		}
 		catch (Exception)
 		{
@@ -266,9 +272,8 @@ public class MMSocket
 		
 		if (cmd.Contains("#RADAR_ADIRS*"))
 		{
-			// The character right after the tag is read, so the request must carry at least one
-			// more character.
-			if (cmd["#RADAR_ADIRS*".Length] == '1')
+			// The character right after the tag is the push-to-talk flag.
+			if (cmd.Contains("#RADAR_ADIRS*1"))
 			{
 				TowerSpeak.mm_shift = 0.4f;
 			}
@@ -340,7 +345,7 @@ public class MMSocket
 
 		if (cmd.Contains("#RADAR_DBRITE*"))
 		{
-			if (cmd["#RADAR_DBRITE*".Length] == '1')
+			if (cmd.Contains("#RADAR_DBRITE*1"))
 			{
 				TowerSpeak.mm_shift = 0.4f;
 			}
@@ -361,7 +366,7 @@ public class MMSocket
 
 		if (cmd.Contains("#RADAR_STRIP*"))
 		{
-			if (cmd["#RADAR_STRIP*".Length] == '1')
+			if (cmd.Contains("#RADAR_STRIP*1"))
 			{
 				TowerSpeak.mm_shift = 0.4f;
 			}

@@ -39,6 +39,7 @@ public class NetworkMenu : NetworkBehaviour
 
     void OnChangeLevel(string lc)
     {
+        level_code = lc;
         menu = Menu_Multiairport.instance;
         for (int p = 0; p < menu.dd_airport.options.Count; p++)
         {

@@ -256,6 +256,7 @@ public class Dbrite : MonoBehaviour
         p.StartInfo.CreateNoWindow=false;
         p.StartInfo.UseShellExecute=false;
         p.Start();
+        p.Dispose();
 		Debug.LogWarning("Start dbirte 2nd window");
 
 		Game.instance.cmdwin.tgl_dbrite.isOn=false;

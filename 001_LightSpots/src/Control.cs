@@ -192,7 +192,7 @@ public class Control : MonoBehaviour
 
         {
             touching = null;
-            if (GUICam!=null)
+            if (iGUICam.Length > 0)
             {
                 // Tries each active GUI camera in order and stops at the first hit, so earlier
                 // cameras take priority; the world camera is tried only when none hit.

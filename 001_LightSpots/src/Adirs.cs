@@ -413,6 +413,7 @@ public class Adirs : MonoBehaviour
 		pr.StartInfo.CreateNoWindow=false;
 		pr.StartInfo.UseShellExecute=false;
 		pr.Start();
+		pr.Dispose();
 		Debug.LogWarning("Start adirs 2nd window");
 		Game.instance.cmdwin.tgl_adirs.isOn=false;
 	}

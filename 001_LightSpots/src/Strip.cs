@@ -65,6 +65,7 @@ public class Strip : MonoBehaviour
         p.StartInfo.CreateNoWindow=false;
         p.StartInfo.UseShellExecute=false;
         p.Start();
+        p.Dispose();
 		
 		Debug.LogWarning("Start strip 2nd window");
 		// Requires Game.instance. It turns off the in-game strip toggle once the separate window

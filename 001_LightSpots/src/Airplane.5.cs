@@ -276,7 +276,6 @@ public partial class Airplane : MonoBehaviour
 			flag = false;
 		if (flag) {
 			float num = 100000000f;
-            _trgrunway = null;
             for (int i = 0; i < gmd.airplanes.Count; i++)
 			{
 				Airplane airplane2 = gmd.airplanes [i];
@@ -290,15 +289,15 @@ public partial class Airplane : MonoBehaviour
 							_trgrunway = airplane2._trgrunway;
 							_trgrunwayidx = airplane2._trgrunwayidx;
 							airplane = airplane2;
-							// This assigns a reference, so after it _via is the same list object
-							// as the leader's route, not a copy.
-							_via = airplane2._via;
+							// A copy, so that clearing or changing it leaves the leader's route
+							// alone.
+							_via = new System.Collections.Generic.List<Road> (airplane2._via);
 						}
 					}
 				}
 			}
 		}
-		if (_trgrunway == null)
+		if (airplane == null)
 			flag = false;
 		if (flag) {
 			_holdshort.Clear ();

@@ -748,6 +748,31 @@ namespace Tests
 		}
 
 		[Fact]
+		public void SeparationRadiusIsNarrowedForOnePairOnly()
+		{
+			Start(9);
+			Airplane c = Plane("SBS4103");
+			Airplane a = Plane("DAL2171");
+			Airplane b = Plane("JBU1000");
+			Due(a);
+			Assert.True(Until(() => Heard("DAL2171: Saint Thomas Tower"), 3));
+			Due(b);
+			Assert.True(Until(() => Heard("JBU1000: Saint Thomas Tower"), 3));
+			Assert.Equal(new[] { c, a, b }, game.active_airplanes.Take(3));
+			GameTests.Play("!pick dpd_speed 1x");
+			// SBS4103, first in the list, crosses both at their height six miles off: its pair gets the narrow radius ...
+			c._pos = a._pos + TM.CalcRotVec(a._rot + 90, TM.milesToFeet(6));
+			c._rot = a._rot + 90;
+			c._alt = a._alt;
+			// ... and the next pair, head-on a mile apart, still loses separation
+			b._pos = a._pos + TM.CalcRotVec(a._rot, TM.milesToFeet(1));
+			b._rot = a._rot + 180;
+			b._alt = a._alt;
+			Player.RunFor(0.5f);
+			Assert.Contains(History(), l => l.StartsWith("Air Collision Alert! ( ") && l.EndsWith(" ) -500 pts"));
+		}
+
+		[Fact]
 		public void TakeoffWithALandingOnTheRunwayIsARunwayAlert()
 		{
 			Start(9);

@@ -720,13 +720,14 @@ public partial class Airplane : MonoBehaviour {
               PV22 += ap._pos;
               bool phase_taxicheck = false;
 
-              // hori1 is reassigned inside the loop here and not restored between planes.
+              // The radius is narrowed for this pair only.
+              float hori2 = hori1;
               if (GUICreator.instance.allow_close_pararell && FMath.Abs(TM.DeltaAngle(ap._rot, _rot)) < 95f)
               {
-                hori1 = TM.feetToPx(200f);
+                hori2 = TM.feetToPx(200f);
               }
               else if (distfromc < TM.feetToPx(TM.milesToFeet(5f)))
-                hori1 = TM.feetToPx(TM.milesToFeet(0.9f));
+                hori2 = TM.feetToPx(TM.milesToFeet(0.9f));
 
               if (FMath.Abs(TM.DeltaAngle(ap._trgrot, _trgrot)) > 12 &&
                   FMath.Abs(TM.DeltaAngle(ap._trgrot, _trgrot)) < 100f)
@@ -747,12 +748,12 @@ public partial class Airplane : MonoBehaviour {
                   if (phase_taxicheck)
                     nsepprc = false;
 
-              // A separation loss needs all of these: within the vertical limit, within hori1, and
+              // A separation loss needs all of these: within the vertical limit, within hori2, and
               // both planes at 100 or above.
               if (FMath.Abs(ap._alt - _alt) > vert2)
                 nsepprc = false;
               else
-              if (TM.dxy(ap._pos, _pos) > hori1)
+              if (TM.dxy(ap._pos, _pos) > hori2)
                 nsepprc = false;
               else
               if (ap._alt < 100 || _alt < 100)

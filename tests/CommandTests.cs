@@ -773,6 +773,24 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ArrivalWaitsForSpacingToTrafficOfTheOppositeRunway()
+		{
+			Start(9);
+			Airplane first = Plane("DAL2171");
+			Airplane next = Plane("AAL1401");
+			Due(first);
+			Assert.True(Until(() => Heard("DAL2171: Saint Thomas Tower"), 3));
+			// the runway turned round: DAL2171 still flies for 28, new arrivals come for 10
+			GameTests.Play("!click 10 on", "!pick dpd_speed 1x");
+			// DAL2171 four miles from where the next arrival would start: the close-parallel 2.5 miles do not apply
+			first._pos = game.airfield.GetRoad("10").getIncomingPos(TM.milesToFeet(22)) + new Vector3(0, TM.milesToFeet(4), 0);
+			Due(next);
+			Player.RunFor(0.5f);
+			Assert.Equal("28", first._trgrunway.name);
+			Assert.False(next._active);
+		}
+
+		[Fact]
 		public void TakeoffWithALandingOnTheRunwayIsARunwayAlert()
 		{
 			Start(9);

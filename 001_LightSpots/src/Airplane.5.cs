@@ -570,7 +570,7 @@ public partial class Airplane : MonoBehaviour
                         Vector3 pos = _globalterminal.points[0];
 						for (int i = 0; i < gmd.airfield.allowed_runways.Count; i++)
 						{
-							if (TM.DeltaAngle(_trgrunway.runwayheading[0], gmd.airfield.allowed_runways[i].runwayheading[0]) < 85f)
+							if (FMath.Abs(TM.DeltaAngle(_trgrunway.runwayheading[0], gmd.airfield.allowed_runways[i].runwayheading[0])) < 85f)
 							{
 								for (int j = 0; j < gmd.airfield.allowed_runways[i].points.Count; j++)
 								{
@@ -592,14 +592,16 @@ public partial class Airplane : MonoBehaviour
 							_pos = _trgrunway.getIncomingPos (TM.feetToPx(TM.milesToFeet (22f)));
 						}
 					} else {
-						// Later arrivals cycle through the allowed runways starting from a random
-						// index.
+						// Later arrivals take the first allowed runway within 85° of the current one,
+						// cycling through them from a random index.
 						int num3 = UnityEngine.Random.Range (0, gmd.airfield.allowed_runways.Count);
 						for (int k = 0; k < gmd.airfield.allowed_runways.Count; k++)
 						{
-							if (TM.DeltaAngle (_trgrunway.runwayheading [0], gmd.airfield.allowed_runways [k].runwayheading [0]) < 85f) {
-								_trgrunway = gmd.airfield.allowed_runways [num3++ % gmd.airfield.allowed_runways.Count];
+							Road road2 = gmd.airfield.allowed_runways [num3++ % gmd.airfield.allowed_runways.Count];
+							if (FMath.Abs (TM.DeltaAngle (_trgrunway.runwayheading [0], road2.runwayheading [0])) < 85f) {
+								_trgrunway = road2;
 								_pos = _trgrunway.getIncomingPos (TM.feetToPx(TM.milesToFeet (22f)));
+								break;
 							}
 						}
 					}
@@ -623,7 +625,7 @@ public partial class Airplane : MonoBehaviour
 							float num6 = num5 + TM.feetToPx (TM.milesToFeet (12f)) * ((approachSpeedppf2 - approachSpeedppf) / approachSpeedppf);
 							if (num6 < num5)
 								num6 = num5;
-							if (GUICreator.instance.allow_close_pararell && this._trgrunway != null && airplane._trgrunway != null && !object.ReferenceEquals (this._trgrunway, airplane._trgrunway) && TM.DeltaAngle (this._trgrunway.runwayheading [0], airplane._trgrunway.runwayheading [0]) < 10f)
+							if (GUICreator.instance.allow_close_pararell && this._trgrunway != null && airplane._trgrunway != null && !object.ReferenceEquals (this._trgrunway, airplane._trgrunway) && FMath.Abs (TM.DeltaAngle (this._trgrunway.runwayheading [0], airplane._trgrunway.runwayheading [0])) < 10f)
 								num6 = TM.milesToFeet (2.5f);
 							if (num4 < num6) {
 								_loggedbug = UnityEngine.Random.Range (200, 2000);

@@ -21,11 +21,13 @@ public partial class Airplane : MonoBehaviour
 		if (_trgrunway.name != _params [0])
 			flag = false;
 
-		// A value of 0 means no altitude was given for the automatic handoff to departure.
-		_departureautoalt = 0;
+		// A value of 0 means no altitude was given for the automatic handoff to departure. A
+		// refused clearance keeps the one given before.
+		if (flag)
+			_departureautoalt = 0;
 		if (command_msg.Contains ("CONTACT DEPARTURE")) {
 			if (command_msg.Contains ("CLEARED FOR TAKEOFF UPON REACHING ALTITUDE")) {
-				if (isNumber (_params [7])) {
+				if (flag && isNumber (_params [7])) {
 					int num2 = int.Parse (_params [7]);
 					if (num2 < 1)
 						flag = false;
@@ -36,7 +38,7 @@ public partial class Airplane : MonoBehaviour
 			}
 
 			if (command_msg.Contains ("CLIMB TO") && command_msg.Contains ("ON REACHING") && command_msg.Contains ("CONTACT DEPARTURE CLEARED FOR TAKEOFF")) {
-				if (isNumber (_params [3])) {
+				if (flag && isNumber (_params [3])) {
 					int num3 = int.Parse (_params [3]);
 					if (num3 < 1)
 						flag = false;
@@ -49,7 +51,7 @@ public partial class Airplane : MonoBehaviour
 		if (command_msg.Contains ("CLIMB VIA RUNWAY HEADING TO") && command_msg.Contains (" ON REACHING TURN ") && command_msg.Contains ("CLEARED FOR TAKEOFF")) {
 			// _params[6] is the altitude at which the turn starts, and _params[13] is the heading
 			// or rotation for the turn. Both must be at least 1.
-			if (isNumber (_params [6]) && isNumber (_params [13])) {
+			if (flag && isNumber (_params [6]) && isNumber (_params [13])) {
 				int num4 = int.Parse (_params [6]);
 				if (num4 < 1 || int.Parse (_params [13]) < 1)
 					flag = false;

@@ -896,7 +896,7 @@ public partial class Airplane : MonoBehaviour {
                     }
 
             if (_state == STATES.STATE_LAND || _state == STATES.STATE_TAKEOFFUP || _state == STATES.STATE_FLYOVER)
-              if (TM.distVec3toSegment(ap._pos, r.points[0], r.points[r.points.Count - 1]) < TM.feetToPx(_trgrunway.width / 2f))
+              if (TM.distVec3toSegment(ap._pos, r.points[0], r.points[r.points.Count - 1]) < TM.feetToPx(r.width / 2f))
               {
                 // The first plane to occupy a runway becomes its wake reference. Every later
                 // occupant only restarts the 120 timer, which holds off penalties for that plane.

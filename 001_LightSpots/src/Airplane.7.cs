@@ -767,7 +767,7 @@ public partial class Airplane : MonoBehaviour {
 				if (_substate==0) {
 					Break(sync);
 				}
-				if (tdiff<(float)Math.Abs(0.025f) || _substate==1) {
+				if (Math.Abs(tdiff)<0.025f || _substate==1) {
 					_substate = 1;
 					if (_lv<_type.getLowSpeedppf()) {
 						_lv += _type.getTakeoffAccelerationppf()*sync;

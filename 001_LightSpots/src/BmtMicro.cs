@@ -62,8 +62,9 @@ public class BmtMicro : MonoBehaviour {
 				for (int q=0;q<datas.Count;q++) {
 					var item = new Item ();
 					var data=datas[q] as Dictionary<string,object>;
-					item.longtxt = data["name"] as string;
-					item.shorttxt = data["short_name"] as string;
+					object v;
+					item.longtxt = data.TryGetValue("name", out v) ? v as string : null;
+					item.shorttxt = data.TryGetValue("short_name", out v) ? v as string : null;
 					// The first four characters of short_name serve as the airport code, so
 					// shorter or missing names are dropped.
 					if (item.longtxt==null || item.shorttxt==null || item.longtxt.Length<4 || item.shorttxt.Length<4) continue;

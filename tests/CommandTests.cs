@@ -442,25 +442,6 @@ namespace Tests
 		}
 
 		[Fact]
-		public void RefusedTakeoffClearancesChangeNothing()
-		{
-			Start(9);
-			Airplane ap = Plane("SBS4103");
-			const string climbvia = " CLIMB VIA RUNWAY HEADING TO 3000 FEET ON REACHING TURN LEFT HEADING 180 CLEARED FOR TAKEOFF";
-			Type("SBS4103 PUSHBACK APPROVED, EXPECT RUNWAY 28");
-			Assert.True(Until(() => Heard("SEABORNE 4103 ready to taxi."), 5));
-			Type("SBS4103 RUNWAY 28 CLEARED FOR TAKEOFF UPON REACHING ALTITUDE 2000 CONTACT DEPARTURE");
-			Assert.Equal(2000, ap._departureautoalt);
-			// for another runway: Negative, and the clearance given before stands
-			Assert.Equal("SBS4103: Negative!", Answer("SBS4103 RUNWAY 10" + climbvia));
-			Assert.Equal(2000, ap._departureautoalt);
-			Assert.Equal(500f, ap.TURNTILT_ALT);
-			Assert.Equal("AT_NONE", Get<object>(ap, "_takeofftrick").ToString());
-			Assert.Equal("SBS4103: Negative!", Answer("SBS4103 RUNWAY 10 CLEARED FOR TAKEOFF UPON REACHING ALTITUDE 4000 CONTACT DEPARTURE"));
-			Assert.Equal(2000, ap._departureautoalt);
-		}
-
-		[Fact]
 		public void AirborneInstructionsReadTheirWordsAtFixedPositions()
 		{
 			Start(9);

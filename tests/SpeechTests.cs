@@ -166,9 +166,9 @@ namespace Tests
 			Set("speakstate", "1");
 			Set("speakstring", "1|0|0|male|Runways 28 & 10 <closed>");
 			Start("NORMAL");
-			Assert.True(WaitFor(() => Log().Contains("text=Runways 28 & 10 <closed>"), 3000), "markup not spoken as text");
+			Assert.True(WaitFor(() => Get("speakstring") == "" && Log().Contains("text=Runways 28 & 10 <closed>"), 3000), "markup not spoken as text");
 			Set("speakstring", "1|0|0|male|Next");
-			Assert.True(WaitFor(() => Log().Contains("text=Next"), 3000), "speech loop ended");
+			Assert.True(WaitFor(() => Get("speakstring") == "" && Log().Contains("text=Next"), 3000), "speech loop ended");
 		}
 
 		[Fact]

@@ -644,6 +644,11 @@ namespace Tests
 			Airplane follower = Plane("AAL1404");
 			Type("AAL1402 PUSHBACK APPROVED, EXPECT RUNWAY 28");
 			Assert.True(Until(() => Heard("AMERICAN 1402 ready to taxi."), 10));
+			// with no company taxiing it answers Negative and keeps its runway
+			Assert.Equal("AAL1402: Negative!", Answer("AAL1402 FOLLOW COMPANY"));
+			Wait(0.5f);
+			Assert.Equal("28", leader._trgrunway == null ? null : leader._trgrunway.name);
+			Assert.Equal(Airplane.STATES.STATE_TO_RUNWAY, leader._state);
 			Type("AAL1402 TAXI TO RUNWAY 28 VIA A");
 			Due(follower);
 			Assert.True(Until(() => Heard("AMERICAN 1404 requesting push and start."), 1));
@@ -657,32 +662,11 @@ namespace Tests
 			Assert.True(Until(() => follower._lv == 0 && follower._secondarycoll == leader, 20));
 			Assert.Equal(Airplane.STATES.STATE_TO_RUNWAY, follower._state);
 			Assert.InRange(TM.dxy(follower._pos, leader._pos), 100, 500);
-		}
 
-		[Fact]
-		public void FollowCompanyKeepsTheRunwayAndLeavesTheLeadersRoute()
-		{
-			Start(12);
-			Airplane first = Plane("AAL1402");
-			Airplane second = Plane("AAL1404");
-			Type("AAL1402 PUSHBACK APPROVED, EXPECT RUNWAY 28");
-			Assert.True(Until(() => Heard("AMERICAN 1402 ready to taxi."), 10));
-			// with no company taxiing it answers Negative and keeps its runway
-			Assert.Equal("AAL1402: Negative!", Answer("AAL1402 FOLLOW COMPANY"));
-			Wait(0.5f);
-			Assert.Equal("28", first._trgrunway == null ? null : first._trgrunway.name);
-			Assert.Equal(Airplane.STATES.STATE_TO_RUNWAY, first._state);
-			Type("AAL1402 TAXI TO RUNWAY 28 VIA A");
-			Due(second);
-			Assert.True(Until(() => Heard("AMERICAN 1404 requesting push and start."), 1));
-			Type("AAL1404 PUSHBACK APPROVED, EXPECT RUNWAY 28");
-			Assert.True(Until(() => Heard("AMERICAN 1404 ready to taxi."), 10));
-
-			// the follower takes the leader's route as its own: a later clearance to it leaves the leader's alone
-			Assert.Equal("AAL1404: FOLLOW COMPANY AAL1404", Answer("AAL1404 FOLLOW COMPANY"));
+			// the follower took the leader's route as its own: a later clearance to it leaves the leader's alone
 			Assert.Equal("AAL1404: RUNWAY 28 TAXI VIA B AAL1404", Answer("AAL1404 RUNWAY 28 TAXI VIA B"));
-			Assert.Equal(new[] { "B" }, second._via.Select(r => r.name));
-			Assert.Equal(new[] { "A" }, first._via.Select(r => r.name));
+			Assert.Equal(new[] { "B" }, follower._via.Select(r => r.name));
+			Assert.Equal(new[] { "A" }, leader._via.Select(r => r.name));
 		}
 
 		[Fact]

@@ -101,7 +101,7 @@ public class MMWindowsizer : MonoBehaviour
 		int x = Convert.ToInt32(Registry.GetValue(REGROOT, "T3Dex_X" + postx, 0));
 		int y = Convert.ToInt32(Registry.GetValue(REGROOT, "T3Dex_Y" + postx, 0));
 		// A stored size of zero means nothing saved, so the default layout is kept.
-		if (w > 0 && h > 0 && force <= 2)
+		if (w > 0 && h > 0)
 		{
 			if (force > 1)
 			{

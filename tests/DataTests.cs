@@ -160,7 +160,7 @@ namespace Tests
 				{
 					// An approach line ends on each runway's threshold and the runway is long enough to land on...
 					Assert.Same(runway, af.GetRunwayFromIncoming(af.GetIncomingFromRunway(runway), type._landinglen * 1.1f));
-					// ...and, from its first entry point, to take off from (Airplane.4.cs).
+					// ...and, from its first entry point, to take off from (Airplane.Handlers.cs).
 					Assert.True(TM.dxy(runway.points[runway.points.Count - 1], runway.points[1]) >= type._takeofflen, code + " on " + runway.name);
 				}
 			}
@@ -181,7 +181,7 @@ namespace Tests
 				Assert.InRange(actions.Count(a => a.action == Airplane.ACTIONS.ACTION_TERMINALSTART && !a.generalaviation), 0, 4);
 				Assert.InRange(actions.Count(a => a.action == Airplane.ACTIONS.ACTION_TERMINALSTART && a.generalaviation), 0, 1);
 				// A parked arrival turns into its departure only if it parks less than 0.04 day (57.6 min) before it
-				// (Airplane.7.cs), so each pair is at most an hour apart.
+				// (Airplane.GroundUpdate.cs), so each pair is at most an hour apart.
 				Assert.All(actions.Where(a => a.outgoing != null), a => Assert.True(a.outgoing.daytime - a.daytime <= 60 / 1440f, a.plane + " " + a.outgoing.plane));
 			}
 		}
@@ -249,7 +249,7 @@ namespace Tests
 			foreach (Road runway in af.runways)
 				foreach (Road.Cross_t exit in runway.crosses)
 				{
-					// The exit search wants more than 8 taxiway points on either side of the runway (Airplane.6.cs).
+					// The exit search wants more than 8 taxiway points on either side of the runway (Airplane.GroundState.cs).
 					Assert.InRange(exit.crossidx, 9, exit.cross.points.Count - 10);
 					foreach (Road.Knots_t gate in exit.cross.knots.Where(k => af.gates.Contains(k)))
 					{

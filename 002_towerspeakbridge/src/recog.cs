@@ -74,12 +74,12 @@ namespace towerspeakbridge
         string[] key2={"recog_airplanes1", "recog_runways1", "recog_runways2", "recog_taxiways1", "recog_taxiways2", "recog_taxiways3", "recog_taxiways4", "recog_taxiways5", "recog_taxiways6", "recog_numbers1", "recog_numbers2", "recog_bignumbers1"};
 
         /// <summary>
-        /// Returns null when b is not k1 or the slot was not recognised, so the caller tries the
+        /// Returns null when part is not k1 or the slot was not recognised, so the caller tries the
         /// next pair. Otherwise the slot's spoken phrase in testresult is replaced by "*".
         /// </summary>
-        string RemoveKeystring(string testresult, string b, string k1, string k2, RecognitionResult result)
+        string RemoveKeystring(string testresult, string part, string k1, string k2, RecognitionResult result)
         {
-            if (b.Equals(k1) && result.Semantics.ContainsKey(k2))
+            if (part.Equals(k1) && result.Semantics.ContainsKey(k2))
             {
                 string key=result.Semantics[k2].Value.ToString();
                 string val=GetKeypairVal(key).Trim();
@@ -131,7 +131,7 @@ namespace towerspeakbridge
                     int ok_commandcount=0;
                     int ok_charactercount=0;
 
-                    string testresult2=result.Text;
+                    string unmatched=result.Text;
                     
 
                     for (int i=0; i<commands.Length; i++)
@@ -140,16 +140,16 @@ namespace towerspeakbridge
                         // is skipped, as in the grammar.
                         if (commands[i].Length>0 && commands[i][0]=='#')
                         {
-                            string xx=null;
+                            string rest=null;
 
-                            for (int f=0; xx==null && f<key1.Length; f++)
+                            for (int f=0; rest==null && f<key1.Length; f++)
                             {
-                                xx=RemoveKeystring(testresult2, commands[i], key1[f], key2[f], result);
+                                rest=RemoveKeystring(unmatched, commands[i], key1[f], key2[f], result);
                             }
 
-                            if (xx!=null)
+                            if (rest!=null)
                             {
-                                testresult2=xx;
+                                unmatched=rest;
                                 ok_commandcount++;
                             }
                             else
@@ -160,14 +160,14 @@ namespace towerspeakbridge
                             string[] chars=commands[i].Split(fullsep, StringSplitOptions.RemoveEmptyEntries);
                             for (int a=0; a<chars.Length && !fail; a++)
                             {
-                                if (testresult2.Contains(chars[a]))
+                                if (unmatched.Contains(chars[a]))
                                 {
                                     string buf=chars[a].Trim();
 
-                                    int pos=testresult2.IndexOf(buf);
+                                    int pos=unmatched.IndexOf(buf);
                                     // Removes each matched word so a repeated word must be spoken
                                     // once for each time it appears.
-                                    testresult2=testresult2.Remove(pos, buf.Length);
+                                    unmatched=unmatched.Remove(pos, buf.Length);
 
                                     // Computed but never used in choosing the winner.
                                     ok_charactercount+=(20-i)*77+(20-a)*77;
@@ -301,7 +301,7 @@ namespace towerspeakbridge
             string val=Registry.GetValue("HKEY_CURRENT_USER\\SOFTWARE\\"+Program.companyName+"\\"+Program.productName, regkey, regkey+"x;"+regkey) as String;
             string[] items=val.TrimEnd('|').Split('|');
 
-            GrammarBuilder[] pass=new GrammarBuilder[indexes];
+            GrammarBuilder[] slots=new GrammarBuilder[indexes];
 
             string idx="";
             for (int a=0; a<indexes; a++)
@@ -327,11 +327,11 @@ namespace towerspeakbridge
                 Console.WriteLine("Add key: "+regkey+(a+1)+" itemnum: "+itemnum);
                 // Slot names are 1-based, e.g. recog_taxiways3, which is how key2 refers to them.
                 SemanticResultKey key=new SemanticResultKey(regkey+(a+1), semantic);
-                pass[a]=key.ToGrammarBuilder();
+                slots[a]=key.ToGrammarBuilder();
                 idx+=" ";
             }
 
-            return pass;
+            return slots;
         }
 
 		GrammarBuilder CreateCommands()
@@ -370,7 +370,7 @@ namespace towerspeakbridge
                     Console.WriteLine("PARSE: "+cmds[i]);
 
                     string[] parts=cmds[i].Split(';');
-                    int sentId = 0;
+                    int wordcount = 0;
 
                     if (parts.Length>1)
                     {
@@ -414,19 +414,19 @@ namespace towerspeakbridge
 							// asr
 							else if (parts[partId].Length>0)
 							{
-                                string[] sScript = parts[partId].Split(fullsep, StringSplitOptions.RemoveEmptyEntries);
-								for (int j = 0; j < sScript.Length; ++j)
+                                string[] words = parts[partId].Split(fullsep, StringSplitOptions.RemoveEmptyEntries);
+								for (int j = 0; j < words.Length; ++j)
 								{
-									gb.Append(sScript[j]);
-									++sentId;
+									gb.Append(words[j]);
+									++wordcount;
 
-                                    Console.WriteLine("idx: "+partId+"  add txt: "+sScript[j]+"  cmdlen: "+sentId);
+                                    Console.WriteLine("idx: "+partId+"  add txt: "+words[j]+"  cmdlen: "+wordcount);
 								}
 							}
 						}
 
 
-                        if (sentId>0)
+                        if (wordcount>0)
 					    {
     						commands.Add(gb);
                         }
@@ -457,12 +457,12 @@ namespace towerspeakbridge
                 Console.WriteLine("-- 3 --");
 
                 if (!run) {    exited=true; return;    }
-                Grammar shutdownGrammar = new Grammar(cmd);
+                Grammar grammar = new Grammar(cmd);
                 if (!run) {    exited=true; return;    }
                 Console.WriteLine("-- 4 --");
 
                 if (!run) {    exited=true; return;    }
-                rec.LoadGrammar(shutdownGrammar);
+                rec.LoadGrammar(grammar);
                 if (!run) {    exited=true; return;    }
 
                 rec.SpeechRecognized += cb_SpeechRecognized;

@@ -343,10 +343,10 @@ public partial class Airplane : MonoBehaviour
     /// </summary>
     public void SearchAirlineTexture()
     {
-        Texture2D t = AirplaneTextureManager.instance.getTexture(gmd.dataptypes.getByCode(_timetable.type).icao, _timetable.airline_operator);
-        if (t != null)
+        Texture2D tex = AirplaneTextureManager.instance.getTexture(gmd.dataptypes.getByCode(_timetable.type).icao, _timetable.airline_operator);
+        if (tex != null)
         {
-            this.coExchangeTexture(this.transform, t);
+            this.coExchangeTexture(this.transform, tex);
         }
     }
 
@@ -377,25 +377,21 @@ public partial class Airplane : MonoBehaviour
 
         for (int i = 0; i < _lamps_beacon.Length; i++)
         {
-            Transform l = gmd.getPlaneLamp("beacon").transform;
-            this.LampSetup(l, _lamps_beacon[i]);
+            this.LampSetup(gmd.getPlaneLamp("beacon").transform, _lamps_beacon[i]);
         }
         for (int i = 0; i < _lamps_navstrob.Length; i++)
         {
-            Transform l = gmd.getPlaneLamp("navstrob").transform;
-            this.LampSetup(l, _lamps_navstrob[i]);
+            this.LampSetup(gmd.getPlaneLamp("navstrob").transform, _lamps_navstrob[i]);
         }
         for (int i = 0; i < _lamps_nav.Length; i++)
         {
             if (_lamps_nav[i].name.Contains("left"))
             {
-                Transform l = gmd.getPlaneLamp("nav_left").transform;
-                this.LampSetup(l, _lamps_nav[i]);
+                this.LampSetup(gmd.getPlaneLamp("nav_left").transform, _lamps_nav[i]);
             }
             else
             {
-                Transform l = gmd.getPlaneLamp("nav_right").transform;
-                this.LampSetup(l, _lamps_nav[i]);
+                this.LampSetup(gmd.getPlaneLamp("nav_right").transform, _lamps_nav[i]);
             }
         }
 
@@ -481,7 +477,7 @@ public partial class Airplane : MonoBehaviour
     {
         Vector3 trg = i_road.points[i_idx];
 
-        Road _closeroad;
+        Road closeroad;
         _taxistop = false;
 
         // A plane headed to the runway that is already within one runway width of the centreline
@@ -495,19 +491,19 @@ public partial class Airplane : MonoBehaviour
         int closeidx;
 
         Vector3 refpos = this._pos;
-        gmd.airfield.GetRoadFromPoint(ref refpos, out _closeroad, out closeidx, Road.ROAD_TYPE.RT_GROUNDALL, _rot);
+        gmd.airfield.GetRoadFromPoint(ref refpos, out closeroad, out closeidx, Road.ROAD_TYPE.RT_GROUNDALL, _rot);
 
-        _routestart = _closeroad;
+        _routestart = closeroad;
         _routestartidx = closeidx;
-        Log("Start calc route from: " + (_closeroad != null ? _closeroad.name : "null") +"  start idx: " + closeidx);
+        Log("Start calc route from: " + (closeroad != null ? closeroad.name : "null") +"  start idx: " + closeidx);
 
-        if (_closeroad == null)
+        if (closeroad == null)
         {
             Log("Road calculation start error!");
             return false;
         }
 
-        Log("Calc from: " + _closeroad.name);
+        Log("Calc from: " + closeroad.name);
 
         // A target within 15 units counts as reached: the road end is flagged and no router is
         // started.
@@ -634,15 +630,14 @@ public partial class Airplane : MonoBehaviour
 
                 // The rotation is built from rot3d before rot3d is updated, so the model shows the
                 // previous step's heading. The -90 on the x axis matches the model's axis setup.
-                Vector3 cfgfxrot = new Vector3(-90 + _tilt, rot3d, 0);
-                Quaternion q = Quaternion.Euler(cfgfxrot);
+                Quaternion q = Quaternion.Euler(new Vector3(-90 + _tilt, rot3d, 0));
 
                 // The heading follows at 3*dt per step, capped at 0.25, so a large dt or a long
                 // stall cannot overshoot the target heading.
-                float rst = dt * 3.0f;
-                if (rst > 0.25)
-                    rst = 0.25f;
-                rot3d += TM.DeltaAngle(this._rot, this.rot3d)*rst;
+                float rotblend = dt * 3.0f;
+                if (rotblend > 0.25)
+                    rotblend = 0.25f;
+                rot3d += TM.DeltaAngle(this._rot, this.rot3d)*rotblend;
                 gfx.transform.localRotation = q;
             }
         }
@@ -721,8 +716,7 @@ public partial class Airplane : MonoBehaviour
 
         if (gmd.loading && !_deleted)
         {
-            Vector3 trot = new Vector3(-90 + _tilt, rot3d, 0);
-            Quaternion q = Quaternion.Euler(trot);
+            Quaternion q = Quaternion.Euler(new Vector3(-90 + _tilt, rot3d, 0));
 
             this.rot3d += TM.DeltaAngle(this._rot, this.rot3d) * 0.25f;
             gfx.transform.localRotation = q;
@@ -770,26 +764,26 @@ public partial class Airplane : MonoBehaviour
 
     public string SetupSaynameFromTT(Timetable.Action_t tt)
     {
-        string str ="";
+        string sayname ="";
         // General aviation and local traffic use the spoken callsign as given. Airline flights add
         // each digit of the registration as a spoken number, e.g. "7" adds " " plus
         // TowerSpeak.numbers[7].
         if (tt.generalaviation || tt.localtraffic)
-            str = tt.saycallsign;
+            sayname = tt.saycallsign;
         else
         {
-            str = tt.callsign;
+            sayname = tt.callsign;
             for (int i = 0; i < tt.plane.Length; i++)
             {
                 if (tt.plane[i] >= '0' && tt.plane[i] <= '9')
                 {
-                    str += " ";
-                    str += TowerSpeak.numbers[tt.plane[i] - '0'];
+                    sayname += " ";
+                    sayname += TowerSpeak.numbers[tt.plane[i] - '0'];
                 }
             }
         }
 
-        return str;
+        return sayname;
     }
 
     //initialization
@@ -1107,11 +1101,11 @@ public partial class Airplane : MonoBehaviour
             }
             // Pitch rises from 0.75 with speed relative to landing speed, and is scaled by the
             // fade-in volume, so a sound that is just starting also starts low.
-            float pt = 0.75f + FMath.Abs(_lv) / _type.getLandingSpeedppf();
+            float pitch = 0.75f + FMath.Abs(_lv) / _type.getLandingSpeedppf();
             if (_sndfly.mute)
                 _sndfly.mute = false;
 
-            _sndfly.pitch = pt * _snd_vol;
+            _sndfly.pitch = pitch * _snd_vol;
             _snd_vol += dt;
             _sndfly.volume = _snd_vol * Settings.instance.vol_master * Settings.instance.vol_sfx;
             if (_snd_vol > 1)
@@ -1137,12 +1131,12 @@ public partial class Airplane : MonoBehaviour
     {
         // Every log line starts with the game time, altitude, takeoff flags and owner, plus the
         // terminal and runway when they are set.
-        string arrmg = TM.FloatTimeToStrTime(gmd.daytime)+" alt: "+(int)_alt+ " takeoff: "+_takeoff+"/"+_taxistoptakeoff+"/"+_waitnext_and_lineup +" "+_owner.ToString() ;
+        string prefix = TM.FloatTimeToStrTime(gmd.daytime)+" alt: "+(int)_alt+ " takeoff: "+_takeoff+"/"+_taxistoptakeoff+"/"+_waitnext_and_lineup +" "+_owner.ToString() ;
         if (_terminal != null)
-            arrmg += " t: " + _terminal.name;
+            prefix += " t: " + _terminal.name;
         if (_trgrunway != null)
-            arrmg += " r: " + _trgrunway.name;
+            prefix += " r: " + _trgrunway.name;
 
-        Debug.Log(arrmg + " * " + _name + " => " + str);
+        Debug.Log(prefix + " * " + _name + " => " + str);
     }
 }

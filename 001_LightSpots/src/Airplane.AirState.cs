@@ -9,13 +9,13 @@ public partial class Airplane : MonoBehaviour {
 // ***********************************************************
 
 	public void LogW(string str) {
-		string time=
+		string prefix=
 			TM.FloatTimeToStrTime(gmd.daytime) + " " +
 			"alt: "+(int)_alt + " " +
 			"takeoff: "+_takeoff + "/"+_taxistoptakeoff + "/" + _waitnext_and_lineup +
 			((_terminal!=null)?(" t: "+_terminal.name):"") + 
 			((_trgrunway!=null)?(" r: "+_trgrunway.name):"");
-		Debug.LogWarning ("!"+time+" * " + _name + " => "+ str);
+		Debug.LogWarning ("!"+prefix+" * " + _name + " => "+ str);
 	}
 	//
 	void SetAirSpeed() {
@@ -108,8 +108,8 @@ public partial class Airplane : MonoBehaviour {
 			// Scales the start altitude by distance to the runway threshold over 9.86 miles, so
 			// altitude falls off linearly toward the runway; at 22 miles out the factor is about
 			// 2.23 times the route's first knot altitude.
-			float fint	= TM.dxy( ref _pos, ref _trgrunway.knots[0].pos) / TM.feetToPx(TM.milesToFeet(9.86f)); // 9.86 miles is aprox. 3000m per 3600
-			_alt=_startalt*fint;
+			float altscale	= TM.dxy( ref _pos, ref _trgrunway.knots[0].pos) / TM.feetToPx(TM.milesToFeet(9.86f)); // 9.86 miles is aprox. 3000m per 3600
+			_alt=_startalt*altscale;
 			break;
 		case Airplane.STATES.STATE_LAND:
 			_patterntrgrunway		= null;
@@ -188,8 +188,8 @@ public partial class Airplane : MonoBehaviour {
 
 			_patterncontact = rw.points [rw.points.Count - 1];
 
-			float adr;
-			adr =TM.CalcDir( _patterncontact, _pos);
+			float bearing;
+			bearing =TM.CalcDir( _patterncontact, _pos);
 
 			_patternentry 	= PATTERN_ENTRY.PE_NONE;
 
@@ -200,7 +200,7 @@ public partial class Airplane : MonoBehaviour {
 				// the runway heading; a right pattern takes 110 degrees on the positive side as
 				// entry A and 70 degrees on the negative side as entry B, and a left pattern
 				// mirrors these.
-				diff=TM.DeltaAngle( adr, cleardir);
+				diff=TM.DeltaAngle( bearing, cleardir);
 				if ((diff<0) && (diff>-70)) {
 					_patternentry	= PATTERN_ENTRY.PE_B;
 				} else if ((diff>=0) && (diff<110)) {
@@ -211,7 +211,7 @@ public partial class Airplane : MonoBehaviour {
 			} else {
 				// left pattern
 				float diff;
-				diff=TM.DeltaAngle( adr, cleardir);
+				diff=TM.DeltaAngle( bearing, cleardir);
 				if ((diff<0) && (diff>-110)) {
 					_patternentry	= PATTERN_ENTRY.PE_A;
 				} else if ((diff>=0) && (diff<70)) {
@@ -249,14 +249,14 @@ public partial class Airplane : MonoBehaviour {
 				Vector3 cpf1, cpf2;
 				if (_rightpattern) {
 					// right pattern
-					Vector3 rot = TM.CalcRotVec(cleardir+90,TM.milesToFeet(5));
-					cpf1			= _patterncontact + rot;
-					cpf2			= _patterncontact + rot + TM.CalcRotVec(cleardir,TM.milesToFeet(10));
+					Vector3 abeam = TM.CalcRotVec(cleardir+90,TM.milesToFeet(5));
+					cpf1			= _patterncontact + abeam;
+					cpf2			= _patterncontact + abeam + TM.CalcRotVec(cleardir,TM.milesToFeet(10));
 				} else {
 					// left pattern
-					Vector3 rot 	= TM.CalcRotVec(cleardir-90,TM.milesToFeet(5));
-					cpf1			= _patterncontact + rot;
-					cpf2			= _patterncontact + rot + TM.CalcRotVec(cleardir,TM.milesToFeet(10));
+					Vector3 abeam 	= TM.CalcRotVec(cleardir-90,TM.milesToFeet(5));
+					cpf1			= _patterncontact + abeam;
+					cpf2			= _patterncontact + abeam + TM.CalcRotVec(cleardir,TM.milesToFeet(10));
 				}
 
 				if (TM.d2xy( _patterncontact, _pos)>TM.d2xy( cpf1, _pos)) {
@@ -286,11 +286,11 @@ public partial class Airplane : MonoBehaviour {
 
 		Vector3 proute = p [_routepos];
 		proute.z = 0;
-		float f = TM.dxy (_pos, proute);
+		float dist = TM.dxy (_pos, proute);
 
 		// A route point counts as reached within five frames of travel at the current speed; at
 		// the last point the index stays put and true reports the route is done.
-		if (f < _v.magnitude * 5) {
+		if (dist < _v.magnitude * 5) {
 
 			_routepos++;
 			if (p.Count <= _routepos) {
@@ -325,11 +325,11 @@ public partial class Airplane : MonoBehaviour {
 		// When the remaining angle is within 110% of one step, the heading snaps to the target to
 		// stop oscillating; outside that, a forced left or right turn keeps going even across the
 		// short way.
-		float a = TM.DeltaAngle (_trgrot, _rot);
-		if (FMath.Abs (a) > FMath.Abs (_type.getTurnSpeedrpf() * Time.fixedDeltaTime * 1.1f)) {
+		float delta = TM.DeltaAngle (_trgrot, _rot);
+		if (FMath.Abs (delta) > FMath.Abs (_type.getTurnSpeedrpf() * Time.fixedDeltaTime * 1.1f)) {
 			switch (_rotdir) {
 			case Airplane.ROTATEDIR.RD_NONE :
-				if (a<0) {
+				if (delta<0) {
 					_rot -= _type.getTurnSpeedrpf() * Time.fixedDeltaTime;
 				} else {
 					_rot += _type.getTurnSpeedrpf() * Time.fixedDeltaTime;
@@ -358,8 +358,7 @@ public partial class Airplane : MonoBehaviour {
 		// at 200 feet, so at 100 feet it is 65%.
 		float inf = _alt / 200;
 		if (inf > 1) { inf = 1; }
-		float spd		= _type.getRateOfClimbfpf() * Time.fixedDeltaTime * ( inf * 0.7f + 0.3f );
-		return spd;
+		return _type.getRateOfClimbfpf() * Time.fixedDeltaTime * ( inf * 0.7f + 0.3f );
 	}
 	//
 	void goUpToFlyAlt () {
@@ -479,7 +478,7 @@ public partial class Airplane : MonoBehaviour {
 		}
 	}
 	//
-	float getRunwayQdir(float r) {
+	float getRunwayQdir(float heading) {
 
 
 		// This also resets the pattern wait distance to 5 miles as a side effect of looking up the
@@ -489,12 +488,12 @@ public partial class Airplane : MonoBehaviour {
 		for (int i=0; i<_trgrunway.runwayheading.Length; i++ ) {
 			// Matches within 10 degrees, also trying plus and minus 360 so headings near north
 			// wrap; with no match the given heading is returned unchanged.
-			if (	( FMath.Abs( _trgrunway.runwayheading[i] - r )<10 ) || 
-					( FMath.Abs( _trgrunway.runwayheading[i] - r + 360 )<10 ) ||
-					( FMath.Abs( _trgrunway.runwayheading[i] - r - 360 )<10 ) ) {
+			if (	( FMath.Abs( _trgrunway.runwayheading[i] - heading )<10 ) || 
+					( FMath.Abs( _trgrunway.runwayheading[i] - heading + 360 )<10 ) ||
+					( FMath.Abs( _trgrunway.runwayheading[i] - heading - 360 )<10 ) ) {
 				return _trgrunway.runwayheading[i];
 			}
 		}
-		return r;
+		return heading;
 	}
 }

@@ -19,14 +19,14 @@ private void StateUpdateAir(float sync) {
 				if (NeedStrip(false)) _showstrip = gmd.timetablewin.CreateItem(this, false);
 				else gmd.timetablewin.ReinitItem(this);
 
-				string txts;
+				string msg;
 				if (_timetable.generalaviation || _timetable.localtraffic) {
-					txts = _name + ": " + gmd.airfield.callsign + " Tower, " + _timetable.callsign + " with you Runway " + _trgrunway.name+".";
+					msg = _name + ": " + gmd.airfield.callsign + " Tower, " + _timetable.callsign + " with you Runway " + _trgrunway.name+".";
 				} else {
-					txts = _name + ": " + gmd.airfield.callsign + " Tower, " + _timetable.callsign + " " + _name.Substring(3) + " with you Runway " + _trgrunway.name+".";
+					msg = _name + ": " + gmd.airfield.callsign + " Tower, " + _timetable.callsign + " " + _name.Substring(3) + " with you Runway " + _trgrunway.name+".";
 				}
-				string txts2= gmd.airfield.callsign + " Tower, " + _sayname + " with you Runway " + _trgrunway.sayname+".";
-				gmd.cmdwin.SendMsg(txts, CommandWin.MSG_TYPE.MSG_PILOT, txts2, this, false, false);
+				string saymsg= gmd.airfield.callsign + " Tower, " + _sayname + " with you Runway " + _trgrunway.sayname+".";
+				gmd.cmdwin.SendMsg(msg, CommandWin.MSG_TYPE.MSG_PILOT, saymsg, this, false, false);
 
 
 				_trycontact = true;
@@ -47,8 +47,8 @@ private void StateUpdateAir(float sync) {
 				// for i=1 it is 9600 ft.
 				for (int i = 15; i>0; i--) {
 					tgpos = _trgrunway.knots[_trgrunway.knots.Count / 2].pos;
-					Vector3 tmpv = lvect; tmpv*=TM.feetToPx(5000)*i;
-					tgpos += tmpv;
+					Vector3 offset = lvect; offset*=TM.feetToPx(5000)*i;
+					tgpos += offset;
 					if (TM.dxy(tgpos, _pos)<TM.feetToPx(10000-i*400)) _routepos = i;
 				}
 				// Aim one step closer to the runway than the matched point, clamped at the
@@ -81,27 +81,27 @@ private void StateUpdateAir(float sync) {
 				}
 			}
 
-			Vector3 pos = _trgrunway.knots[0].pos;
-			Vector3 n = _trgrunway.knots[1].pos-_trgrunway.knots[0].pos;n.Normalize();
-			pos += n*_trgrunway.displaced_treshold;
-			float dist = TM.dxy(ref pos, ref _pos)-TM.milesToFeet(2.0f);
+			Vector3 threshold = _trgrunway.knots[0].pos;
+			Vector3 rwdir = _trgrunway.knots[1].pos-_trgrunway.knots[0].pos;rwdir.Normalize();
+			threshold += rwdir*_trgrunway.displaced_treshold;
+			float dist = TM.dxy(ref threshold, ref _pos)-TM.milesToFeet(2.0f);
 			if (dist<1.0f) dist = 1.0f;
 			// Glide-slope altitude: sin(3°) times the distance from the displaced threshold; the
 			// plane only descends while above this line and never climbs back to it.
-			float ndecent = Mathf.Sin(3.0f / 180.0f * 3.14f)*TM.dxy(pos, _pos);
-			if (_alt>ndecent) _alt-=_type.getRateOfDecentfpf()*Time.fixedDeltaTime;
+			float glidealt = Mathf.Sin(3.0f / 180.0f * 3.14f)*TM.dxy(threshold, _pos);
+			if (_alt>glidealt) _alt-=_type.getRateOfDecentfpf()*Time.fixedDeltaTime;
 			if (_alt>_startalt) _alt = _startalt;
 
 			// Fraction of 10 miles from the threshold, clamped to 1; speed blends linearly from
 			// approach speed at 10 miles or more toward landing speed at the threshold.
-			float xxx = TM.dxy(_pos, pos)/TM.feetToPx(TM.milesToFeet(10.0f));
-			if (_substate==0) xxx = 1.0f;
-			if (xxx>1.0f) xxx = 1.0f;
+			float approachfrac = TM.dxy(_pos, threshold)/TM.feetToPx(TM.milesToFeet(10.0f));
+			if (_substate==0) approachfrac = 1.0f;
+			if (approachfrac>1.0f) approachfrac = 1.0f;
 
-			_lv = _type.getApproachSpeedppf()*(xxx)+_type.getLandingSpeedppf()*(1.0f-xxx);
+			_lv = _type.getApproachSpeedppf()*(approachfrac)+_type.getLandingSpeedppf()*(1.0f-approachfrac);
 
-			Vector3 vvv = _target.knots[_target.knots.Count-1].pos;
-			vvv.z = 0.0f;
+			Vector3 lastknot = _target.knots[_target.knots.Count-1].pos;
+			lastknot.z = 0.0f;
 			// Between 150 and 50 ft the heading locks onto the far runway end to align for
 			// touchdown.
 			if (_alt<=150.0f && _alt>50.0f) {
@@ -119,15 +119,15 @@ private void StateUpdateAir(float sync) {
 				if ((_landtrick==LANDING_TRICKS.LT_STOPANDGO || _landtrick==LANDING_TRICKS.LT_TOUCHANDGO || _landtrick==LANDING_TRICKS.LT_LAND) && lresult==Wind.RESULT.WIND_CROSS) {
 					wind_report_sent = true;
 					_landtrick = LANDING_TRICKS.LT_FLYOVER;
-					string stxt1 = _name + ": " + "CROSSWIND IS TOO HIGH, GOIND AROUND";
-					string stxt2 = "CROSSWIND IS TOO HIGH, GOIND AROUND " + _sayname;
-					gmd.cmdwin.SendMsg(stxt1, CommandWin.MSG_TYPE.MSG_PILOT, stxt2, this, true, false);
+					string msg = _name + ": " + "CROSSWIND IS TOO HIGH, GOIND AROUND";
+					string saymsg = "CROSSWIND IS TOO HIGH, GOIND AROUND " + _sayname;
+					gmd.cmdwin.SendMsg(msg, CommandWin.MSG_TYPE.MSG_PILOT, saymsg, this, true, false);
 				} else if ((_landtrick == LANDING_TRICKS.LT_STOPANDGO || _landtrick == LANDING_TRICKS.LT_TOUCHANDGO || _landtrick == LANDING_TRICKS.LT_LAND) && lresult == Wind.RESULT.WIND_TAIL) {
 					wind_report_sent = true;
 					_landtrick = LANDING_TRICKS.LT_FLYOVER;
-					string stxt1 = _name + ": TAILWIND IS TOO HIGH, GOIND AROUND";
-					string stxt2 = "TAILWIND IS TOO HIGH, GOIND AROUND " + _sayname;
-					gmd.cmdwin.SendMsg(stxt1, CommandWin.MSG_TYPE.MSG_PILOT, stxt2, this, true, false);
+					string msg = _name + ": TAILWIND IS TOO HIGH, GOIND AROUND";
+					string saymsg = "TAILWIND IS TOO HIGH, GOIND AROUND " + _sayname;
+					gmd.cmdwin.SendMsg(msg, CommandWin.MSG_TYPE.MSG_PILOT, saymsg, this, true, false);
 				}
 
 
@@ -144,9 +144,9 @@ private void StateUpdateAir(float sync) {
 					SetState(STATES.STATE_LAND);
 				} else {
 					if (!wind_report_sent) {
-						string stxt1 = _name + ": GOING AROUND";
-						string stxt2 = "GOING AROUND " + _sayname;
-						gmd.cmdwin.SendMsg(stxt1, CommandWin.MSG_TYPE.MSG_PILOT, stxt2, this, true, false);
+						string msg = _name + ": GOING AROUND";
+						string saymsg = "GOING AROUND " + _sayname;
+						gmd.cmdwin.SendMsg(msg, CommandWin.MSG_TYPE.MSG_PILOT, saymsg, this, true, false);
 					}
 					SetState(STATES.STATE_FLYOVER, _trgrunway);
 				}
@@ -175,21 +175,21 @@ private void StateUpdateAir(float sync) {
 				// the ground it is braked down toward 0 below.
 				if (_slowdown<1.0f) _slowdown = 1.0f;
 
-				pos = _trgrunway.knots[0].pos;
-				n = _trgrunway.knots[1].pos-_trgrunway.knots[0].pos;n.Normalize();
+				threshold = _trgrunway.knots[0].pos;
+				rwdir = _trgrunway.knots[1].pos-_trgrunway.knots[0].pos;rwdir.Normalize();
 
-				pos += n*_trgrunway.displaced_treshold;
+				threshold += rwdir*_trgrunway.displaced_treshold;
 
 				_rot = TM.CalcDir(_pos, _trgrunway.points[_trgrunway.points.Count-1]);
-				float opposite_deg = TM.CalcDir(_pos, pos);
-				float opposite_dx = TM.dxy(_pos, pos);
+				float thresh_deg = TM.CalcDir(_pos, threshold);
+				float thresh_dist = TM.dxy(_pos, threshold);
 
 				// Target altitude falls linearly with distance to the threshold: 100 per 1900
 				// units, so 3800 units out gives 200.
-				float find_alt = opposite_dx/1900.0f*100.0f;
+				float find_alt = thresh_dist/1900.0f*100.0f;
 				// If the plane is not within 10 degrees of pointing at the threshold it sinks at a
 				// fixed 4 per second instead of snapping to the glide slope.
-				if (FMath.Abs(TM.DeltaAngle(opposite_deg,_rot))>10.0f) {
+				if (FMath.Abs(TM.DeltaAngle(thresh_deg,_rot))>10.0f) {
 					_alt-=Time.fixedDeltaTime*4.0f;
 				} else if (find_alt<_alt) {
 					_alt = find_alt;
@@ -222,10 +222,10 @@ private void StateUpdateAir(float sync) {
 				else _tilt = 0.0f;
 				// Brake coefficient chosen so _slowdown, starting at 1, falls by about
 				// 100/_landinglen per unit of speed lost between landing and taxi speed.
-				float _brake_cx = 100.0f/(_type._landinglen*(_type.getLandingSpeedppf()-_type.getTaxiSpeedppf()));
+				float brake_cx = 100.0f/(_type._landinglen*(_type.getLandingSpeedppf()-_type.getTaxiSpeedppf()));
 
-				float _brake_factor = _brake_cx*_type.getLandingSpeedppf();
-				_slowdown-=_brake_factor*Time.fixedDeltaTime;
+				float brake_factor = brake_cx*_type.getLandingSpeedppf();
+				_slowdown-=brake_factor*Time.fixedDeltaTime;
 
 				// Stop-and-go planes skip runway exit and keep braking to a full stop instead.
 				if (_landtrick!=LANDING_TRICKS.LT_STOPANDGO && _lv<_type.getTaxiSpeedppf()*2.25f) {
@@ -383,10 +383,10 @@ private void StateUpdateAir(float sync) {
 						tgpos += lvect;
 						// Entry B aims one turn radius plus 10% to the side of the extended
 						// centreline, mirrored for a right pattern.
-						Vector3 tmpx = TM.CreateLineNormal(Vector3.zero, lvect);
-						tmpx *= _type.getTurnRadius()*1.1f;
-						if (_rightpattern) tmpx *= -1.0f;
-						tgpos += tmpx;
+						Vector3 side = TM.CreateLineNormal(Vector3.zero, lvect);
+						side *= _type.getTurnRadius()*1.1f;
+						if (_rightpattern) side *= -1.0f;
+						tgpos += side;
 						SetTargetRot(TM.CalcDir(_pos, tgpos), ROTATEDIR.RD_NONE);
 					}
 				}
@@ -401,10 +401,10 @@ private void StateUpdateAir(float sync) {
 						lvect *= TM.feetToPx(TM.milesToFeet(10.0f + _patternextenddown));
 					}
 					tgpos += lvect;
-					Vector3 tmp = TM.CreateLineNormal(Vector3.zero, lvect);
-					tmp *= _type.getTurnRadius();
-					if (_rightpattern) tmp *= -1.0f;
-					Vector3 lpos = tgpos + tmp;
+					Vector3 side = TM.CreateLineNormal(Vector3.zero, lvect);
+					side *= _type.getTurnRadius();
+					if (_rightpattern) side *= -1.0f;
+					Vector3 lpos = tgpos + side;
 					float lpdeg = TM.CalcDir(_pos, lpos);
 					// Lined up within 7.5 degrees of the runway heading and of the bearing to its
 					// start: switch to entry C aimed at the far end and stop this tick.
@@ -433,10 +433,10 @@ private void StateUpdateAir(float sync) {
 						lvect *= TM.feetToPx(TM.milesToFeet(10.0f + _patternextenddown));
 					}
 					tgpos += lvect;
-					Vector3 tmp = TM.CreateLineNormal(Vector3.zero, lvect);
-					tmp *= _type.getTurnRadius();
-					if (_rightpattern) tmp *= -1.0f;
-					Vector3 lpos = tgpos + tmp;
+					Vector3 side = TM.CreateLineNormal(Vector3.zero, lvect);
+					side *= _type.getTurnRadius();
+					if (_rightpattern) side *= -1.0f;
+					Vector3 lpos = tgpos + side;
 					float lpdeg = TM.CalcDir(_pos, lpos);
 					if (FMath.Abs(TM.DeltaAngle(_trgrunway.runwayheading[0], _rot))<7.5f && FMath.Abs(TM.DeltaAngle(TM.CalcDir(_pos, _trgrunway.points[0]), _rot))<7.5f) {
 						_patternentry = PATTERN_ENTRY.PE_C;
@@ -462,10 +462,10 @@ private void StateUpdateAir(float sync) {
 						lvect *= TM.feetToPx(TM.milesToFeet(10.0f + _patternextenddown));
 					}
 					tgpos += lvect;
-					Vector3 tmp = TM.CreateLineNormal(Vector3.zero, lvect);
-					tmp *= _type.getTurnRadius();
-					if (_rightpattern) tmp *= -1.0f;
-					Vector3 lpos = tgpos + tmp;
+					Vector3 side = TM.CreateLineNormal(Vector3.zero, lvect);
+					side *= _type.getTurnRadius();
+					if (_rightpattern) side *= -1.0f;
+					Vector3 lpos = tgpos + side;
 					float lpdeg = TM.CalcDir(_pos, lpos);
 					if (_patternoverfly) {
 						if (FMath.Abs(TM.DeltaAngle(_trgrunway.runwayheading[0], _rot))<7.5f && FMath.Abs(TM.DeltaAngle(TM.CalcDir(_pos, _trgrunway.points[0]), _rot))<7.5f) {
@@ -518,8 +518,7 @@ private void StateUpdateAir(float sync) {
 		case STATES.STATE_FINALRUNWAY:
 
 				if (_patterncontact!=Vector3.zero) {
-					float pdeg = TM.CalcDir(_pos, _patterncontact);
-					SetTargetRot(pdeg, ROTATEDIR.RD_NONE);
+					SetTargetRot(TM.CalcDir(_pos, _patterncontact), ROTATEDIR.RD_NONE);
 					useTargetRot();
 					if (TM.dxy(_pos, _patterncontact)<TM.feetToPx(TM.milesToFeet(3.0f))) {
 						_patterncontact = Vector3.zero;
@@ -538,39 +537,39 @@ private void StateUpdateAir(float sync) {
 					// Final approach aim point steps inward 2 miles per substate from 18 miles;
 					// substate 4 or more hands over to the incoming state.
 					flvect *= TM.feetToPx(TM.milesToFeet(18-_substate*2));
-					float this_d = TM.dxy(_trgrunway.knots[0].pos, _pos);
+					float thrdist = TM.dxy(_trgrunway.knots[0].pos, _pos);
 					ftgpos += flvect;
 				
-					float xpdeg = TM.dxy(ref ftgpos, ref _pos);
+					float aimdist = TM.dxy(ref ftgpos, ref _pos);
 					if (_substate==0) {
 						// Allowed alignment error scales with distance: 15 degrees at 20 miles,
 						// 3.75 at 5 miles.
-						float dxyf = this_d/TM.feetToPx(TM.milesToFeet(20.0f));
+						float distfrac = thrdist/TM.feetToPx(TM.milesToFeet(20.0f));
 
-						if (FMath.Abs(TM.DeltaAngle(_trgrunway.runwayheading[0],_rot))<dxyf*15.0f && FMath.Abs(TM.DeltaAngle(TM.CalcDir(_pos, _trgrunway.knots[0].pos), _rot))<dxyf*15.0f) {
+						if (FMath.Abs(TM.DeltaAngle(_trgrunway.runwayheading[0],_rot))<distfrac*15.0f && FMath.Abs(TM.DeltaAngle(TM.CalcDir(_pos, _trgrunway.knots[0].pos), _rot))<distfrac*15.0f) {
 							_substate = 4;
 							// Already aligned inside 5 miles skips ahead; otherwise substate 4
 							// hands over immediately.
-							if (this_d<TM.feetToPx(TM.milesToFeet(5))) _substate = 2;
+							if (thrdist<TM.feetToPx(TM.milesToFeet(5))) _substate = 2;
 						} else {
-							Vector3 vtmp = TM.CreateLineNormal(Vector3.zero, flvect);
-							vtmp *= _type.getTurnRadius()*2.0f;
-							Vector3 ff_1 = ftgpos + vtmp;
-							Vector3 ff_2 = ftgpos - vtmp;
+							Vector3 side = TM.CreateLineNormal(Vector3.zero, flvect);
+							side *= _type.getTurnRadius()*2.0f;
+							Vector3 aim1 = ftgpos + side;
+							Vector3 aim2 = ftgpos - side;
 
 							// Steers to whichever offset point, two turn radii either side of the
 							// centreline, is nearer, giving room to turn onto final.
-							if (TM.d2xy(ref ff_1, ref _pos)<TM.d2xy(ref ff_2, ref _pos)) {
-								_trgrot = TM.CalcDir(_pos, ff_1);
+							if (TM.d2xy(ref aim1, ref _pos)<TM.d2xy(ref aim2, ref _pos)) {
+								_trgrot = TM.CalcDir(_pos, aim1);
 							} else {
-								_trgrot = TM.CalcDir(_pos, ff_2);
+								_trgrot = TM.CalcDir(_pos, aim2);
 							}
 						}
 					} else {
 						_trgrot = TM.CalcDir(_pos, ftgpos);
 					}
 
-					if (xpdeg<_type.getTurnRadius()*2.0f)
+					if (aimdist<_type.getTurnRadius()*2.0f)
 						_substate++;
 					
 					if (_substate>=4) {
@@ -587,11 +586,11 @@ private void smashparam(string str) {
 	_params = str.Split(delimiters, System.StringSplitOptions.RemoveEmptyEntries);
 }
 
-private string SplitNumber(int num) {
-	string st = string.Empty+num;
+private string SplitNumber(int number) {
+	string digits = string.Empty+number;
 	string res = string.Empty;
-	for (int i = 0; i<st.Length; i++) {
-		res+=TowerSpeak.saynumbers[st[i]-48]+" ";
+	for (int i = 0; i<digits.Length; i++) {
+		res+=TowerSpeak.saynumbers[digits[i]-48]+" ";
 	}
 	// Example: 270 gives "two seven zero " with a trailing space; digits index saynumbers by
 	// character code minus 48, so a negative number's '-' gives a negative index.
@@ -670,7 +669,7 @@ private void ReportAirspeed() {
 	}
 
 	// Converts per-frame speed to knots with a fixed factor applied to the velocity length.
-	float lknots = ((float)_v.magnitude)*0.5924838f;
+	float lknots = _v.magnitude*0.5924838f;
 
 	txt += " our speed is " + (int)lknots + " knots";
 	txt2 = _sayname + " OUR SPEED IS " + SplitNumber((int)lknots) + " KNOTS";
@@ -684,19 +683,18 @@ private void SetRunwayForce(string rw_name) {
 	}
 	
 	Road lincoming = null;
-	Road lrd = null;
+	Road runway = null;
 	bool succ = true;
-	lrd = gmd.airfield.GetRoad(rw_name);
-	if (lrd!=null)
-		lincoming = gmd.airfield.GetIncomingFromRunway(lrd);
+	runway = gmd.airfield.GetRoad(rw_name);
+	if (runway!=null)
+		lincoming = gmd.airfield.GetIncomingFromRunway(runway);
 	else succ = false;
 
 	if (succ && lincoming!=null) {
-		_trgrunway = lrd;
+		_trgrunway = runway;
 		_rightpattern = false;
 		_patterntrgrunway = lincoming;
-		float vdeg = TM.CalcDir(_pos, lincoming.points[0]);
-		SetTargetRot(vdeg, ROTATEDIR.RD_NONE);
+		SetTargetRot(TM.CalcDir(_pos, lincoming.points[0]), ROTATEDIR.RD_NONE);
 		// Within 2 miles of the runway start the plane goes straight to final via the incoming
 		// road; otherwise it restarts the approach.
 		if (TM.dxy(_trgrunway.points[0], _pos)<TM.feetToPx(TM.milesToFeet(2.0f))) {

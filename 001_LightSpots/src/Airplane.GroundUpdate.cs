@@ -137,18 +137,18 @@ public partial class Airplane : MonoBehaviour {
 		
 		// Unit heading vector, used below to tell whether the plane faces into or away from a
 		// gate.
-		Vector3 temppos = TM.CalcRotVec(_rot, 1f);
-		temppos.z = 0;
+		Vector3 headvec = TM.CalcRotVec(_rot, 1f);
+		headvec.z = 0;
 		
 		int cnt = gmd.airfield.gates.Count;
 		for (int i=0;i<cnt;i++) {
 			Road.Knots_t gate = gmd.airfield.gates[i];
 			
 			bool isOk = true;
-			Vector3 tmppos = gate.pos-_pos;
-			tmppos.z = 0;
-			float dott = Vector3.Dot(tmppos, gate.gatedir);
-			float dotp = Vector3.Dot(temppos, gate.gatedir);
+			Vector3 togate = gate.pos-_pos;
+			togate.z = 0;
+			float dott = Vector3.Dot(togate, gate.gatedir);
+			float dotp = Vector3.Dot(headvec, gate.gatedir);
 			
 			// While hold-shorts remain, only a gate whose roads include a runway in the hold-short
 			// list, or the takeoff gate, may stop the plane.
@@ -175,10 +175,10 @@ public partial class Airplane : MonoBehaviour {
 				
 				bool gatefound = false;
 				for (int j=sidx;j<eidx && !gatefound;j++) {
-					float tpppp = TM.d2xy(_route[j], gate.pos);
+					float dist2 = TM.d2xy(_route[j], gate.pos);
 					
 					// Squared distance under 2 px means this route point is the gate itself.
-					if (tpppp<2) {
+					if (dist2<2) {
 						gatefound = true;
 					}
 				}
@@ -194,7 +194,7 @@ public partial class Airplane : MonoBehaviour {
 				Log("stop gate at: "+(_prevgate==null?"null":""+_prevgate.pos)+"   takeoffgate: "+(_takeoffgate==null?"null":""+_takeoffgate.pos));
 				
 				if (_action!=ACTIONS.ACTION_INCOMING && Tutorial.instance.isWorks()) {
-					Tutorial.instance.AddTut("DEPARTURE CONTROL 3","When a plane reaches the designated runway it will stop. You need to issue a takeoff clearance by the CLEARED FOR TAKEOFF command.",32);
+					Tutorial.instance.AddTut("DEPARTURE CONTROL 3","When a plane reaches the designated runway it will stop. You need to issue a takeoff clearance by the CLEARED FOR TAKEOFF command.",Tutorial.FLAG_SHOW_AVAILABLE);
 				}
 				
 				if (_state==STATES.STATE_ESCAPE_RUNWAY) {
@@ -236,28 +236,28 @@ public partial class Airplane : MonoBehaviour {
 		// points, a reverse point 100 ft back is built and flagged with z = -1.
 		if (_routestart!=null && _routestart.type==Road.ROAD_TYPE.RT_TERMINAL) {
 			int cnt2 = _routestart.points.Count;
-			int c = _routepos;
+			int checkidx = _routepos;
 			
-			c -= 2;
+			checkidx -= 2;
 			// When moving forward the check looks at the current point instead of two behind.
-			if (_lv>0) { c += 2; }
-			if (c<0) { c = 0; }
+			if (_lv>0) { checkidx += 2; }
+			if (checkidx<0) { checkidx = 0; }
 			
 			for (int i=0;i<cnt2 && !turnaround;i++) {
-				if (_route[c]==_routestart.points[i]) {
+				if (_route[checkidx]==_routestart.points[i]) {
 					turnaround = true;
 				}
 			}
 			
 			if (!turnaround) {
-				Vector3 dir = _route[_routepos]-_route[_routepos+2];
-				dir.Normalize();
-				dir *= TM.feetToPx(100);
-				dir += _route[_routepos];
+				Vector3 revpoint = _route[_routepos]-_route[_routepos+2];
+				revpoint.Normalize();
+				revpoint *= TM.feetToPx(100);
+				revpoint += _route[_routepos];
 				
 				// z < 0 marks the point as one that must be reached by reversing.
-				dir.z = -1;
-				_route[_routepos] = dir;
+				revpoint.z = -1;
+				_route[_routepos] = revpoint;
 				
 				_routestart = null;
 			}
@@ -276,22 +276,22 @@ public partial class Airplane : MonoBehaviour {
 		// Close to the terminal, the last three route points are rewritten to the gate knot and
 		// the two after it, clamped to the terminal's last point.
 		if (_state==STATES.STATE_TO_TERMINAL && _routepos>_route.Count-_terminal_targetknot-5) {
-			int tmptrgt = _terminal_targetknot;
-			if (tmptrgt >= _terminal.points.Count) {
-				tmptrgt = _terminal.points.Count-1;
+			int knot = _terminal_targetknot;
+			if (knot >= _terminal.points.Count) {
+				knot = _terminal.points.Count-1;
 			}
 			
-			_route[_route.Count-3] = _terminal.points[tmptrgt];
-			tmptrgt ++;
-			if (tmptrgt >= _terminal.points.Count) {
-				tmptrgt = _terminal.points.Count-1;
+			_route[_route.Count-3] = _terminal.points[knot];
+			knot ++;
+			if (knot >= _terminal.points.Count) {
+				knot = _terminal.points.Count-1;
 			}
-			_route[_route.Count-2] = _terminal.points[tmptrgt];
-			tmptrgt ++;
-			if (tmptrgt >= _terminal.points.Count) {
-				tmptrgt = _terminal.points.Count-1;
+			_route[_route.Count-2] = _terminal.points[knot];
+			knot ++;
+			if (knot >= _terminal.points.Count) {
+				knot = _terminal.points.Count-1;
 			}
-			_route[_route.Count-1] = _terminal.points[tmptrgt];
+			_route[_route.Count-1] = _terminal.points[knot];
 			
 			// The acceptance radius grows by 5 ft for every point still left, plus
 			// DEFAULT_AIRCMD_LIMIT.
@@ -328,9 +328,9 @@ public partial class Airplane : MonoBehaviour {
 
 		if (_escape_needstop) {
 			if (_state==STATES.STATE_ESCAPE_RUNWAY && _prevgate!=null) {
-				Vector3 tmppos = _prevgate.pos-_pos;
-				tmppos.z = 0;
-				float dott = Vector3.Dot(tmppos, _prevgate.gatedir);
+				Vector3 togate = _prevgate.pos-_pos;
+				togate.z = 0;
+				float dott = Vector3.Dot(togate, _prevgate.gatedir);
 				// On runway exit, the plane stops once its tail, half its length plus 5 ft, has
 				// passed the gate.
 				if (TM.dxy(_prevgate.pos,_pos)>TM.feetToPx(5+_type._length/2) && dott<0) {
@@ -377,7 +377,7 @@ public partial class Airplane : MonoBehaviour {
 					if (_requestingpush) {
 						_requestingpush = false;
 						_taxistop = true;
-						string myFresponse;
+						string msg;
 						string gmdmessage;
 						
 						if (_owner == Airplane.OWNER.OWNER_GROUND) {
@@ -387,15 +387,15 @@ public partial class Airplane : MonoBehaviour {
 						}
 						
 						if (_timetable.generalaviation || _timetable.localtraffic) {
-							myFresponse = _name+": "+gmd.airfield.callsign + gmdmessage + _timetable.callsign + " ready to taxi.";
+							msg = _name+": "+gmd.airfield.callsign + gmdmessage + _timetable.callsign + " ready to taxi.";
 						} else {
 							// Airline flights say the flight number from _name after its first
 							// three characters.
-							myFresponse   = _name+": "+gmd.airfield.callsign + gmdmessage + _timetable.callsign + " " + _name.Substring(3) + " ready to taxi.";
+							msg   = _name+": "+gmd.airfield.callsign + gmdmessage + _timetable.callsign + " " + _name.Substring(3) + " ready to taxi.";
 						}
 						gmdmessage = gmd.airfield.callsign + gmdmessage + _sayname + " ready to taxi.";
 						
-						gmd.cmdwin.SendMsg(myFresponse, CommandWin.MSG_TYPE.MSG_PILOT, gmdmessage, this, false, false);
+						gmd.cmdwin.SendMsg(msg, CommandWin.MSG_TYPE.MSG_PILOT, gmdmessage, this, false, false);
 					}
 					
 					_trailing = false;
@@ -414,10 +414,10 @@ public partial class Airplane : MonoBehaviour {
 			case STATES.STATE_WAITING:
 				if (_action!=ACTIONS.ACTION_INCOMING && Tutorial.instance.isWorks()) {
 					if (gmd.cmdwin.cap==this) {
-						Tutorial.instance.AddTut("SELECTION","The selected plane is highlighted in yellow on all displays and the callsign is typed in the Command Panel.",32);
-						Tutorial.instance.AddTut("DEPARTURE CONTROL 2","Once you select a plane, just below the command window all available commands are shown. The available list of commands vary at different phases of the game. Select the TAXI TO RUNWAY command then the runway number and click SEND.",32);
+						Tutorial.instance.AddTut("SELECTION","The selected plane is highlighted in yellow on all displays and the callsign is typed in the Command Panel.",Tutorial.FLAG_SHOW_AVAILABLE);
+						Tutorial.instance.AddTut("DEPARTURE CONTROL 2","Once you select a plane, just below the command window all available commands are shown. The available list of commands vary at different phases of the game. Select the TAXI TO RUNWAY command then the runway number and click SEND.",Tutorial.FLAG_SHOW_AVAILABLE);
 					} else {
-						Tutorial.instance.AddTut("DEPARTURE CONTROL 1",_name+" is waiting for departure. Select the plane by clicking on it on the ADIRS or the DEPARTURE STRIP.",32);
+						Tutorial.instance.AddTut("DEPARTURE CONTROL 1",_name+" is waiting for departure. Select the plane by clicking on it on the ADIRS or the DEPARTURE STRIP.",Tutorial.FLAG_SHOW_AVAILABLE);
 					}
 				}
 				Break(sync);
@@ -428,7 +428,7 @@ public partial class Airplane : MonoBehaviour {
 					_waitpenalty_timer += 900f;
 					
 					if (Tutorial.instance.isWorks()) {
-						Tutorial.instance.AddTut("PENALTY FOR DELAY","If you don't reply for 15 minutes you get a 50 points penalty.",32);
+						Tutorial.instance.AddTut("PENALTY FOR DELAY","If you don't reply for 15 minutes you get a 50 points penalty.",Tutorial.FLAG_SHOW_AVAILABLE);
 					}
 					SendSystemMsg("Wait penalty {0}:  {1} pts ", -50); 
 				}
@@ -448,7 +448,7 @@ public partial class Airplane : MonoBehaviour {
 				if (_routepos>_route.Count/2) {
 					if (Mathf.Abs(_lv)<0.05f) {
 						if (Tutorial.instance.isWorks()) {
-							Tutorial.instance.AddTut("APPROACH CONTROL 3",_name+" airplane is landed and you can send it to its parking by the TAXI TO TERMINAL command.",32);
+							Tutorial.instance.AddTut("APPROACH CONTROL 3",_name+" airplane is landed and you can send it to its parking by the TAXI TO TERMINAL command.",Tutorial.FLAG_SHOW_AVAILABLE);
 						}
 						if (_escapeterminal) {
 							SetState(STATES.STATE_TO_TERMINAL);
@@ -490,19 +490,19 @@ public partial class Airplane : MonoBehaviour {
 				
 				if (_router == null && !_roadend && _terminal!=null) {
 					float length = TM.feetToPx(_type._length/3);
-					Vector3 dir0 = _terminal.points[_terminal_targetknot];
+					Vector3 stoppos = _terminal.points[_terminal_targetknot];
 					// Needs _terminal_targetknot >= 1. The stop point is a third of the plane's
 					// length short of the knot, along the final leg.
-					Vector3 dir1 = _terminal.points[_terminal_targetknot-1];
-					float rot = TM.CalcDir(dir1, dir0);  
+					Vector3 prevpos = _terminal.points[_terminal_targetknot-1];
+					float rot = TM.CalcDir(prevpos, stoppos);  
 					
-					Vector3 steer = Vector3.zero;
+					Vector3 setback = Vector3.zero;
 					
-					steer = TM.CalcRotVec(rot, length);
+					setback = TM.CalcRotVec(rot, length);
 					
-					dir0 -= steer;
+					stoppos -= setback;
 					
-					if (TM.dxy(dir0, _pos)<TM.feetToPx(15)) {
+					if (TM.dxy(stoppos, _pos)<TM.feetToPx(15)) {
 						_roadend = true;
 					}
 				}
@@ -610,11 +610,11 @@ public partial class Airplane : MonoBehaviour {
 						Log("Add trash");
 						Vector3 last = _trgrunway.points[_trgrunwayidx];
 						// Needs at least 9 runway points after the entry index.
-						Vector3 temp = _trgrunway.points[_trgrunwayidx+8] - last;
-						temp.Normalize();
+						Vector3 rwdir = _trgrunway.points[_trgrunwayidx+8] - last;
+						rwdir.Normalize();
 						
 						_route.Add(last);
-						_route.Add((last+temp*1000f));
+						_route.Add((last+rwdir*1000f));
 						
 						
 						// A plane with no pushback starts from the last route point within 40 ft.

@@ -735,7 +735,7 @@ public partial class Airplane : MonoBehaviour
 
         HandleWheels();
         HandleLights();
-        HandeSnd();
+        HandleSnd();
         HandleParticles();
 
     }
@@ -1089,7 +1089,7 @@ public partial class Airplane : MonoBehaviour
         }
     }
 
-    void HandeSnd()
+    void HandleSnd()
     {
         float dt = Time.deltaTime * Game.instance.speedup;
 

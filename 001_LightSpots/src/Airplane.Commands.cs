@@ -10,54 +10,54 @@ public partial class Airplane : MonoBehaviour
     /// </summary>
     void HandleTaxiToRunwayAllows ()
 	{
-		bool flag = true;
-		int num = _params.Length;
+		bool ok = true;
+		int paramlen = _params.Length;
 		if (_trgrunway == null || _requestingpush)
-			flag = false;
+			ok = false;
 		else
-		if (num < 3)
-			flag = false;
+		if (paramlen < 3)
+			ok = false;
 		else
 		if (_trgrunway.name != _params [0])
-			flag = false;
+			ok = false;
 
 		// A value of 0 means no altitude was given for the automatic handoff to departure. A
 		// refused clearance keeps the one given before.
-		if (flag)
+		if (ok)
 			_departureautoalt = 0;
 		if (command_msg.Contains ("CONTACT DEPARTURE")) {
 			if (command_msg.Contains ("CLEARED FOR TAKEOFF UPON REACHING ALTITUDE")) {
-				if (flag && isNumber (_params [7])) {
-					int num2 = int.Parse (_params [7]);
-					if (num2 < 1)
-						flag = false;
+				if (ok && isNumber (_params [7])) {
+					int alt = int.Parse (_params [7]);
+					if (alt < 1)
+						ok = false;
 					else
-						_departureautoalt = num2;
+						_departureautoalt = alt;
 				} else
-					flag = false;
+					ok = false;
 			}
 
 			if (command_msg.Contains ("CLIMB TO") && command_msg.Contains ("ON REACHING") && command_msg.Contains ("CONTACT DEPARTURE CLEARED FOR TAKEOFF")) {
-				if (flag && isNumber (_params [3])) {
-					int num3 = int.Parse (_params [3]);
-					if (num3 < 1)
-						flag = false;
+				if (ok && isNumber (_params [3])) {
+					int alt = int.Parse (_params [3]);
+					if (alt < 1)
+						ok = false;
 					else
-						_departureautoalt = num3;
+						_departureautoalt = alt;
 				} else
-					flag = false;
+					ok = false;
 			}
 		} else
 		if (command_msg.Contains ("CLIMB VIA RUNWAY HEADING TO") && command_msg.Contains (" ON REACHING TURN ") && command_msg.Contains ("CLEARED FOR TAKEOFF")) {
 			// _params[6] is the altitude at which the turn starts, and _params[13] is the heading
 			// or rotation for the turn. Both must be at least 1.
-			if (flag && isNumber (_params [6]) && isNumber (_params [13])) {
-				int num4 = int.Parse (_params [6]);
-				if (num4 < 1 || int.Parse (_params [13]) < 1)
-					flag = false;
+			if (ok && isNumber (_params [6]) && isNumber (_params [13])) {
+				int turnalt = int.Parse (_params [6]);
+				if (turnalt < 1 || int.Parse (_params [13]) < 1)
+					ok = false;
 				else {
 					_takeofftrickrot = int.Parse (_params [13]);
-					Log ("CLIMBVIA ACTIVATE:  alt: " + num4 + "   headrot:" + _takeofftrickrot);
+					Log ("CLIMBVIA ACTIVATE:  alt: " + turnalt + "   headrot:" + _takeofftrickrot);
 					if (command_msg.Contains ("TURN LEFT")) {
 						_takeofftrick = AFTERTAKEOFF_TRICKS.AT_TURNLEFTHEADING;
 					} else if (command_msg.Contains ("TURN RIGHT")) {
@@ -65,14 +65,14 @@ public partial class Airplane : MonoBehaviour
 					} else {
 						_takeofftrick = AFTERTAKEOFF_TRICKS.AT_HEADING;
 					}
-					TURNTILT_ALT = num4;
+					TURNTILT_ALT = turnalt;
 				}
 			} else
-				flag = false;
+				ok = false;
 
 		}
 
-		if (flag) {
+		if (ok) {
 			// -1 means the aircraft is not waiting for a landing. Otherwise it stores the runway's
 			// landcnt at the moment of the clearance, so a later change of that count can release
 			// the line-up.
@@ -103,27 +103,27 @@ public partial class Airplane : MonoBehaviour
     /// </summary>
     void HandleTaxiToRunwayAllowsWind()
 	{
-		bool flag = true;
-		int num = _params.Length;
+		bool ok = true;
+		int paramlen = _params.Length;
 		if (_trgrunway == null || _requestingpush)
-			flag = false;
+			ok = false;
 		else
-		if (num != 9)
-			flag = false;
+		if (paramlen != 9)
+			ok = false;
 		else
         if (!isNumber(_params [0]))
-			flag = false;
+			ok = false;
 		else
         if (!isNumber(_params[2]))
-			flag = false;
+			ok = false;
 		else
         if (_trgrunway.name != _params[5])
-			flag = false;
+			ok = false;
 		else
         if (!command_msg.Contains ("CLEARED FOR TAKEOFF"))
-			flag = false;
+			ok = false;
 
-		if (flag) {
+		if (ok) {
 			_takeoff = false;
 			_taxistoptakeoff = false;
 			_taxistop = false;
@@ -140,24 +140,24 @@ public partial class Airplane : MonoBehaviour
     /// </summary>
     void HandleTaxiToTerminal()
 	{
-		bool flag = true;
+		bool ok = true;
 		if (_alt > 0f)
-			flag = false;
+			ok = false;
 		else
             if (_action != ACTIONS.ACTION_INCOMING && !_localtraffic)
-			flag = false;
+			ok = false;
 		else
             if (_params.Length > 0 && _params [0] == "VIA")
-            flag = CollectVia(1);
+            ok = CollectVia(1);
 		else {
 			if (_params.Length > 0)
-				flag = false;
+				ok = false;
 			_via.Clear ();
 		}
 
 		// A terminal is reserved only once the command is otherwise valid. If none is free, a
 		// separate reply is given and no state changes.
-		if (flag && _terminal == null) {
+		if (ok && _terminal == null) {
 			_terminal = gmd.airfield.GetFreeTerminal (this);
 			if (_terminal == null) {
 				SayUnableTerminal ();
@@ -165,7 +165,7 @@ public partial class Airplane : MonoBehaviour
 			}
 		}
 
-		if (flag) {
+		if (ok) {
             // While still on the runway, or rolling out without having reached the road end, the
             // switch to STATE_TO_TERMINAL is deferred through _escapeterminal.
             if ((_state == STATES.STATE_ESCAPE_RUNWAY && !_roadend) || _state == STATES.STATE_LAND)
@@ -216,17 +216,17 @@ public partial class Airplane : MonoBehaviour
 	/// </summary>
 	void HandleExitAt(ROTATEDIR rd)
 	{
-		bool flag = true;
+		bool ok = true;
         if (_landtrick != LANDING_TRICKS.LT_LAND || _params.Length != 1 || ((_state != STATES.STATE_INCOMING && _state != STATES.STATE_LAND) || (_params.Length != 1 || _trgrunway == null)))
 		{
 			Log("HandleExit: default problems...");
-			flag = false;
+			ok = false;
 		}
 		else
         {
             Road road = gmd.airfield.GetRoad(_params[0]);
 			if (road == null) {
-				flag = false;
+				ok = false;
 				Log ("HandleExit: Road not found: " + _params[0]);
 			} else {
 				_exitroad = null;
@@ -236,15 +236,15 @@ public partial class Airplane : MonoBehaviour
 				}
 				if (_exitroad == null) {
 					Log ("Exit road not found: " + road.name);
-					flag = false;
+					ok = false;
 				} else {
 					// The exit must lie at least 1.2 landing lengths from the runway's first
 					// point. For example, a landing length of 1000 needs at least 1200. A shorter
 					// exit is refused with a landing-length reply instead of a plain unable.
-					float num = TM.dxy (_exitroad.contact, _trgrunway.points [0]);
-					if (num < _type._landinglen * 1.2f) {
+					float exitdist = TM.dxy (_exitroad.contact, _trgrunway.points [0]);
+					if (exitdist < _type._landinglen * 1.2f) {
 						_exitroad = null;
-						flag = false;
+						ok = false;
 						SayLandinglen ();
 						return;
 					}
@@ -254,7 +254,7 @@ public partial class Airplane : MonoBehaviour
 			}
 		}
 
-		if (!flag)
+		if (!ok)
 			SayUnable ();
 		else
 			SayRoger ();
@@ -267,49 +267,49 @@ public partial class Airplane : MonoBehaviour
 	/// </summary>
 	void HandleFollowCompany(Road runway)
 	{
-		Airplane airplane = null;
-		bool flag = true;
+		Airplane leader = null;
+		bool ok = true;
 		_followcompany = null;
 		if (_requestingpush)
-			flag = false;
+			ok = false;
 		if (_alt > 0f)
-			flag = false;
+			ok = false;
 		if (_params.Length > 0)
-			flag = false;
-		if (flag) {
-			float num = 100000000f;
+			ok = false;
+		if (ok) {
+			float nearest = 100000000f;
             for (int i = 0; i < gmd.airplanes.Count; i++)
 			{
-				Airplane airplane2 = gmd.airplanes [i];
-				if (airplane2 != this && airplane2._alt <= 0f && airplane2._trgrunway != null && airplane2._state == STATES.STATE_TO_RUNWAY && airplane2._name [0] == this._name [0] && airplane2._name [1] == this._name [1] && airplane2._name [2] == this._name [2])
+				Airplane other = gmd.airplanes [i];
+				if (other != this && other._alt <= 0f && other._trgrunway != null && other._state == STATES.STATE_TO_RUNWAY && other._name [0] == this._name [0] && other._name [1] == this._name [1] && other._name [2] == this._name [2])
 				{
-					if (runway == null || object.ReferenceEquals (airplane2._trgrunway, runway)) {
-						float num2 = TM.d2xy (ref airplane2._pos, ref this._pos);
-						if (num2 < num) {
-							num = num2;
+					if (runway == null || object.ReferenceEquals (other._trgrunway, runway)) {
+						float dist = TM.d2xy (ref other._pos, ref this._pos);
+						if (dist < nearest) {
+							nearest = dist;
 							_via.Clear ();
-							_trgrunway = airplane2._trgrunway;
-							_trgrunwayidx = airplane2._trgrunwayidx;
-							airplane = airplane2;
+							_trgrunway = other._trgrunway;
+							_trgrunwayidx = other._trgrunwayidx;
+							leader = other;
 							// A copy, so that clearing or changing it leaves the leader's route
 							// alone.
-							_via = new System.Collections.Generic.List<Road> (airplane2._via);
+							_via = new System.Collections.Generic.List<Road> (other._via);
 						}
 					}
 				}
 			}
 		}
-		if (airplane == null)
-			flag = false;
-		if (flag) {
+		if (leader == null)
+			ok = false;
+		if (ok) {
 			_holdshort.Clear ();
 			_takeoff = false;
             _taxistop = false;
 			_imatterminal = false;
 			_waitnext_and_lineup = -1;
 			// The follower starts from the leader's current road.
-			_atroad = airplane._atroad;
-			_followcompany = airplane;
+			_atroad = leader._atroad;
+			_followcompany = leader;
 			SetState (STATES.STATE_TO_RUNWAY);
 			SayRoger ();
 			return;
@@ -487,18 +487,18 @@ public partial class Airplane : MonoBehaviour
 
     void SendSystemMsg(string msg, int pts, string other)
 	{
-		string text = string.Empty;
+		string formatted = string.Empty;
 		if (other != null)
-			text = string.Format (msg, this._name, other, pts);
+			formatted = string.Format (msg, this._name, other, pts);
 		else
-			text = string.Format (msg, this._name, pts);
-		gmd.cmdwin.SendMsg (text, CommandWin.MSG_TYPE.MSG_SYSTEM, null, this, false, false);
+			formatted = string.Format (msg, this._name, pts);
+		gmd.cmdwin.SendMsg (formatted, CommandWin.MSG_TYPE.MSG_SYSTEM, null, this, false, false);
 		// Positive points also count toward the ground score. Negative points go to the accident
 		// and penalty stats. Zero only prints the message.
 		if (pts > 0) {
 			gmd.scoreground += pts;
 			gmd.score += pts;
-			MessagePanel.instance.AddText (MessagePanel.COLOR.POSITIVE, text);
+			MessagePanel.instance.AddText (MessagePanel.COLOR.POSITIVE, formatted);
 		} else if (pts < 0) {
 			gmd.score += pts;
 			gmd.stat_accident += pts;
@@ -506,9 +506,9 @@ public partial class Airplane : MonoBehaviour
 				TowerSteamManager.instance.m_StatsAndAchievements.SendStat (SteamStatsAndAchievements.Stats.PENALTIES, pts);
 			else
 				PlayerPrefs.SetInt("stat_penalties", PlayerPrefs.GetInt("stat_penalties", 0) + pts);
-			MessagePanel.instance.AddText (MessagePanel.COLOR.NEGATIVE, text);
+			MessagePanel.instance.AddText (MessagePanel.COLOR.NEGATIVE, formatted);
 		} else
-			MessagePanel.instance.AddText (MessagePanel.COLOR.NORMAL, text);
+			MessagePanel.instance.AddText (MessagePanel.COLOR.NORMAL, formatted);
 
 		if (TowerSteamManager.instance != null)
 			TowerSteamManager.instance.m_StatsAndAchievements.SendStat (SteamStatsAndAchievements.Stats.TOTAL_SCORE, pts);
@@ -567,7 +567,7 @@ public partial class Airplane : MonoBehaviour
 					// current heading that has a point nearest the reserved terminal.
 					if (_first_incoming_override) {
 						_first_incoming_override = false;
-						float num = 9.999999E+06f;
+						float nearest = 9.999999E+06f;
 						Road road = null;
                         Vector3 pos = _globalterminal.points[0];
 						for (int i = 0; i < gmd.airfield.allowed_runways.Count; i++)
@@ -577,10 +577,10 @@ public partial class Airplane : MonoBehaviour
 								for (int j = 0; j < gmd.airfield.allowed_runways[i].points.Count; j++)
 								{
 									Vector3 p = gmd.airfield.allowed_runways [i].points [j];
-									float num2 = Vector3.Distance (pos, p);
-									if (num2 < num) {
+									float dist = Vector3.Distance (pos, p);
+									if (dist < nearest) {
 										road = gmd.airfield.allowed_runways [i];
-										num = num2;
+										nearest = dist;
 									}
 								}
 							}
@@ -596,51 +596,51 @@ public partial class Airplane : MonoBehaviour
 					} else {
 						// Later arrivals take the first allowed runway within 85° of the current one,
 						// cycling through them from a random index.
-						int num3 = UnityEngine.Random.Range (0, gmd.airfield.allowed_runways.Count);
+						int next = UnityEngine.Random.Range (0, gmd.airfield.allowed_runways.Count);
 						for (int k = 0; k < gmd.airfield.allowed_runways.Count; k++)
 						{
-							Road road2 = gmd.airfield.allowed_runways [num3++ % gmd.airfield.allowed_runways.Count];
-							if (FMath.Abs (TM.DeltaAngle (_trgrunway.runwayheading [0], road2.runwayheading [0])) < 85f) {
-								_trgrunway = road2;
+							Road runway = gmd.airfield.allowed_runways [next++ % gmd.airfield.allowed_runways.Count];
+							if (FMath.Abs (TM.DeltaAngle (_trgrunway.runwayheading [0], runway.runwayheading [0])) < 85f) {
+								_trgrunway = runway;
 								_pos = _trgrunway.getIncomingPos (TM.feetToPx(TM.milesToFeet (22f)));
 								break;
 							}
 						}
 					}
 					int count = gmd.active_airplanes.Count;
-					int count2 = _trgrunway.runwaycross.Count;
+					int crosscount = _trgrunway.runwaycross.Count;
 					for (int i2 = 0; i2 < count; i2++)
 					{
 						Airplane airplane = gmd.active_airplanes [i2];
 						if (airplane._alt > 0f) {
-							float num4 = TM.dxy (airplane._pos, _pos);
-							float approachSpeedppf = airplane._type.getApproachSpeedppf ();
-							float approachSpeedppf2 = _type.getApproachSpeedppf ();
-							float num5 = TM.feetToPx (TM.milesToFeet (5.25f));
+							float dist = TM.dxy (airplane._pos, _pos);
+							float otherspeed = airplane._type.getApproachSpeedppf ();
+							float ownspeed = _type.getApproachSpeedppf ();
+							float minspacing = TM.feetToPx (TM.milesToFeet (5.25f));
 							if (gmd.crosstraffic > 0)
-								num5 += TM.feetToPx (TM.milesToFeet (3.1f));
+								minspacing += TM.feetToPx (TM.milesToFeet (3.1f));
 							// This is the required spacing to each airborne aircraft: 5.25 miles,
 							// plus 3.1 miles under cross traffic, plus 12 miles scaled by how much
 							// faster this aircraft approaches. For example, approaching 20% faster
 							// gives 5.25 + 12 × 0.2 = 7.65 miles. The result never drops below the
 							// base value.
-							float num6 = num5 + TM.feetToPx (TM.milesToFeet (12f)) * ((approachSpeedppf2 - approachSpeedppf) / approachSpeedppf);
-							if (num6 < num5)
-								num6 = num5;
+							float spacing = minspacing + TM.feetToPx (TM.milesToFeet (12f)) * ((ownspeed - otherspeed) / otherspeed);
+							if (spacing < minspacing)
+								spacing = minspacing;
 							if (GUICreator.instance.allow_close_pararell && this._trgrunway != null && airplane._trgrunway != null && !object.ReferenceEquals (this._trgrunway, airplane._trgrunway) && FMath.Abs (TM.DeltaAngle (this._trgrunway.runwayheading [0], airplane._trgrunway.runwayheading [0])) < 10f)
-								num6 = TM.milesToFeet (2.5f);
-							if (num4 < num6) {
+								spacing = TM.milesToFeet (2.5f);
+							if (dist < spacing) {
 								_loggedbug = UnityEngine.Random.Range (200, 2000);
 								return;
 							}
 							// Crossing runways use a margin 3 miles larger, measured from their
 							// own 22-mile entry points. Each conflict found raises crosstraffic,
 							// up to 2.
-							num6 += TM.feetToPx (TM.milesToFeet (3f));
-							for (int i3 = 0; i3 < count2; i3++)
+							spacing += TM.feetToPx (TM.milesToFeet (3f));
+							for (int i3 = 0; i3 < crosscount; i3++)
 							{
 								Vector3 pos = _trgrunway.runwaycross [i3].getIncomingPos (TM.feetToPx (TM.milesToFeet (22f)));
-								if (TM.dxy (pos, airplane._pos) < num6) {
+								if (TM.dxy (pos, airplane._pos) < spacing) {
 									Log ("***** close cross incoming range");
 									_loggedbug = UnityEngine.Random.Range (200, 2000);
 									if (gmd.crosstraffic < 2)
@@ -748,8 +748,7 @@ public partial class Airplane : MonoBehaviour
 			if (object.ReferenceEquals (target, _target) || target == null)
 				return false;
 		}
-		ACTIONS action = newaction;
-        if (action != ACTIONS.ACTION_OUTGOING)
+        if (newaction != ACTIONS.ACTION_OUTGOING)
         {
         }
         else
@@ -785,18 +784,18 @@ public partial class Airplane : MonoBehaviour
 	/// </summary>
 	int GetGateKnot (IKGate ikg)
 	{
-		int num = ikg.knotoffset;
+		int knot = ikg.knotoffset;
         if (_type._class == Airptype.CLASSES.NARROW_BODY_JET)
-			num += 2;
+			knot += 2;
         if (_type._class == Airptype.CLASSES.REGIONAL_JET)
-			num += 2;
+			knot += 2;
         if (_type._class == Airptype.CLASSES.TURBOPROP)
-			num += 3;
+			knot += 3;
         if (_type._class == Airptype.CLASSES.PROP)
-			num += 5;
-		if (num >= _terminal.points.Count)
-			num = _terminal.points.Count - 1;
-		return num;
+			knot += 5;
+		if (knot >= _terminal.points.Count)
+			knot = _terminal.points.Count - 1;
+		return knot;
 	}
 
 	void InitTerminal()
@@ -809,16 +808,16 @@ public partial class Airplane : MonoBehaviour
 		_lv = 0f;
 		if (_terminal != null) {
 			IKGate ikgate = IKGateManager.instance.SetGatePlane (_terminal.name, this);
-			int num = 0;
-			// Without a gate, the middle point is used. The start pose uses points [num-1] and
-			// [num], so the knot must be at least 1.
+			int knot = 0;
+			// Without a gate, the middle point is used. The start pose uses points [knot-1] and
+			// [knot], so the knot must be at least 1.
 			if (ikgate == null)
-				num = _terminal.points.Count / 2;
+				knot = _terminal.points.Count / 2;
 			else
-				num = GetGateKnot (ikgate);
-			_terminal_targetknot = num;
-			_pos = _terminal.points [num - 1];
-			_rot = TM.CalcDir (_terminal.points [num - 1], _terminal.points [num]);
+				knot = GetGateKnot (ikgate);
+			_terminal_targetknot = knot;
+			_pos = _terminal.points [knot - 1];
+			_rot = TM.CalcDir (_terminal.points [knot - 1], _terminal.points [knot]);
 			_trgrot = _rot;
 			_terminal.locked = true;
 			_terminal.globallock = true;
@@ -857,16 +856,16 @@ public partial class Airplane : MonoBehaviour
         Wind.RESULT result = Wind.instance == null ? default(Wind.RESULT) : Wind.instance.AskLandingWind(r);
         if (result == Wind.RESULT.WIND_CROSS) 
         {
-            string text = _name + ": CROSSWIND IS TOO HIGH, TAKEOFF DELAYED";
+            string msg = _name + ": CROSSWIND IS TOO HIGH, TAKEOFF DELAYED";
             string say = "CROSSWIND IS TOO HIGH, TAKEOFF DELAYED " + _sayname;
-            gmd.cmdwin.SendMsg(text, CommandWin.MSG_TYPE.MSG_PILOT, say, this, true, false);
+            gmd.cmdwin.SendMsg(msg, CommandWin.MSG_TYPE.MSG_PILOT, say, this, true, false);
             return false;
         }
         if (result == Wind.RESULT.WIND_TAIL) 
         {
-            string text2 = _name + ": TAILWIND IS TOO HIGH, TAKEOFF DELAYED";
-            string say2 = "TAILWIND IS TOO HIGH, TAKEOFF DELAYED " + _sayname;
-            gmd.cmdwin.SendMsg(text2, CommandWin.MSG_TYPE.MSG_PILOT, say2, this, true, false);
+            string msg = _name + ": TAILWIND IS TOO HIGH, TAKEOFF DELAYED";
+            string say = "TAILWIND IS TOO HIGH, TAKEOFF DELAYED " + _sayname;
+            gmd.cmdwin.SendMsg(msg, CommandWin.MSG_TYPE.MSG_PILOT, say, this, true, false);
             return false;
         }
         return true;

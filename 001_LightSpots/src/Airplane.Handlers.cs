@@ -25,18 +25,18 @@ public partial class Airplane : MonoBehaviour {
 		if (command_msg.Contains(prefix))
 		{
 			int idx = command_msg.IndexOf(prefix) + prefix.Length;
-			// A prefix ending in a space is cut one character earlier, so s2 still starts with a
+			// A prefix ending in a space is cut one character earlier, so rest still starts with a
 			// space and the " name " pattern used in the replacement can match the first road.
 			if (prefix [prefix.Length - 1] == ' ') {
 				idx--;
 			}
-			string s1 = command_msg.Substring (0, idx);						// NE ZAHRNUJE TO NA POZICI IDX
+			string head = command_msg.Substring (0, idx);						// NE ZAHRNUJE TO NA POZICI IDX
 			// A trailing space is appended so the last road name is also surrounded by spaces for
 			// the replacement.
-			string s2 = command_msg.Substring (idx, command_msg.Length - idx) + " ";	// find roadname
+			string rest = command_msg.Substring (idx, command_msg.Length - idx) + " ";	// find roadname
 			// IDX Obsahuje pozici na kterou se ukazuje prefix.
 			char[] splitChar = { ' ', ',' };
-			string [] splitList = s2.Split (splitChar, StringSplitOptions.RemoveEmptyEntries);
+			string [] splitList = rest.Split (splitChar, StringSplitOptions.RemoveEmptyEntries);
 			// Tokens are converted while they resolve to roads; the first token that is not a road
 			// stops the scan.
 			for (int i = 0; i < splitList.Length; i++)
@@ -44,15 +44,15 @@ public partial class Airplane : MonoBehaviour {
 				Road r = gmd.airfield.GetRoad(splitList[i].Trim());
 				if (r != null)
 				{
-					// The replacement runs over all of s2, so every spaced occurrence of a matched
+					// The replacement runs over all of rest, so every spaced occurrence of a matched
 					// road name in the rest of the message is swapped for its sayname.
-					s2 = s2.Replace(" " + r.name + " ", " " + r.sayname + " ");
+					rest = rest.Replace(" " + r.name + " ", " " + r.sayname + " ");
 				}
 				else {
 					i = splitList.Length;
 				}
 			}
-			command_msg = s1 + s2;
+			command_msg = head + rest;
 			Log (prefix + " roadcut: " + command_msg);
 		}
 	}
@@ -60,9 +60,9 @@ public partial class Airplane : MonoBehaviour {
 	// Metoda: Zkonvertuje command_msg na text pro mluvení.
 	void SayRoger()
 	{
-		// msg1 is built before any conversion, so the displayed text keeps the raw command while
-		// msg2 gets the speakable form.
-		string msg1 = _name + ": " + command_msg + " " + _name;
+		// msg is built before any conversion, so the displayed text keeps the raw command while
+		// say gets the speakable form.
+		string msg = _name + ": " + command_msg + " " + _name;
 
 		// Order matters: each call rewrites command_msg, which the next call searches.
 		ConvRoadName(" VIA");
@@ -178,47 +178,47 @@ public partial class Airplane : MonoBehaviour {
 		command_msg = command_msg.Replace("<", "8");
 		command_msg = command_msg.Replace(">", "9");
 
-        string msg2 = command_msg + " " + _sayname;
-		Log("SAY: " + msg2);
+        string say = command_msg + " " + _sayname;
+		Log("SAY: " + say);
 
-        gmd.cmdwin.SendMsg(msg1, CommandWin.MSG_TYPE.MSG_PILOT, msg2, this);
+        gmd.cmdwin.SendMsg(msg, CommandWin.MSG_TYPE.MSG_PILOT, say, this);
     }
 	// confirmation that plane is negative for request
 	void SayUnable()
 	{
-        string msg1 = _name + ": " + FAILED_CMD;
-        string msg2 = FAILED_CMD + " " + _sayname;
-        gmd.cmdwin.SendMsg(msg1, CommandWin.MSG_TYPE.MSG_PILOT, msg2, this);
+        string msg = _name + ": " + FAILED_CMD;
+        string say = FAILED_CMD + " " + _sayname;
+        gmd.cmdwin.SendMsg(msg, CommandWin.MSG_TYPE.MSG_PILOT, say, this);
 	}
 
 	void SayRouteError()
 	{
-        string msg1 = _name + ": We request a more logical routing to the terminal/runway";
-        string msg2 = "We request a more logical routing to the terminal/runway " + _sayname;
-        gmd.cmdwin.SendMsg(msg1, CommandWin.MSG_TYPE.MSG_PILOT, msg2, this);
+        string msg = _name + ": We request a more logical routing to the terminal/runway";
+        string say = "We request a more logical routing to the terminal/runway " + _sayname;
+        gmd.cmdwin.SendMsg(msg, CommandWin.MSG_TYPE.MSG_PILOT, say, this);
 	}
 
 	void SayTakeofflen()
 	{
-        string msg1 = _name + ": Unable to takeoff from this runway. The runway is too short for takeoff";
-        string msg2 = "Unable to takeoff from this runway. The runway is too short for takeoff " + _sayname;
-        gmd.cmdwin.SendMsg(msg1, CommandWin.MSG_TYPE.MSG_PILOT, msg2, this);
+        string msg = _name + ": Unable to takeoff from this runway. The runway is too short for takeoff";
+        string say = "Unable to takeoff from this runway. The runway is too short for takeoff " + _sayname;
+        gmd.cmdwin.SendMsg(msg, CommandWin.MSG_TYPE.MSG_PILOT, say, this);
 
     }
 
 	void SayLandinglen()
 	{
-        string msg1 = _name + ": Unable to land. The runway is too short!";
-        string msg2 = "Unable to land. The runway is too short! " + _sayname;
-        gmd.cmdwin.SendMsg(msg1, CommandWin.MSG_TYPE.MSG_PILOT, msg2, this);
+        string msg = _name + ": Unable to land. The runway is too short!";
+        string say = "Unable to land. The runway is too short! " + _sayname;
+        gmd.cmdwin.SendMsg(msg, CommandWin.MSG_TYPE.MSG_PILOT, say, this);
     }
 
 	// pokud terminal je blokován odletem, nelze požádat o blizší routing do terminálu
 	void SayUnableTerminal()
 	{
-        string msg1 = _name + ": Negative, A departing airplane is blocking the gate, handle that plane first!";
-        string msg2 = "Negative, A departing airplane is blocking the gate, handle that plane first! " + _sayname;
-        gmd.cmdwin.SendMsg(msg1, CommandWin.MSG_TYPE.MSG_PILOT, msg2, this);
+        string msg = _name + ": Negative, A departing airplane is blocking the gate, handle that plane first!";
+        string say = "Negative, A departing airplane is blocking the gate, handle that plane first! " + _sayname;
+        gmd.cmdwin.SendMsg(msg, CommandWin.MSG_TYPE.MSG_PILOT, say, this);
     }
 
 	// Only for arrival airplanes.
@@ -449,39 +449,39 @@ public partial class Airplane : MonoBehaviour {
 		} else if (_params [0] == "HEADING" && _params[1].Length == 3  && isNumber(_params[1]) ) {
 			// at least xxx
 				// conv to float.
-				float val;
+				float heading;
 				// This branch's result is always overwritten by the next if/else; the leading-zero
 				// handling that takes effect strips one '0', and s2f then parses the rest.
 				if (_params [1].Length>2 && _params [1] [0] == '0' && _params [1] [1] == '0') {
-					val = TM.s2f (_params [1].Substring(2), -1);
+					heading = TM.s2f (_params [1].Substring(2), -1);
 				}
 				if (_params [1].Length>1 && _params [1] [0] == '0') {
-					val = TM.s2f (_params [1].Substring (1), -1);
+					heading = TM.s2f (_params [1].Substring (1), -1);
 				} else {
-					val = TM.s2f (_params [1], -1);
+					heading = TM.s2f (_params [1], -1);
 				}
 				// Headings are accepted only in the range 1..360.
-				if (val <= 0 || val >= 361) {
+				if (heading <= 0 || heading >= 361) {
 					ok = false;
 				} else {
 					if (right) {
-						SetTargetRot (val, ROTATEDIR.RD_RIGHT);
+						SetTargetRot (heading, ROTATEDIR.RD_RIGHT);
 					} else {
-						SetTargetRot (val, ROTATEDIR.RD_LEFT);
+						SetTargetRot (heading, ROTATEDIR.RD_LEFT);
 					}
 				}
 			} else if ((_params [1] == "DEGREE" || _params [1] == "DEGREES")
 			           && isNumber (_params [0])) {
-				float val = TM.s2f (_params [0], -1);
-				if (val <= 0 || val >= 361) {
+				float degrees = TM.s2f (_params [0], -1);
+				if (degrees <= 0 || degrees >= 361) {
 					ok = false;
 				} else {
 					if (right) {
 						// The relative turn is added to or subtracted from the current rotation;
 						// SetTargetRot receives the unwrapped sum.
-						SetTargetRot (_rot + val, ROTATEDIR.RD_RIGHT);
+						SetTargetRot (_rot + degrees, ROTATEDIR.RD_RIGHT);
 					} else {
-						SetTargetRot (_rot - val, ROTATEDIR.RD_LEFT);
+						SetTargetRot (_rot - degrees, ROTATEDIR.RD_LEFT);
 					}
 				}
 			} else {
@@ -593,8 +593,8 @@ public partial class Airplane : MonoBehaviour {
 
 	void HandleFinal()
 	{
-		Road r = null;
-		Road r2;
+		Road incoming = null;
+		Road runway;
 		Road oldtgrunway = _trgrunway;
 		bool ok = true;
 		if (_alt < 10) {
@@ -605,18 +605,18 @@ public partial class Airplane : MonoBehaviour {
 		if (_params.Length != 1) {
 			ok = false;
 		} else {
-			r2 = gmd.airfield.GetRoad(_params [0]);
-			if (r2 != null) {
-				r = gmd.airfield.GetIncomingFromRunway (r2);
+			runway = gmd.airfield.GetRoad(_params [0]);
+			if (runway != null) {
+				incoming = gmd.airfield.GetIncomingFromRunway (runway);
 			} else {
 				ok = false;
 			}
 		}
-		if (ok && r != null) {
+		if (ok && incoming != null) {
 			_trgrunway = gmd.airfield.GetRoad(_params[0]);		// if a new runway is defined, overvrite pattern and all
 			_rightpattern = false;
 			_landtrick = LANDING_TRICKS.LT_FLYOVER;
-			_patterntrgrunway = r;
+			_patterntrgrunway = incoming;
 			// calc line insterest with the pattern
 
 			float dirrw = TM.CalcDir(_pos, _trgrunway.points[0]);
@@ -625,17 +625,17 @@ public partial class Airplane : MonoBehaviour {
 			Vector3 vec5miles = _trgrunway.points[0] - _trgrunway.points[_trgrunway.points.Count-1];
 			vec5miles *= 25;
 			vec5miles += _trgrunway.points[0];
-			Vector3 tmpvec, contact = Vector3.zero;
+			Vector3 rayend, contact = Vector3.zero;
 			// The plane's forward ray is 20 miles long; the intercept counts only if the plane
 			// already points roughly at the threshold (within TAXI_TURNSPEED) and the ray crosses
 			// the extended centerline.
-			tmpvec = TM.CalcRotVec(_rot, TM.feetToPx(TM.milesToFeet(20)));
-			tmpvec += _pos;
-			tmpvec.z = 0;
+			rayend = TM.CalcRotVec(_rot, TM.feetToPx(TM.milesToFeet(20)));
+			rayend += _pos;
+			rayend.z = 0;
 			// pokud cil je za mnou. Tak gtfo. a pokud je to rovne 
 			ok = false;
 			if (FMath.Abs(TM.DeltaAngle(_rot, dirrw)) < TAXI_TURNSPEED &&
-				TM.SegmentIntersect (_trgrunway.points [0], vec5miles, _pos, tmpvec, out contact)) {
+				TM.SegmentIntersect (_trgrunway.points [0], vec5miles, _pos, rayend, out contact)) {
 				ok = true;
 			}
 			// The intercept point is used only when the plane is more than 4 miles from the
@@ -649,12 +649,12 @@ public partial class Airplane : MonoBehaviour {
 				_patterncontact = contact;
 			} else {
 				_patterncontact = Vector3.zero;
-				dirrw = TM.CalcDir(_pos, r.points[0]);
+				dirrw = TM.CalcDir(_pos, incoming.points[0]);
 				SetTargetRot(dirrw, ROTATEDIR.RD_NONE);
 			}
 				
 			SayRoger();
-			SetState(STATES.STATE_FINALRUNWAY, r);
+			SetState(STATES.STATE_FINALRUNWAY, incoming);
 			if (oldtgrunway != _trgrunway)
 			{
 				_landtrick = LANDING_TRICKS.LT_FLYOVER; // Pokud to je zmenena runway sem.
@@ -666,8 +666,8 @@ public partial class Airplane : MonoBehaviour {
 
 	void HandleChangeRunway()
 	{
-		Road r = null;
-		Road r2 = null; 
+		Road incoming = null;
+		Road runway = null; 
 		Road oldtrgrunway = _trgrunway;
 		bool ok = true;
 		if (_alt < 10) {
@@ -678,14 +678,14 @@ public partial class Airplane : MonoBehaviour {
 		if (_params.Length != 4) {
 			ok = false;
 		} else {
-			r2 = gmd.airfield.GetRoad (_params [0]);
-			if (r2 != null) {
-				r = gmd.airfield.GetIncomingFromRunway (r2);
+			runway = gmd.airfield.GetRoad (_params [0]);
+			if (runway != null) {
+				incoming = gmd.airfield.GetIncomingFromRunway (runway);
 			} else {
 				ok = false;
 			}
 			// Pokud chceme zmenit runway jsme moc blizko tresholdu?
-			if (r2 != null && TM.dxy (_pos, r2.points [0]) < TM.feetToPx (TM.milesToFeet (2.5f))) {
+			if (runway != null && TM.dxy (_pos, runway.points [0]) < TM.feetToPx (TM.milesToFeet (2.5f))) {
 				ok = false;
 			}
 			if (!(_params[1 ]== "CLEARED" && _params[2] == "TO" && _params[3] == "LAND")) {
@@ -694,37 +694,37 @@ public partial class Airplane : MonoBehaviour {
             // pro buildy není kontrolován swidth a sheight že to je stejný.
             // normálně se nechá pilotem akceptován request, ale pro build se musí odmítnout
             // podle headingu.
-			if (oldtrgrunway != null && r2 != null && oldtrgrunway != r2) {
+			if (oldtrgrunway != null && runway != null && oldtrgrunway != runway) {
 				int	len = oldtrgrunway.name.Length;
-				if (r2.name.Length != len) {
+				if (runway.name.Length != len) {
 					ok = false;
 				}
 				// pokuid je nejaka runway L a prichazejici right tak je to podezrelé
-				else if (r2.name [len - 1] == 'L' && oldtrgrunway.name [len - 1] != 'R') {
+				else if (runway.name [len - 1] == 'L' && oldtrgrunway.name [len - 1] != 'R') {
 					ok = false;
-				} else if (r2.name [len - 1] == 'R' && oldtrgrunway.name [len - 1] != 'L') {
+				} else if (runway.name [len - 1] == 'R' && oldtrgrunway.name [len - 1] != 'L') {
 					ok = false;
 				}
 				for (int i = 0; i < len - 1; i++) {
-					if (r2.name [i] != oldtrgrunway.name [i]) {
+					if (runway.name [i] != oldtrgrunway.name [i]) {
 						ok = false;
 					}
 				}
 			}
 		}
-		if (ok && r != null) {
-			_trgrunway = r2;		// if a new runway is defined, overvrite pattern and all
+		if (ok && incoming != null) {
+			_trgrunway = runway;		// if a new runway is defined, overvrite pattern and all
 			_rightpattern = false;
-			_patterntrgrunway = r;
+			_patterntrgrunway = incoming;
 
-			float dirrw = TM.CalcDir(_pos, r.points[0]);
+			float dirrw = TM.CalcDir(_pos, incoming.points[0]);
 			SetTargetRot(dirrw, ROTATEDIR.RD_NONE);
 			SayRoger();
 
 			// Within 2 miles of the threshold the plane goes straight to final; otherwise it
 			// re-enters as incoming.
 			if (TM.dxy (_trgrunway.points [0], _pos) < TM.feetToPx (TM.milesToFeet (2.0f))) {
-				SetState (STATES.STATE_FINALRUNWAY, r);
+				SetState (STATES.STATE_FINALRUNWAY, incoming);
 			} else {
 				SetState (STATES.STATE_INCOMING, (Road)null);
 			}
@@ -901,13 +901,13 @@ public partial class Airplane : MonoBehaviour {
 			if (_route != null && _route.Count > 0 && _routepos >= 0 && _routepos < _route.Count) {	
 				// Advances _routepos to the nearest later route point, so the taxi continues from
 				// the plane's actual position.
-				float dist1 = Vector3.Distance (_pos, _route [_routepos]);
-				// If we point is within dist1 and our position is closest to the _routepos, shift it.
+				float nearest = Vector3.Distance (_pos, _route [_routepos]);
+				// If we point is within nearest and our position is closest to the _routepos, shift it.
 				for (int i = _routepos + 1; i < _route.Count; i++) {
-					float calc = Vector3.Distance (_pos, _route [i]);
-					if (calc < dist1) {	// Only change if i is closer ro routepos.
+					float dist = Vector3.Distance (_pos, _route [i]);
+					if (dist < nearest) {	// Only change if i is closer ro routepos.
 						_routepos = i;
-						dist1 = calc;
+						nearest = dist;
 					}
 				}
 			}
@@ -926,14 +926,14 @@ public partial class Airplane : MonoBehaviour {
                 continue;
             }		// Skip taxiway with same name as not a crossing.
 			// zkontrolovat jeslti tam nemám stejný crosspoint podruhé.
-			bool ok = false;
+			bool duplicate = false;
 			for (int j = 0; j < _holdshort.Count; j++)
 			{
 				// Crossings within 100 feet of an already listed hold-short point count as
 				// duplicates.
-				if (TM.dxy(_holdshort[j].contact, r.crosses[i].contact) < TM.feetToPx(100)) 	{ ok = true; }
+				if (TM.dxy(_holdshort[j].contact, r.crosses[i].contact) < TM.feetToPx(100)) 	{ duplicate = true; }
 			}
-			if (!ok ) {
+			if (!duplicate ) {
                 _holdshort.Add(r.crosses[i]);
 			}
 		}
@@ -951,7 +951,7 @@ public partial class Airplane : MonoBehaviour {
 			// read commands from the list by converting them to Road routes, read until 
 			// some road is not unidentified then stop
 			int state = 0;
-			List<Road> tmplist = new List<Road>();
+			List<Road> roads = new List<Road>();
 			for (int i = 0; i < _params.Length; i++)
 			{
 				Road r = gmd.airfield.GetRoad(_params[i]);
@@ -964,17 +964,17 @@ public partial class Airplane : MonoBehaviour {
 						if (!ok) { Log ("case0, no runway or taxiway keyword "); }
 						break;
 					case 1:	// property runway 
-						if ("TAXIWAY" == _params[i] && tmplist.Count > 0) { state = 2; }
+						if ("TAXIWAY" == _params[i] && roads.Count > 0) { state = 2; }
 						else if (r != null && r.type == Road.ROAD_TYPE.RT_RUNWAY) {
-                            tmplist.Add(r);
+                            roads.Add(r);
 						}
 						else {ok = false;}
 						if (!ok) { Log ("case1, no taxiway keyword "); }
 						break;
 					case 2:
-						if ("RUNWAY" == _params[i] && tmplist.Count > 0) { state = 1; }
+						if ("RUNWAY" == _params[i] && roads.Count > 0) { state = 1; }
 						else if (r != null && r.type == Road.ROAD_TYPE.RT_TAXIWAY){
-							tmplist.Add(r);
+							roads.Add(r);
 						}
 						else {ok = false;}
 						if (!ok) { Log ("case2, no runway keyword "); }
@@ -982,13 +982,13 @@ public partial class Airplane : MonoBehaviour {
 				}
 			}
 			// Add crossings into route list.
-			if (ok && tmplist.Count > 0) {
+			if (ok && roads.Count > 0) {
 				// Holds are rebuilt only after the whole parameter list validates, so a rejected
 				// command keeps the previous hold list.
 				_holdshort.Clear ();
-				for (int i = 0; i < tmplist.Count; i++)
+				for (int i = 0; i < roads.Count; i++)
 				{
-					AddHoldshortFromRoad(tmplist[i]);
+					AddHoldshortFromRoad(roads[i]);
 				}
 				SayRoger ();
 			} else {

@@ -141,35 +141,35 @@ public partial class Airplane : MonoBehaviour {
           if (_landhold != null)
           {
             Vector3 V1 = Vector3.zero;
-            bool forbid2 = false;
+            bool tofirst = false;
             Road.Cross_t cr = _landhold;
             bool go = false;
             Vector3 CRPV = cr.contact - _pos;
             CRPV.Normalize();
             int cridx = cr.crossidx;
-            Vector3 RRR1 = Vector3.zero;
-            Vector3 RRR2 = Vector3.zero;
+            Vector3 lowsample = Vector3.zero;
+            Vector3 highsample = Vector3.zero;
             // Samples the crossing road 8 points on each side of the contact to see which branch
             // heads toward the exit side. Indices too near the road ends leave the sample at zero,
             // which disables that branch.
             if (cridx - 8 > 0)
-              RRR1 = cr.cross.points[cridx - 8];
+              lowsample = cr.cross.points[cridx - 8];
             if (cridx + 8 < cr.cross.points.Count)
-              RRR2 = cr.cross.points[cridx + 8];
+              highsample = cr.cross.points[cridx + 8];
 
-            if (RRR1 != Vector3.zero && Vector3.Dot(RRR1 - cr.contact, NRM) > 0)
+            if (lowsample != Vector3.zero && Vector3.Dot(lowsample - cr.contact, NRM) > 0)
             {
               V1 = cr.cross.points[cridx - 5] - cr.contact;
               go = true;
-              forbid2 = true;
+              tofirst = true;
             }
             // When both branches qualify, the later test wins, so the higher-index branch is
             // preferred.
-            if (RRR2 != Vector3.zero && Vector3.Dot(RRR2 - cr.contact, NRM) > 0)
+            if (highsample != Vector3.zero && Vector3.Dot(highsample - cr.contact, NRM) > 0)
             {
               V1 = cr.cross.points[cridx + 5] - cr.contact;
               go = true;
-              forbid2 = false;
+              tofirst = false;
             }
 
             if (V1 != Vector3.zero)
@@ -177,17 +177,17 @@ public partial class Airplane : MonoBehaviour {
               V1.Normalize();
               // Angle from the branch direction to the heading. Branches that turn back more than
               // 98 degrees are rejected, so the plane never has to make a hairpin turn.
-              float aaa = TM.DeltaAngle(Mathf.Atan2(V1.x, -V1.y) * 180 / 3.14f, _rot);
+              float angle = TM.DeltaAngle(Mathf.Atan2(V1.x, -V1.y) * 180 / 3.14f, _rot);
 
               // Candidates must be taxiways, ahead of the plane and the nearest found so far.
               // isfirst records whether the route walks toward index 0.
-              if (go && cr.cross.type == Road.ROAD_TYPE.RT_TAXIWAY && Vector3.Dot(PV, CRPV) > 0.0f && FMath.Abs(aaa) < 98 && TM.dxy(_pos, cr.contact) < MINDIST)
+              if (go && cr.cross.type == Road.ROAD_TYPE.RT_TAXIWAY && Vector3.Dot(PV, CRPV) > 0.0f && FMath.Abs(angle) < 98 && TM.dxy(_pos, cr.contact) < MINDIST)
               {
                 holdshort = cr.contact;
                 MINDIST = TM.dxy(_pos, cr.contact);
                 crs = cr.cross;
                 crps = cr.crossidx;
-                isfirst = forbid2;
+                isfirst = tofirst;
               }
             }
           }
@@ -196,7 +196,7 @@ public partial class Airplane : MonoBehaviour {
             for (int a = 0; a < target.crosses.Count; a++)
             {
               Vector3 V1 = Vector3.zero;
-              bool forbid2 = false;
+              bool tofirst = false;
               Road.Cross_t cr = target.crosses[a];
               if (cr.cross.type != Road.ROAD_TYPE.RT_RUNWAY)
               {
@@ -204,38 +204,38 @@ public partial class Airplane : MonoBehaviour {
                 Vector3 CRPV = cr.contact - _pos;
                 CRPV.Normalize();
                 int cridx = cr.crossidx;
-                Vector3 RRR1 = Vector3.zero;
-                Vector3 RRR2 = Vector3.zero;
+                Vector3 lowsample = Vector3.zero;
+                Vector3 highsample = Vector3.zero;
                 if (cridx - 8 > 0)
-                  RRR1 = cr.cross.points[cridx - 8];
+                  lowsample = cr.cross.points[cridx - 8];
                 if (cridx + 8 < cr.cross.points.Count)
-                  RRR2 = cr.cross.points[cridx + 8];
+                  highsample = cr.cross.points[cridx + 8];
 
-                if (RRR1 != Vector3.zero && Vector3.Dot(RRR1 - cr.contact, NRM) > 0)
+                if (lowsample != Vector3.zero && Vector3.Dot(lowsample - cr.contact, NRM) > 0)
                 {
                   V1 = cr.cross.points[cridx - 5] - cr.contact;
                   go = true;
-                  forbid2 = true;
+                  tofirst = true;
                 }
-                if (RRR2 != Vector3.zero && Vector3.Dot(RRR2 - cr.contact, NRM) > 0)
+                if (highsample != Vector3.zero && Vector3.Dot(highsample - cr.contact, NRM) > 0)
                 {
                   V1 = cr.cross.points[cridx + 5] - cr.contact;
                   go = true;
-                  forbid2 = false;
+                  tofirst = false;
                 }
 
                 if (V1 != Vector3.zero)
                 {
                   V1.Normalize();
-                  float aaa = TM.DeltaAngle(Mathf.Atan2(V1.x, -V1.y) * 180 / 3.14f, _rot);
+                  float angle = TM.DeltaAngle(Mathf.Atan2(V1.x, -V1.y) * 180 / 3.14f, _rot);
 
-                  if (go && cr.cross.type == Road.ROAD_TYPE.RT_TAXIWAY && Vector3.Dot(PV, CRPV) > 0.0f && FMath.Abs(aaa) < 98 && TM.dxy(_pos, cr.contact) < MINDIST)
+                  if (go && cr.cross.type == Road.ROAD_TYPE.RT_TAXIWAY && Vector3.Dot(PV, CRPV) > 0.0f && FMath.Abs(angle) < 98 && TM.dxy(_pos, cr.contact) < MINDIST)
                   {
                     holdshort = cr.contact;
                     MINDIST = TM.dxy(_pos, cr.contact);
                     crs = cr.cross;
                     crps = cr.crossidx;
-                    isfirst = forbid2;
+                    isfirst = tofirst;
                   }
                 }
               }
@@ -250,7 +250,7 @@ public partial class Airplane : MonoBehaviour {
             for (int a = 0; a < target.crosses.Count; a++)
             {
               Vector3 V1 = Vector3.zero;
-              bool forbid2 = false;
+              bool tofirst = false;
               Road.Cross_t cr = target.crosses[a];
               if (cr.cross.type != Road.ROAD_TYPE.RT_RUNWAY)
               {
@@ -258,38 +258,38 @@ public partial class Airplane : MonoBehaviour {
                 bool go = false;
                 CRPV.Normalize();
                 int cridx = cr.crossidx;
-                Vector3 RRR1 = Vector3.zero;
-                Vector3 RRR2 = Vector3.zero;
+                Vector3 lowsample = Vector3.zero;
+                Vector3 highsample = Vector3.zero;
                 if (cridx - 8 > 0)
-                  RRR1 = cr.cross.points[cridx - 8];
+                  lowsample = cr.cross.points[cridx - 8];
                 if (cridx + 8 < cr.cross.points.Count)
-                  RRR2 = cr.cross.points[cridx + 8];
+                  highsample = cr.cross.points[cridx + 8];
 
-                if (RRR1 != Vector3.zero && Vector3.Dot(RRR1 - cr.contact, PV) > 0)
+                if (lowsample != Vector3.zero && Vector3.Dot(lowsample - cr.contact, PV) > 0)
                 {
                   V1 = cr.cross.points[cridx - 5] - cr.contact;
                   go = true;
-                  forbid2 = true;
+                  tofirst = true;
                 }
-                if (RRR2 != Vector3.zero && Vector3.Dot(RRR2 - cr.contact, PV) > 0)
+                if (highsample != Vector3.zero && Vector3.Dot(highsample - cr.contact, PV) > 0)
                 {
                   V1 = cr.cross.points[cridx + 5] - cr.contact;
                   go = true;
-                  forbid2 = false;
+                  tofirst = false;
                 }
 
                 if (V1 != Vector3.zero)
                 {
                   V1.Normalize();
-                  float aaa = TM.DeltaAngle(Mathf.Atan2(V1.x, -V1.y) * 180 / 3.14f, _rot);
+                  float angle = TM.DeltaAngle(Mathf.Atan2(V1.x, -V1.y) * 180 / 3.14f, _rot);
 
-                  if (go && cr.cross.type == Road.ROAD_TYPE.RT_TAXIWAY && Vector3.Dot(PV, CRPV) > 0.0f && FMath.Abs(aaa) < 98 && TM.dxy(_pos, cr.contact) < MINDIST)
+                  if (go && cr.cross.type == Road.ROAD_TYPE.RT_TAXIWAY && Vector3.Dot(PV, CRPV) > 0.0f && FMath.Abs(angle) < 98 && TM.dxy(_pos, cr.contact) < MINDIST)
                   {
                     holdshort = cr.contact;
                     MINDIST = TM.dxy(_pos, cr.contact);
                     crs = cr.cross;
                     crps = cr.crossidx;
-                    isfirst = forbid2;
+                    isfirst = tofirst;
                   }
                 }
               }
@@ -300,26 +300,26 @@ public partial class Airplane : MonoBehaviour {
           {
             Log("escape cross: " + crs.name);
             _route.Add(holdshort);
-            int ap1 = 0;
+            int endidx = 0;
             if (isfirst)
             {
-              ap1 = 0;
+              endidx = 0;
             }
             else
             {
-              ap1 = crs.points.Count - 1;
+              endidx = crs.points.Count - 1;
             }
-            float aaa = 0;
+            float walked = 0;
             // Walks the crossing road from the contact toward its chosen end. The 500 total of
             // pdist caps the route length, so a long taxiway is only partly followed.
-            while (crps != ap1 && aaa < 500)
+            while (crps != endidx && walked < 500)
             {
-              if (crps > ap1)
+              if (crps > endidx)
                 crps--;
-              if (crps < ap1)
+              if (crps < endidx)
                 crps++;
               _route.Add(crs.points[crps]);
-              aaa += crs.pdist[crps];
+              walked += crs.pdist[crps];
             }
             // A null _routestart marks this route as an escape route rather than one leaving a
             // terminal road. The trail tests in CollTest depend on this.
@@ -469,7 +469,7 @@ public partial class Airplane : MonoBehaviour {
       return;
     bool collisiondetected = false;
 
-    int jm = gmd.active_airplanes.Count;
+    int count = gmd.active_airplanes.Count;
 
     // The follow link is dropped when the leader is deleted or farther than half of 262 ft plus
     // both lengths.
@@ -483,7 +483,7 @@ public partial class Airplane : MonoBehaviour {
     }
 
     // collision detection
-    for (int a = 0; a < jm; a++)
+    for (int a = 0; a < count; a++)
     {
       Airplane ap = gmd.active_airplanes[a];
       if (ap != this)
@@ -541,17 +541,17 @@ public partial class Airplane : MonoBehaviour {
             if (using_low_alt)
               if (TM.dxy(ap._pos, _pos) < TM.feetToPx((ap._type._length + _type._length) / 3f))
               {
-                bool prc = true;
+                bool penalise = true;
                 // Overlap is not penalised when the other plane is at a terminal, or when this
                 // plane stands still within 30 ft of its locked terminal's last point.
-                if (aptmin) prc = false;
+                if (aptmin) penalise = false;
                 if (!object.Equals(_terminal, null))
                   if (_terminal.locked)
                     if (_lv == 0)
                       if (TM.dxy(_pos, _terminal.points[_terminal.points.Count - 1]) < TM.feetToPx(30f))
-                        prc = false;
+                        penalise = false;
 
-                if (prc)
+                if (penalise)
                 {
                   collisiondetected = true;
                   if (!_nocoll)
@@ -633,12 +633,12 @@ public partial class Airplane : MonoBehaviour {
                   if (LogSecCollision && TM.dxy(_pos, ap._pos) < TM.feetToPx(250f))
                     LogW("Test: " + _name + "  VS " + ap._name);
 
-                  int a1 = _routepos;
-                  int b1 = _routepos + 30;
-                  if (a1 > _route.Count)
-                    a1 = _route.Count;
-                  if (b1 > _route.Count)
-                    b1 = _route.Count;
+                  int start = _routepos;
+                  int end = _routepos + 30;
+                  if (start > _route.Count)
+                    start = _route.Count;
+                  if (end > _route.Count)
+                    end = _route.Count;
 
                   bool turnoff = false;
 
@@ -650,12 +650,12 @@ public partial class Airplane : MonoBehaviour {
 
                   // Checks the next 30 route points for another plane within TAXI_TURNSPEED ft.
                   // This applies only when the planes are already close (isstraight).
-                  for (int a2 = a1; a2 < b1; a2++)
+                  for (int a2 = start; a2 < end; a2++)
                     if (TM.dxy(_route[a2], ap._pos) < TM.feetToPx(TAXI_TURNSPEED) && isstraight)
-                      if (prev_secondary_road_close > (a2 - a1))
+                      if (prev_secondary_road_close > (a2 - start))
                       {
                         turnoff = true;
-                        prev_secondary_road_close = a2 - a1;
+                        prev_secondary_road_close = a2 - start;
                         if (LogSecCollision)
                           LogW("SecCollDetected: " + _name + "  linked to " + ap._name + "   psrc: " + prev_secondary_road_close);
                       }
@@ -681,10 +681,10 @@ public partial class Airplane : MonoBehaviour {
 
     {
       // Runway proximity radius is 1400 ft, widened to 2400 ft when the airfield lamps are on.
-      float vert1 = 1400;
+      float runwayradius = 1400;
       bool nextcollosionfound = false;
       if (gmd.airfield._lampon)
-        vert1 = 2400f;
+        runwayradius = 2400f;
       float vert2 = 950f;
       float distfromc = _pos.magnitude;
       // Air separation radius is 2.9 miles, or 2.8 inside 11 miles of the field centre. Both
@@ -706,7 +706,7 @@ public partial class Airplane : MonoBehaviour {
       PV += _pos;
 
       Vector3 PV22;
-      for (int a = 0; a < jm; a++)
+      for (int a = 0; a < count; a++)
       {
         Airplane ap = gmd.active_airplanes[a];
         if (!ap._departure && ap != this)
@@ -775,7 +775,7 @@ public partial class Airplane : MonoBehaviour {
               }
             }
 
-            // Close in (altitude between 20 and 1000), opposite headings within vert1 ft, or
+            // Close in (altitude between 20 and 1000), opposite headings within runwayradius ft, or
             // parallel steady headings within 700 ft, count as a runway separation loss.
             if (_alt < 1000 && ap._alt < 1000 && _alt > 20 && ap._alt > 20)
             {
@@ -784,7 +784,7 @@ public partial class Airplane : MonoBehaviour {
 
               if (FMath.Abs(TM.DeltaAngle(ap._rot, _rot)) > 90)
               {
-                if (TM.dxy(_pos, ap._pos) < TM.feetToPx(vert1))
+                if (TM.dxy(_pos, ap._pos) < TM.feetToPx(runwayradius))
                   nextcollosionfound = true;
               }
               else if (FMath.Abs(TM.DeltaAngle(ap._rot, _rot)) < 15)
@@ -829,11 +829,11 @@ public partial class Airplane : MonoBehaviour {
   {
     bool collisiondetected = false;
 
-    int a1 = _trgrunway.points.Count - 1;
-    var jm = gmd.active_airplanes.Count;
+    int lastidx = _trgrunway.points.Count - 1;
+    var count = gmd.active_airplanes.Count;
 
     // detect plane to plane collisions
-    for (var a = 0; a < jm; a++)
+    for (var a = 0; a < count; a++)
     {
       Airplane ap = gmd.active_airplanes[a];
       if (ap != this)
@@ -844,7 +844,7 @@ public partial class Airplane : MonoBehaviour {
           // Two ground planes both using this runway, within half its width of the centreline,
           // conflict.
           if (ap._alt == 0 && _alt == 0)
-            if (TM.distVec3toSegment(ap._pos, _trgrunway.points[0], _trgrunway.points[a1]) < TM.feetToPx(_trgrunway.width / 2f))
+            if (TM.distVec3toSegment(ap._pos, _trgrunway.points[0], _trgrunway.points[lastidx]) < TM.feetToPx(_trgrunway.width / 2f))
               if ((_state == STATES.STATE_TAKEOFFUP && _takeoff && !_taxistoptakeoff) || _state == STATES.STATE_LAND || _state == STATES.STATE_ESCAPE_RUNWAY)
                 if ((ap._state == STATES.STATE_TAKEOFFUP && ap._takeoff && !ap._taxistoptakeoff) || ap._state == STATES.STATE_LAND || ap._state == STATES.STATE_ESCAPE_RUNWAY)
                 {
@@ -945,12 +945,12 @@ public partial class Airplane : MonoBehaviour {
   /// </summary>
   Road.Knots_t searchGate(Vector3 p)
   {
-    int a1 = gmd.airfield.gates.Count;
-    for (int a = 0; a < a1; a++)
+    int count = gmd.airfield.gates.Count;
+    for (int a = 0; a < count; a++)
     {
-      Road.Knots_t rkn = gmd.airfield.gates[a];
-      if (TM.dxy(rkn.pos, p) < TM.feetToPx(10))
-        return rkn;
+      Road.Knots_t gate = gmd.airfield.gates[a];
+      if (TM.dxy(gate.pos, p) < TM.feetToPx(10))
+        return gate;
     }
     return null;
   }

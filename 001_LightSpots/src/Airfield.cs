@@ -70,21 +70,21 @@ public class Airfield
             gmd.datairports.GetAbsGeo(lvlname.ToUpper(), out _centerlon, out _centerlat);
         }
         allowed_runways = new List<Road>();
-        string text = "airfields/" + lvlname;
+        string path = "airfields/" + lvlname;
         string name = "airfields/" + lvlname + "_terminal";
         dat_terminals = new DatTerminals(name);
-        Debug.Log("Load airfield: " + text);
-        string text2 = null;
-        if (text2 == null)
+        Debug.Log("Load airfield: " + path);
+        string xml = null;
+        if (xml == null)
         {
-            text2 = AssetsManager.SearchTextAssetInBundles(text);
+            xml = AssetsManager.SearchTextAssetInBundles(path);
         }
-        if (text2 == null)
+        if (xml == null)
         {
-            TextAsset textAsset = (TextAsset)Resources.Load(text, typeof(TextAsset));
-            text2 = textAsset.text;
+            TextAsset textAsset = (TextAsset)Resources.Load(path, typeof(TextAsset));
+            xml = textAsset.text;
         }
-        XMLLoad(text2);
+        XMLLoad(xml);
         // The average of each terminal's last point. With no terminals this divides by zero and
         // the result is NaN.
         terminalcenter = Vector3.zero;
@@ -137,25 +137,25 @@ public class Airfield
 
     private void AddGate(Road r, int idx)
     {
-        Vector3 vector;
+        Vector3 dir;
         // Direction of the segment arriving at the knot; knot 0 uses the first segment. FORWARD
         // gates point against it, BACKWARD gates along it, and others get zero.
         if (idx != 0)
         {
-            vector = r.knots[idx].pos - r.points[idx - 1];
+            dir = r.knots[idx].pos - r.points[idx - 1];
         }
         else
         {
-            vector = r.points[1] - r.points[0];
+            dir = r.points[1] - r.points[0];
         }
-        vector = Vector3.Normalize(vector);
+        dir = Vector3.Normalize(dir);
         if (r.knots[idx].gatetype == Road.GATE_TYPE.GT_FORWARD)
         {
-            r.knots[idx].gatedir = -vector;
+            r.knots[idx].gatedir = -dir;
         }
         else if (r.knots[idx].gatetype == Road.GATE_TYPE.GT_BACKWARD)
         {
-            r.knots[idx].gatedir = vector;
+            r.knots[idx].gatedir = dir;
         }
         else
         {
@@ -163,15 +163,14 @@ public class Airfield
         }
         if (r.knots[idx].gateroad != null)
         {
-            string gateroad = r.knots[idx].gateroad;
             // gateroad is a comma list of road names; unknown names are skipped.
-            string[] array = gateroad.Split(new char[]
+            string[] names = r.knots[idx].gateroad.Split(new char[]
             {
             ','
             });
-            for (int i = 0; i < array.Length; i++)
+            for (int i = 0; i < names.Length; i++)
             {
-                Road road = GetRoad(array[i]);
+                Road road = GetRoad(names[i]);
                 if (road != null)
                 {
                     r.knots[idx].gateroads.Add(road);
@@ -208,27 +207,26 @@ public class Airfield
     /// </summary>
     public void GetRoadFromPoint(ref Vector3 C, out Road _out, out int idx, Road.ROAD_TYPE type, float dir)
     {
-        float num = 100000f;
+        float nearest = 100000f;
         int count = roads.Count;
         idx = -1;
         _out = null;
         for (int i = 0; i < count; i++)
         {
             Road road = roads[i];
-            int count2 = road.points.Count;
+            int pointCount = road.points.Count;
             if (road.type == type || (type == Road.ROAD_TYPE.RT_GROUNDALL && (road.type == Road.ROAD_TYPE.RT_TAXIWAY || road.type == Road.ROAD_TYPE.RT_RUNWAY)))
             {
-                for (int j = 0; j < count2 - 1; j++)
+                for (int j = 0; j < pointCount - 1; j++)
                 {
-                    Vector3 vector = road.points[j];
-                    float num2 = TM.CalcDir(C, vector);
-                    float num3 = TM.DeltaAngle(dir, num2);
-                    if (num3 < 90f)
+                    Vector3 point = road.points[j];
+                    float delta = TM.DeltaAngle(dir, TM.CalcDir(C, point));
+                    if (delta < 90f)
                     {
-                        float num4 = Vector3.Distance(C, vector);
-                        if (num4 < num)
+                        float dist = Vector3.Distance(C, point);
+                        if (dist < nearest)
                         {
-                            num = num4;
+                            nearest = dist;
                             _out = roads[i];
                             idx = j;
                         }
@@ -236,25 +234,24 @@ public class Airfield
                 }
             }
         }
-        if (num > 70f)
+        if (nearest > 70f)
         {
             for (int k = 0; k < count; k++)
             {
-                Road road2 = roads[k];
-                int count3 = road2.points.Count;
-                if (road2.type == type || (type == Road.ROAD_TYPE.RT_GROUNDALL && road2.type == Road.ROAD_TYPE.RT_TERMINAL))
+                Road road = roads[k];
+                int pointCount = road.points.Count;
+                if (road.type == type || (type == Road.ROAD_TYPE.RT_GROUNDALL && road.type == Road.ROAD_TYPE.RT_TERMINAL))
                 {
-                    for (int l = 0; l < count3 - 1; l++)
+                    for (int l = 0; l < pointCount - 1; l++)
                     {
-                        Vector3 vector2 = road2.points[l];
-                        float num5 = TM.CalcDir(C, vector2);
-                        float num6 = TM.DeltaAngle(dir, num5);
-                        if (num6 < 90f)
+                        Vector3 point = road.points[l];
+                        float delta = TM.DeltaAngle(dir, TM.CalcDir(C, point));
+                        if (delta < 90f)
                         {
-                            float num7 = Vector3.Distance(C, vector2);
-                            if (num7 < num)
+                            float dist = Vector3.Distance(C, point);
+                            if (dist < nearest)
                             {
-                                num = num7;
+                                nearest = dist;
                                 _out = roads[k];
                                 idx = l;
                             }
@@ -273,53 +270,53 @@ public class Airfield
     /// </summary>
     public Road GetIncoming(string from, float len)
     {
-        int num = 0;
-        string text = string.Empty;
+        int candidates = 0;
+        string lastRunway = string.Empty;
         int count = roads.Count;
         for (int i = 0; i < count; i++)
         {
             if (roads[i].type == Road.ROAD_TYPE.RT_AIRWAY_INCOMING)
             {
-                Road runwayFromIncoming = GetRunwayFromIncoming(roads[i], len);
-                if (runwayFromIncoming != null)
+                Road runway = GetRunwayFromIncoming(roads[i], len);
+                if (runway != null)
                 {
-                    int count2 = Settings.instance.runways.Count;
+                    int runwayCount = Settings.instance.runways.Count;
                     // Only the last runway found is kept here, so the warning shows one name, not
                     // the whole list.
-                    text = " " + runwayFromIncoming.name + ",";
-                    for (int j = 0; j < count2; j++)
+                    lastRunway = " " + runway.name + ",";
+                    for (int j = 0; j < runwayCount; j++)
                     {
-                        if (runwayFromIncoming.name == Settings.instance.runways[j])
+                        if (runway.name == Settings.instance.runways[j])
                         {
-                            num++;
+                            candidates++;
                         }
                     }
                 }
             }
         }
-        if (num == 0)
+        if (candidates == 0)
         {
-            Debug.LogWarning("no usable runway   allowed: " + text + "   requested length: " + len);
+            Debug.LogWarning("no usable runway   allowed: " + lastRunway + "   requested length: " + len);
             return null;
         }
-        num = UnityEngine.Random.Range(0, num);
+        candidates = UnityEngine.Random.Range(0, candidates);
         for (int k = 0; k < count; k++)
         {
             if (roads[k].type == Road.ROAD_TYPE.RT_AIRWAY_INCOMING)
             {
-                Road runwayFromIncoming2 = GetRunwayFromIncoming(roads[k], len);
-                if (runwayFromIncoming2 != null)
+                Road runway = GetRunwayFromIncoming(roads[k], len);
+                if (runway != null)
                 {
-                    int count3 = Settings.instance.runways.Count;
-                    for (int l = 0; l < count3; l++)
+                    int runwayCount = Settings.instance.runways.Count;
+                    for (int l = 0; l < runwayCount; l++)
                     {
-                        if (runwayFromIncoming2.name == Settings.instance.runways[l])
+                        if (runway.name == Settings.instance.runways[l])
                         {
-                            if (num <= 0)
+                            if (candidates <= 0)
                             {
                                 return roads[k];
                             }
-                            num--;
+                            candidates--;
                         }
                     }
                 }
@@ -334,25 +331,25 @@ public class Airfield
     /// </summary>
     public Road GetOutgoing(string from)
     {
-        int num = 0;
+        int candidates = 0;
         int count = roads.Count;
         for (int i = 0; i < count; i++)
         {
             if (roads[i].type == Road.ROAD_TYPE.RT_AIRWAY_OUTGOING)
             {
-                num++;
+                candidates++;
             }
         }
-        num = UnityEngine.Random.Range(0, num);
+        candidates = UnityEngine.Random.Range(0, candidates);
         for (int j = 0; j < count; j++)
         {
             if (roads[j].type == Road.ROAD_TYPE.RT_AIRWAY_OUTGOING)
             {
-                if (num <= 0)
+                if (candidates <= 0)
                 {
                     return roads[j];
                 }
-                num--;
+                candidates--;
             }
         }
         return null;
@@ -397,8 +394,7 @@ public class Airfield
             if (road.type == Road.ROAD_TYPE.RT_RUNWAY && road.getLen() > landlen)
             {
                 Vector3 v2 = road.points[0];
-                float num = TM.d2xy(ref v, ref v2);
-                if (num < TM.feetToPx(2500f))
+                if (TM.d2xy(ref v, ref v2) < TM.feetToPx(2500f))
                 {
                     return road;
                 }
@@ -532,32 +528,32 @@ public class Airfield
                 string name = ap._name;
                 if (terminal.filter != null && terminal.filter.Length > 1)
                 {
-                    int num = 0;
+                    int offset = 0;
                     string filter = terminal.filter;
                     // Compares the first up to three characters of the plane's name against every
                     // window of that length in the filter. For example, a name "ABC123" and a
                     // filter "XYZ,ABC" match at offset 4. A name shorter than three characters
                     // uses its full length.
-                    int num2 = name.Length;
-                    if (num2 > 3)
+                    int prefixLen = name.Length;
+                    if (prefixLen > 3)
                     {
-                        num2 = 3;
+                        prefixLen = 3;
                     }
-                    for (int i = 0; i < terminal.filter.Length - (num2 - 1); i++)
+                    for (int i = 0; i < terminal.filter.Length - (prefixLen - 1); i++)
                     {
-                        int num3 = 0;
-                        for (int j = 0; j < num2; j++)
+                        int hits = 0;
+                        for (int j = 0; j < prefixLen; j++)
                         {
-                            if (filter[j + num] == name[j])
+                            if (filter[j + offset] == name[j])
                             {
-                                num3++;
+                                hits++;
                             }
                         }
-                        if (num3 == num2)
+                        if (hits == prefixLen)
                         {
                             return 1;
                         }
-                        num++;
+                        offset++;
                     }
                     return 0;
                 }
@@ -574,7 +570,7 @@ public class Airfield
     /// </summary>
     public Road GetFreeTerminal(Airplane p)
     {
-        int num = 0;
+        int candidates = 0;
         // While a game is loading, a plane that still has a pending incoming action in the
         // timetable gets no terminal yet.
         if (p && gmd.loading)
@@ -587,48 +583,48 @@ public class Airfield
                 }
             }
         }
-        bool flag = false;
+        bool anyMatch = false;
         int count = terminals.Count;
         // This pass checks whether any terminal matches, locked or not. If one does but all are
         // locked, the plane is dropped instead of falling back to an open terminal.
-        for (int j = 0; j < count && !flag; j++)
+        for (int j = 0; j < count && !anyMatch; j++)
         {
             if (TestTerminal(terminals[j], p, Airptype.CATEGORY.III) == 1)
             {
-                flag = true;
+                anyMatch = true;
             }
         }
-        if (flag)
+        if (anyMatch)
         {
             for (int k = 0; k < count; k++)
             {
                 if (!terminals[k].locked && TestTerminal(terminals[k], p, Airptype.CATEGORY.III) == 1)
                 {
-                    num++;
+                    candidates++;
                 }
             }
-            if (num > 0)
+            if (candidates > 0)
             {
                 if (gmd.loading)
                 {
-                    num = UnityEngine.Random.Range(0, num);
+                    candidates = UnityEngine.Random.Range(0, candidates);
                 }
                 else
                 {
-                    num = 0;
+                    candidates = 0;
                 }
-                int num2 = num;
+                int savedPick = candidates;
                 if (p._type._category == Airptype.CATEGORY.I)
                 {
                     for (int l = 0; l < terminals.Count; l++)
                     {
                         if (!terminals[l].locked && TestTerminal(terminals[l], p, Airptype.CATEGORY.I) == 1)
                         {
-                            if (num == 0)
+                            if (candidates == 0)
                             {
                                 return terminals[l];
                             }
-                            num--;
+                            candidates--;
                         }
                     }
                 }
@@ -638,24 +634,24 @@ public class Airfield
                     {
                         if (!terminals[m].locked && TestTerminal(terminals[m], p, Airptype.CATEGORY.II) == 1)
                         {
-                            if (num == 0)
+                            if (candidates == 0)
                             {
                                 return terminals[m];
                             }
-                            num--;
+                            candidates--;
                         }
                     }
                 }
-                num = num2;
+                candidates = savedPick;
                 for (int n = 0; n < terminals.Count; n++)
                 {
                     if (!terminals[n].locked && TestTerminal(terminals[n], p, Airptype.CATEGORY.III) == 1)
                     {
-                        if (num == 0)
+                        if (candidates == 0)
                         {
                             return terminals[n];
                         }
-                        num--;
+                        candidates--;
                     }
                 }
             }
@@ -666,33 +662,33 @@ public class Airfield
         }
         else
         {
-            num = 0;
-            for (int num3 = 0; num3 < count; num3++)
+            candidates = 0;
+            for (int i = 0; i < count; i++)
             {
-                if (!terminals[num3].locked && TestTerminal(terminals[num3], p, Airptype.CATEGORY.III) == 2)
+                if (!terminals[i].locked && TestTerminal(terminals[i], p, Airptype.CATEGORY.III) == 2)
                 {
-                    num++;
+                    candidates++;
                 }
             }
-            if (num > 0)
+            if (candidates > 0)
             {
                 if (gmd.loading)
                 {
-                    num = UnityEngine.Random.Range(0, num);
+                    candidates = UnityEngine.Random.Range(0, candidates);
                 }
                 else
                 {
-                    num = 0;
+                    candidates = 0;
                 }
-                for (int num4 = 0; num4 < count; num4++)
+                for (int j = 0; j < count; j++)
                 {
-                    if (!terminals[num4].locked && TestTerminal(terminals[num4], p, Airptype.CATEGORY.III) == 2)
+                    if (!terminals[j].locked && TestTerminal(terminals[j], p, Airptype.CATEGORY.III) == 2)
                     {
-                        if (num == 0)
+                        if (candidates == 0)
                         {
-                            return terminals[num4];
+                            return terminals[j];
                         }
-                        num--;
+                        candidates--;
                     }
                 }
             }
@@ -710,7 +706,7 @@ public class Airfield
     /// </summary>
     public bool GetFreeGlobalTerminal(Airplane p)
     {
-        bool flag = false;
+        bool matchTaken = false;
         int count = terminals.Count;
         for (int i = 0; i < count; i++)
         {
@@ -732,10 +728,10 @@ public class Airfield
                 }
                 // A matching terminal exists but is taken, so the plane must not be given an open
                 // terminal; the method returns false.
-                flag = true;
+                matchTaken = true;
             }
         }
-        if (!flag)
+        if (!matchTaken)
         {
             for (int k = 0; k < count; k++)
             {
@@ -786,8 +782,7 @@ public class Airfield
         {
             callsign = lastChild.Attributes["callsign"].Value;
         }
-        string value = airfieldnode.Attributes["name"].Value;
-        code = value.ToUpper();
+        code = airfieldnode.Attributes["name"].Value.ToUpper();
         // The code is the upper-cased name, cut to four characters.
         if (code.Length > 4)
         {
@@ -805,10 +800,10 @@ public class Airfield
                 {
                     if (Game.instance != null)
                     {
-                        DatTerminals.DatTerminal_t byName = dat_terminals.getByName(road.filter);
-                        if (byName != null)
+                        DatTerminals.DatTerminal_t datTerminal = dat_terminals.getByName(road.filter);
+                        if (datTerminal != null)
                         {
-                            road.filter = byName.filter.Trim();
+                            road.filter = datTerminal.filter.Trim();
                         }
                         else
                         {
@@ -851,12 +846,12 @@ public class Airfield
     /// </summary>
     private float GetDistanceFromCenter(float lon, float lat)
     {
-        float num = 20902231f;
-        float num2 = (lat - _centerlat) / 180f * 3.14159274f;
-        float num3 = (lon - _centerlon) / 180f * 3.14159274f;
-        float num4 = Mathf.Sin(num2 / 2f) * Mathf.Sin(num2 / 2f) + Mathf.Cos(lat / 180f * 3.14159274f) * Mathf.Cos(_centerlat / 180f * 3.14159274f) * Mathf.Sin(num3 / 2f) * Mathf.Sin(num3 / 2f);
-        float num5 = 2f * Mathf.Atan2(Mathf.Sqrt(num4), Mathf.Sqrt(1f - num4));
-        return num * num5;
+        float earthRadius = 20902231f;
+        float dLat = (lat - _centerlat) / 180f * Mathf.PI;
+        float dLon = (lon - _centerlon) / 180f * Mathf.PI;
+        float hav = Mathf.Sin(dLat / 2f) * Mathf.Sin(dLat / 2f) + Mathf.Cos(lat / 180f * Mathf.PI) * Mathf.Cos(_centerlat / 180f * Mathf.PI) * Mathf.Sin(dLon / 2f) * Mathf.Sin(dLon / 2f);
+        float angle = 2f * Mathf.Atan2(Mathf.Sqrt(hav), Mathf.Sqrt(1f - hav));
+        return earthRadius * angle;
     }
 
     /// <summary>
@@ -865,18 +860,18 @@ public class Airfield
     /// </summary>
     public Vector3 convGeo2Vec(float lon, float lat)
     {
-        Vector3 zero = Vector3.zero;
-        zero.x = GetDistanceFromCenter(lon, _centerlat);
+        Vector3 pos = Vector3.zero;
+        pos.x = GetDistanceFromCenter(lon, _centerlat);
         if (lon < _centerlon)
         {
-            zero.x = -zero.x;
+            pos.x = -pos.x;
         }
-        zero.y = -GetDistanceFromCenter(_centerlon, lat);
+        pos.y = -GetDistanceFromCenter(_centerlon, lat);
         if (lat < _centerlat)
         {
-            zero.y = -zero.y;
+            pos.y = -pos.y;
         }
-        return zero;
+        return pos;
     }
 
     /// <summary>
@@ -885,12 +880,12 @@ public class Airfield
     /// </summary>
     public bool isSameRunway(Road a, Road b)
     {
-        Vector3 vector = a.points[0];
-        Vector3 vector2 = a.points[a.points.Count - 1];
-        Vector3 vector3 = b.points[0];
-        Vector3 vector4 = b.points[b.points.Count - 1];
-        float num = Vector3.Distance(vector, vector3) + Vector3.Distance(vector2, vector4);
-        float num2 = Vector3.Distance(vector, vector4) + Vector3.Distance(vector2, vector3);
-        return num < TM.feetToPx(50f) || num2 < TM.feetToPx(50f);
+        Vector3 aStart = a.points[0];
+        Vector3 aEnd = a.points[a.points.Count - 1];
+        Vector3 bStart = b.points[0];
+        Vector3 bEnd = b.points[b.points.Count - 1];
+        float same = Vector3.Distance(aStart, bStart) + Vector3.Distance(aEnd, bEnd);
+        float reversed = Vector3.Distance(aStart, bEnd) + Vector3.Distance(aEnd, bStart);
+        return same < TM.feetToPx(50f) || reversed < TM.feetToPx(50f);
     }
 }

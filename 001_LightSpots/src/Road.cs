@@ -124,9 +124,9 @@ public class Road
         Vector3 vec = points[0] - points[points.Count - 1];
         vec.z = 0;
         vec.Normalize();
-        Vector3 p2 = points[0] + vec * dist;
-        p2.z = 0;
-        return p2;
+        Vector3 pos = points[0] + vec * dist;
+        pos.z = 0;
+        return pos;
     }
 
     /// <summary>
@@ -138,9 +138,9 @@ public class Road
         Vector3 vec = points[0] - points[points.Count - 1];
         vec.z = 0;
         vec.Normalize();
-        Vector3 p2 = points[points.Count - 1] - vec * dist;
-        p2.z = 0;
-        return p2;
+        Vector3 pos = points[points.Count - 1] - vec * dist;
+        pos.z = 0;
+        return pos;
     }
 
     /// <summary>
@@ -149,12 +149,12 @@ public class Road
     /// </summary>
     public bool isIncomingClear(float dist, float radius)
     {
-        Vector3 p2 = getIncomingPos(dist);
+        Vector3 pos = getIncomingPos(dist);
 
         for (int n = gmd.airplanes.Count, i = 0; i < n; i++)
         {
             Airplane a = gmd.airplanes[i];
-            if (a._active && a._alt > 0 && TM.dxy(ref p2, ref a._pos) < radius) return false;
+            if (a._active && a._alt > 0 && TM.dxy(ref pos, ref a._pos) < radius) return false;
         }
         return true;
     }
@@ -166,14 +166,14 @@ public class Road
     Cross_t getClosestCross(Vector3 p)
     {
         Cross_t ct = null;
-        float m = 100000000;
+        float nearest = 100000000;
 
         for (int n = crosses.Count, i = 0; i < n; i++)
         {
             float dist = Vector3.Distance(p, crosses[i].contact);
-            if (dist < m)
+            if (dist < nearest)
             {
-                m = dist;
+                nearest = dist;
                 ct = crosses[i];
             }
         }
@@ -455,8 +455,8 @@ public class Road
         pdist = new List<float>();
         Vector3 pos;
 
-        int k3n = knots.Count;
-        for (int i = 0; i < k3n; i++)
+        int knotCount = knots.Count;
+        for (int i = 0; i < knotCount; i++)
         {
             knotspos.Add(knots[i].pos);
         }
@@ -466,7 +466,7 @@ public class Road
         // Samples at s = 1/11 through 10/11 for detail 10, so knots themselves are not duplicated.
         float currdetail = 1.0f / (detail + 1);
 
-        for (int i = 0; i < k3n; i++)
+        for (int i = 0; i < knotCount; i++)
         {
             points.Add(knotspos[i]);
             {
@@ -523,9 +523,9 @@ public class Road
         if (rf > 0) roundflag = true;
         else roundflag = false;
 
-        int loopn = int.Parse(obj.Attributes["knotsnum"].Value);
+        int knotCount = int.Parse(obj.Attributes["knotsnum"].Value);
 
-        for (int i = 0; i < loopn; i++)
+        for (int i = 0; i < knotCount; i++)
         {
             XmlNode knt = obj.ChildNodes[i];
             float kx = float.Parse(knt.Attributes["x"].Value);
@@ -540,9 +540,9 @@ public class Road
         string gates = null;
         if (obj.Attributes["gates"] != null) gates = obj.Attributes["gates"].Value;
 
-        if (gates != null && gates.Length >= loopn)
+        if (gates != null && gates.Length >= knotCount)
         {
-            for (int i = 0; i < loopn; i++)
+            for (int i = 0; i < knotCount; i++)
             {
                 // Each character is turned into an enum value by its digit offset, for example '2'
                 // becomes GT_FORWARD.
@@ -551,7 +551,7 @@ public class Road
         }
 
         // Roads without knots skip calcPoints, so points stays null for them.
-        if (loopn > 0)
+        if (knotCount > 0)
         {
             calcPoints();
         }

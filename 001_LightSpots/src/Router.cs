@@ -218,33 +218,33 @@ public class Router
         int viacnt = ap._via.Count;
         if (viacnt == 0) return 0;
 
-        int just_one_more = viacnt;
+        int missing = viacnt;
         for (int n = viacnt, i = 0; i < n; i++)
         {
-            bool f = false;
+            bool covered = false;
             string rname = ap._via[i].name;
 
-            for (int m = r.crosses.Count, k = 0; k < m && f == false; k++)
+            for (int m = r.crosses.Count, k = 0; k < m && covered == false; k++)
             {
-                if (k == 0 && rname == r.crosses[0].thisroad.name) f = true;
+                if (k == 0 && rname == r.crosses[0].thisroad.name) covered = true;
                 else
-                if (rname == r.crosses[k].cross.name) f = true;
+                if (rname == r.crosses[k].cross.name) covered = true;
 
             }
-            if ((rname == str_road.name)) f = true;
-            if ((rname == end_road.name)) f = true;
+            if ((rname == str_road.name)) covered = true;
+            if ((rname == end_road.name)) covered = true;
 
-            if (f) just_one_more--;
+            if (covered) missing--;
         }
 
 
-        return just_one_more;
+        return missing;
     }
 
     bool isInVia(Road r)
     {
-        int via = ap._via.Count;
-        for (int i = 0; i < via; i++)
+        int viacnt = ap._via.Count;
+        for (int i = 0; i < viacnt; i++)
         {
             if (ap._via[i].name == r.name) return true;
         }
@@ -289,7 +289,7 @@ public class Router
                 {
                     Road.Cross_t c = rt.crosses[rt.crosses.Count - 1];
                     Road r = c.thisroad;
-                    int num = r.crosses.Count;
+                    int crossCount = r.crosses.Count;
 
                     if (r == end_road)
                     {
@@ -317,7 +317,7 @@ public class Router
                     {
 
                         //ищем выезды с конечной на все возможные дороги
-                        for (int n = num, i = 0; i < n; i++)
+                        for (int n = crossCount, i = 0; i < n; i++)
                         {
                             Road.Cross_t cr = r.crosses[i];
                             bool _allow = true;
@@ -336,7 +336,7 @@ public class Router
                                     }
                         }
                         //от мест текущего пребывания строим все возможные маршруты
-                        for (int n = num, i = 0; i < n; i++)
+                        for (int n = crossCount, i = 0; i < n; i++)
                         {
                             bool _allow = true;
                             Road.Cross_t cr = r.crosses[i];

@@ -32,8 +32,7 @@ public class TM
     public static Vector3 get3Dpos(Vector3 p)
     {
         p *= Game.instance.GLOBAL_SCALE;
-        float k = p.y;
-        p.z = -k;
+        p.z = -p.y;
         p.y = 0;
         return p;
     }
@@ -80,10 +79,8 @@ public class TM
         {
             // The hit point comes from t along the second segment's parameter applied to the first
             // segment. Both lie within [0,1] here.
-            float ix = _str.x + (t * a1);
-            float iy = _str.y + (t * a2);
-            _out.x = ix;
-            _out.y = iy;
+            _out.x = _str.x + (t * a1);
+            _out.y = _str.y + (t * a2);
             _out.z = 0;
             return true;
         }
@@ -167,12 +164,12 @@ public class TM
     /// </summary>
     public static float DeltaAngle(float to, float from)
     {
-        float tjiek = (to - from);
-        if (tjiek >= 180)
-            tjiek -= 360;
-        if (tjiek < -180)
-            tjiek += 360;
-        return tjiek;
+        float delta = (to - from);
+        if (delta >= 180)
+            delta -= 360;
+        if (delta < -180)
+            delta += 360;
+        return delta;
     }
     public static float dxy(ref Vector3 p1, ref Vector3 p2)
     {

@@ -79,24 +79,24 @@ public class Gobject
             spldist1 = 0.25f;
         }
         float left = 0;
-        int kc = knots.Count;
-        if (kc > 0) {
+        int knotCount = knots.Count;
+        if (knotCount > 0) {
             Vector3 lastPos = knots[0];
-            for (int i = 0; i < kc; i++) {
+            for (int i = 0; i < knotCount; i++) {
                 if (i < knots.Count - 1) {
                     dist = Vector3.Distance(knots[i], knots[i + 1]) * 5;
                     float lerpPreStep = 1f / (dist + 1);
                     for (int j = 0; j < dist; j++) {
-                        Vector3 point_;
-                        spl.GetPos(lerpPreStep * j, out point_, i, 0.5f);
+                        Vector3 point;
+                        spl.GetPos(lerpPreStep * j, out point, i, 0.5f);
 
-                        left -= Vector3.Distance(lastPos, point_);
+                        left -= Vector3.Distance(lastPos, point);
 
                         if (left <= 0) {
                             left += spldist1;
-                            points.Add(point_);
+                            points.Add(point);
                         }
-                        lastPos = point_;
+                        lastPos = point;
                     }
                 }
             }
@@ -113,10 +113,10 @@ public class Gobject
 
         if (splinemode) {
             int k = 0;
-            int kc = points.Count;
+            int pointCount = points.Count;
             do {
                 LightSpots.LightSpotsPoint np = new LightSpots.LightSpotsPoint();
-                if (splinemode && kc > 0) {
+                if (splinemode && pointCount > 0) {
                     blinkmt[k] += sync;
                     if (blinkmt[k] >= blinktime) {
                         // Wrapping back by blinktime plus delaytime makes the timer negative
@@ -187,16 +187,16 @@ public class Gobject
                 np.size = size;
 
                 render.Add(np);
-            } while (k < kc && k < blinkmt.Length && splinemode);
+            } while (k < pointCount && k < blinkmt.Length && splinemode);
         }
 
         if (!splinemode) {
             int k = 0;
-            int kc = points.Count;
+            int pointCount = points.Count;
 
 
             LightSpots.LightSpotsPoint np = new LightSpots.LightSpotsPoint();
-            if (splinemode && kc > 0) {
+            if (splinemode && pointCount > 0) {
                 blinkmt[k] += sync;
                 if (blinkmt[k] >= blinktime) {
                     blinkmt[k] -= (blinktime + delaytime);
@@ -267,7 +267,7 @@ public class Gobject
     /// Resets to defaults, then reads the XML. Only type 0 (spotlight) reads timing, colour and
     /// knots and builds the spline. Missing attributes throw.
     /// </summary>
-    public void Load(XmlNode obj, float idetail)
+    public void Load(XmlNode node, float idetail)
     {
         size = 1;
         type = 0;
@@ -285,23 +285,23 @@ public class Gobject
         delaytime = 1;
 
         pos = Vector3.zero;
-        type = int.Parse(obj.Attributes["type"].Value);
-        pos.x = float.Parse(obj.Attributes["posx"].Value, System.Globalization.CultureInfo.InvariantCulture);
-        pos.y = float.Parse(obj.Attributes["posy"].Value, System.Globalization.CultureInfo.InvariantCulture);
+        type = int.Parse(node.Attributes["type"].Value);
+        pos.x = float.Parse(node.Attributes["posx"].Value, System.Globalization.CultureInfo.InvariantCulture);
+        pos.y = float.Parse(node.Attributes["posy"].Value, System.Globalization.CultureInfo.InvariantCulture);
         if (this.type == 0) // spotlight
         {
             size = 0.375f;
-            blinktime = float.Parse(obj.Attributes["blinktime"].Value, System.Globalization.CultureInfo.InvariantCulture);
-            delaytime = float.Parse(obj.Attributes["delaytime"].Value, System.Globalization.CultureInfo.InvariantCulture);
-            timeoff = float.Parse(obj.Attributes["timeoffset"].Value, System.Globalization.CultureInfo.InvariantCulture);
+            blinktime = float.Parse(node.Attributes["blinktime"].Value, System.Globalization.CultureInfo.InvariantCulture);
+            delaytime = float.Parse(node.Attributes["delaytime"].Value, System.Globalization.CultureInfo.InvariantCulture);
+            timeoff = float.Parse(node.Attributes["timeoffset"].Value, System.Globalization.CultureInfo.InvariantCulture);
 
             for (int i = 0; i < blinkmt.Length; i++) {
                 blinkmt[i] = -i * timeoff;
             }
-            blink = int.Parse(obj.Attributes["blink"].Value);
-            spldist = int.Parse(obj.Attributes["spldist"].Value);
-            splinemode = int.Parse(obj.Attributes["splinemode"].Value) > 0;
-            image = obj.Attributes["tex"].Value;
+            blink = int.Parse(node.Attributes["blink"].Value);
+            spldist = int.Parse(node.Attributes["spldist"].Value);
+            splinemode = int.Parse(node.Attributes["splinemode"].Value) > 0;
+            image = node.Attributes["tex"].Value;
             // The default colour is a warm white (two parts white, one yellow). A texture name
             // with no colour keyword keeps it and doubles the size.
             color = (Color.white * 2 + Color.yellow) / 3;
@@ -317,16 +317,16 @@ public class Gobject
             } else {
                 size *= 2;
             }
-            int k = int.Parse(obj.Attributes["knotsnum"].Value);
-            string ks = obj.InnerText;
+            int knotCount = int.Parse(node.Attributes["knotsnum"].Value);
+            string ks = node.InnerText;
             knots = new List<Vector3>();
             char[] delim = { ' ', '\n', '\t', ',' };
-            var ss = ks.Split(delim, System.StringSplitOptions.RemoveEmptyEntries);
+            var coords = ks.Split(delim, System.StringSplitOptions.RemoveEmptyEntries);
             // Knot coordinates come as pairs split on spaces, tabs, newlines or commas. knotsnum
             // must not go beyond the pairs given.
-            for (int i = 0; i < k; i++) {
-                float x = (float.Parse(ss[i * 2], System.Globalization.CultureInfo.InvariantCulture)) * idetail;
-                float y = (float.Parse(ss[i * 2 + 1], System.Globalization.CultureInfo.InvariantCulture)) * idetail;
+            for (int i = 0; i < knotCount; i++) {
+                float x = (float.Parse(coords[i * 2], System.Globalization.CultureInfo.InvariantCulture)) * idetail;
+                float y = (float.Parse(coords[i * 2 + 1], System.Globalization.CultureInfo.InvariantCulture)) * idetail;
                 AddKnot(x, y);
             }
             spl = new Spline(ref knots);

@@ -308,7 +308,7 @@ public class IKGate : MonoBehaviour
 
 		// Heading of the hood relative to obj_sub in degrees, shifted by 180 and wrapped into
 		// -180..180; it is the target for TURN2.
-		float rot = Mathf.Atan2(tmp, dx) * 180 / 3.1415927f + 180;
+		float rot = Mathf.Atan2(tmp, dx) * 180 / Mathf.PI + 180;
 
 		if(rot < -180) rot += 360;
 		if(rot > 180) rot -= 360;
@@ -318,7 +318,7 @@ public class IKGate : MonoBehaviour
 		Vector3 tpos = door.position;  
 
 
-		float t2_rot = Mathf.Atan2( -(obj_sub.transform.position.z - tpos.z), obj_sub.transform.position.x - tpos.x) * 180 / 3.1415927f;
+		float t2_rot = Mathf.Atan2( -(obj_sub.transform.position.z - tpos.z), obj_sub.transform.position.x - tpos.x) * 180 / Mathf.PI;
 		if(t2_rot > 180) t2_rot -= 360;
 
 		t2rot = t2_rot;
@@ -438,10 +438,10 @@ public class IKGate : MonoBehaviour
             Quaternion r = tele1.localRotation;
             Vector3 er = tele1.localRotation.eulerAngles;
 
-            float a = DistXZ(tpos, tele1.position);
+            float dist = DistXZ(tpos, tele1.position);
             // Pitch needed to reach the door height over the horizontal distance; tilt moves at
             // half the turn rate.
-            float ang = Mathf.Atan2(-(tpos.y - tele1.position.y), a) * 180 / 3.1415927f;
+            float ang = Mathf.Atan2(-(tpos.y - tele1.position.y), dist) * 180 / Mathf.PI;
 
             if (ang > 180)
                 ang -= 360;
@@ -574,8 +574,7 @@ public class IKGate : MonoBehaviour
 				if(!dontneedcar)
 				{
 					gameObject.name = "gate_" + road.name;
-					GameObject GO = Instantiate(IKGateManager.instance.prefab_towtruck);
-					truck = GO.GetComponent<TowTruck>();
+					truck = Instantiate(IKGateManager.instance.prefab_towtruck).GetComponent<TowTruck>();
 					truck.name = "truck_" + road.name;
 					Debug.Log("Terminal: " + road.name + "  maxknot: " + road.points.Count);     
 					truck.Init(road, knotoffset, this);
@@ -716,14 +715,14 @@ public class LightsSpotGenerator : MonoBehaviour
 				dynamic_objs = new List<Gobject>();
 
 				Airfield af = Game.instance.airfield;
-				GameObject cont = Instantiate(prefab_LightSpot) as GameObject;
-				GameObject cont2 = Instantiate(prefab_LightSpot) as GameObject;
-				cont.name = "static";
-				cont2.name = "dynamic";
-				cont.transform.parent = transform;
-				cont2.transform.parent = transform;
-				static_containers.Add(cont);
-				dynamic_containers.Add(cont2);
+				GameObject staticCont = Instantiate(prefab_LightSpot) as GameObject;
+				GameObject dynamicCont = Instantiate(prefab_LightSpot) as GameObject;
+				staticCont.name = "static";
+				dynamicCont.name = "dynamic";
+				staticCont.transform.parent = transform;
+				dynamicCont.transform.parent = transform;
+				static_containers.Add(staticCont);
+				dynamic_containers.Add(dynamicCont);
 				List<LightSpots.LightSpotsPoint> listPoint_static = new List<LightSpots.LightSpotsPoint>();
 				List<LightSpots.LightSpotsPoint> listPoint_dynamic = new List<LightSpots.LightSpotsPoint>();
 
@@ -740,13 +739,13 @@ public class LightsSpotGenerator : MonoBehaviour
 							// so no single mesh grows too large.
 							if(listPoint_static.Count > 5000)
 							{
-								cont.GetComponent<LightSpots.LightSpotsRenderer>().Init();
-								cont.GetComponent<LightSpots.LightSpotsRenderer>().Build(listPoint_static);
+								staticCont.GetComponent<LightSpots.LightSpotsRenderer>().Init();
+								staticCont.GetComponent<LightSpots.LightSpotsRenderer>().Build(listPoint_static);
 								listPoint_static.Clear();
-								cont = Instantiate(prefab_LightSpot) as GameObject;
-								cont.name = "static";
-								static_containers.Add(cont);
-								cont.transform.parent = transform;
+								staticCont = Instantiate(prefab_LightSpot) as GameObject;
+								staticCont.name = "static";
+								static_containers.Add(staticCont);
+								staticCont.transform.parent = transform;
 							}
 						}
 						else
@@ -755,13 +754,13 @@ public class LightsSpotGenerator : MonoBehaviour
 							dynamic_objs.Add(go);
 							if(listPoint_dynamic.Count > 5000)
 							{
-								cont2.GetComponent<LightSpots.LightSpotsRenderer>().Init();
-								cont2.GetComponent<LightSpots.LightSpotsRenderer>().Build(listPoint_dynamic);
+								dynamicCont.GetComponent<LightSpots.LightSpotsRenderer>().Init();
+								dynamicCont.GetComponent<LightSpots.LightSpotsRenderer>().Build(listPoint_dynamic);
 								listPoint_dynamic.Clear();
-								cont2 = Instantiate(prefab_LightSpot) as GameObject;
-								cont2.name = "dynamic";
-								dynamic_containers.Add(cont2);
-								cont2.transform.parent = transform;
+								dynamicCont = Instantiate(prefab_LightSpot) as GameObject;
+								dynamicCont.name = "dynamic";
+								dynamic_containers.Add(dynamicCont);
+								dynamicCont.transform.parent = transform;
 							}
 						}
 					}
@@ -770,24 +769,24 @@ public class LightsSpotGenerator : MonoBehaviour
 				// The last partial container is built, or removed when it got no points.
 				if(listPoint_static.Count > 0)
 				{
-					cont.GetComponent<LightSpots.LightSpotsRenderer>().Init();
-					cont.GetComponent<LightSpots.LightSpotsRenderer>().Build(listPoint_static);
+					staticCont.GetComponent<LightSpots.LightSpotsRenderer>().Init();
+					staticCont.GetComponent<LightSpots.LightSpotsRenderer>().Build(listPoint_static);
 				}
 				else
 				{
-					static_containers.Remove(cont);
-                    Destroy(cont);
+					static_containers.Remove(staticCont);
+                    Destroy(staticCont);
                 }
 
                 if (listPoint_dynamic.Count > 0)
 				{
-					cont2.GetComponent<LightSpots.LightSpotsRenderer>().Init();
-					cont2.GetComponent<LightSpots.LightSpotsRenderer>().Build(listPoint_dynamic);
+					dynamicCont.GetComponent<LightSpots.LightSpotsRenderer>().Init();
+					dynamicCont.GetComponent<LightSpots.LightSpotsRenderer>().Build(listPoint_dynamic);
 				}
 				else
 				{
-					dynamic_containers.Remove(cont2);
-                    Destroy(cont2); 
+					dynamic_containers.Remove(dynamicCont);
+                    Destroy(dynamicCont); 
                 }
 
                 transform.position = v;
@@ -802,12 +801,12 @@ public class LightsSpotGenerator : MonoBehaviour
 			Color c = sun.color * sun.intensity + RenderSettings.ambientLight;
 			float bright = (c.r + c.g + c.b) / 3;
 
-            bool b;
+            bool lightsOn;
 
-            if (bright>0.6f) b = false;
-			else b = true;
+            if (bright>0.6f) lightsOn = false;
+			else lightsOn = true;
 
-			if(Game.instance != null && Game.instance.cmdwin != null && Game.instance.cmdwin.tgl_lights.isOn) b = true;
+			if(Game.instance != null && Game.instance.cmdwin != null && Game.instance.cmdwin.tgl_lights.isOn) lightsOn = true;
 
             // Tint goes from white at brightness 1 toward brighter than white as it darkens; e.g.
             // bright 0.2 gives 0.9 per channel.
@@ -816,20 +815,20 @@ public class LightsSpotGenerator : MonoBehaviour
 			int cnt = static_containers.Count;
 			for(int i=0; i < cnt; i++)
 			{
-				if(static_containers[i].activeInHierarchy != b) static_containers[i].SetActive(b);
+				if(static_containers[i].activeInHierarchy != lightsOn) static_containers[i].SetActive(lightsOn);
                 static_containers[i].GetComponent<MeshRenderer>().sharedMaterial.SetColor(tintcolor_id, blendcolor);
 			}
 
 			cnt = dynamic_containers.Count;
 			for(int i=0; i < cnt; i++)
 			{
-				if(dynamic_containers[i].activeInHierarchy != b) dynamic_containers[i].SetActive(b);
+				if(dynamic_containers[i].activeInHierarchy != lightsOn) dynamic_containers[i].SetActive(lightsOn);
                 dynamic_containers[i].GetComponent<MeshRenderer>().sharedMaterial.SetColor(tintcolor_id, blendcolor);
 			}
 
 			// All blinking lights are re-rendered into the first dynamic container only, advanced
 			// by scaled frame time.
-			if(b && dynamic_containers.Count > 0)
+			if(lightsOn && dynamic_containers.Count > 0)
 			{
 				LightSpots.LightSpotsRenderer spots = dynamic_containers[0].GetComponent<LightSpots.LightSpotsRenderer>();
 				spots.points.Clear();
@@ -906,14 +905,14 @@ public class LiveAirport : MonoBehaviour
 	/// </summary>
 	public int getIdx(Vector3 p)
 	{
-		float dst = 99999f;
+		float nearest = 99999f;
 		int idx = 0;
 		for(int i=0; i < road.points.Count; i++)
 		{
 			float d = Vector3.Distance(road.points[i], p);
-			if(d < dst)
+			if(d < nearest)
 			{
-				dst = d;
+				nearest = d;
 				idx = i;
 			}
 		}
@@ -936,8 +935,8 @@ public class LiveAirport : MonoBehaviour
 			int cnt = road.crosses.Count;
 			for(int i=0; i < cnt; i++) 
 			{
-				IKGate ikg = IKGateManager.instance.getGateByTerminal(road.crosses[i].cross.name);
-				if(ikg != null) gates.Add(ikg);
+				IKGate gate = IKGateManager.instance.getGateByTerminal(road.crosses[i].cross.name);
+				if(gate != null) gates.Add(gate);
 			}
 
       		Vector3 v = TM.get3Dpos(road.points[parking_knot]);

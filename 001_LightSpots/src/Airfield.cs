@@ -71,8 +71,7 @@ public class Airfield
         }
         allowed_runways = new List<Road>();
         string path = "airfields/" + lvlname;
-        string name = "airfields/" + lvlname + "_terminal";
-        dat_terminals = new DatTerminals(name);
+        dat_terminals = new DatTerminals("airfields/" + lvlname + "_terminal");
         Debug.Log("Load airfield: " + path);
         string xml = null;
         if (xml == null)

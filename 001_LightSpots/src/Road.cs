@@ -519,8 +519,7 @@ public class Road
         tangent = 0.5f;
         dir = (ROAD_DIR)int.Parse(obj.Attributes["direction"].Value);
         if (type == ROAD_TYPE.RT_TERMINAL && obj.Attributes["termlimit"] != null) termlimit = (TERMLIMITS)int.Parse(obj.Attributes["termlimit"].Value);
-        int rf = TM.s2i(obj, "roundflag");
-        if (rf > 0) roundflag = true;
+        if (TM.s2i(obj, "roundflag") > 0) roundflag = true;
         else roundflag = false;
 
         int knotCount = int.Parse(obj.Attributes["knotsnum"].Value);

@@ -74,9 +74,9 @@ public class Gobject
     {
         float dist = 0.25f;
         points = new List<Vector3>();
-        float spldist1 = (float)spldist / idetail;
-        if (spldist1 < 0.25) {
-            spldist1 = 0.25f;
+        float spacing = (float)spldist / idetail;
+        if (spacing < 0.25) {
+            spacing = 0.25f;
         }
         float left = 0;
         int knotCount = knots.Count;
@@ -93,7 +93,7 @@ public class Gobject
                         left -= Vector3.Distance(lastPos, point);
 
                         if (left <= 0) {
-                            left += spldist1;
+                            left += spacing;
                             points.Add(point);
                         }
                         lastPos = point;

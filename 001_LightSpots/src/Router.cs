@@ -98,7 +98,7 @@ public class Router
     /// from pdist. Roads in the via list are weighted by 0.1 and runways by 5, so routes prefer via
     /// roads and avoid runways.
     /// </summary>
-    float getCrossDist2(Road.Cross_t cross, int curridx)
+    float getCrossDist(Road.Cross_t cross, int curridx)
     { 
         float ret = 0;
 
@@ -196,7 +196,7 @@ public class Router
             rt.len = parent.len;
             // The added length is measured on the road of the crossing being taken, from the index
             // where the route entered it.
-            rt.len += getCrossDist2(cross, parent.crosses[rt.crosses.Count - 1].thisidx);
+            rt.len += getCrossDist(cross, parent.crosses[rt.crosses.Count - 1].thisidx);
             rt.crosses.Add(cross.pair);
         }
         else
@@ -295,7 +295,7 @@ public class Router
                     {
                         if (TestVia(rt) <= 0)
                         {
-                            rt.len += getCrossDist2(c, end_idx);
+                            rt.len += getCrossDist(c, end_idx);
                             if (best != null && best.len < rt.len)
                             {
                                 freeRoute(rt);

@@ -125,22 +125,20 @@ public class Game : MonoBehaviour
         airptypes = new List<Airptype>();
 
         for (int i = 0; i < AssetsManager.instance.plane_xmls.Count; i++) {
-            Airptype newairp = new Airptype(AssetsManager.instance.plane_xmls[i]);
-            airptypes.Add(newairp);
+            airptypes.Add(new Airptype(AssetsManager.instance.plane_xmls[i]));
         }
 
         UnityEngine.Object[] newplanefiles = Resources.LoadAll("airplanes", typeof(TextAsset));
         for (int i = 0; i < newplanefiles.Length; i++)
         {
-            Airptype newcamp = new Airptype(newplanefiles[i]);
-            airptypes.Add(newcamp);
+            airptypes.Add(new Airptype(newplanefiles[i]));
         }
     }
 
-    public Airplane GetAirplane(string p)
+    public Airplane GetAirplane(string planename)
     {
         for (int i = 0; i < airplanes.Count; i++) {
-            if (airplanes[i]._active && airplanes[i]._name == p) {
+            if (airplanes[i]._active && airplanes[i]._name == planename) {
                 return airplanes[i];
             }
         }
@@ -152,19 +150,19 @@ public class Game : MonoBehaviour
     /// falls back to the first type. This needs at least one type loaded and a code the database
     /// knows.
     /// </summary>
-    public Airptype GetAirpType(string t)
+    public Airptype GetAirpType(string code)
     {
-        DatAPtypes.DatAPtype_t cc = Game.instance.dataptypes.getByCode(t);
+        DatAPtypes.DatAPtype_t dbtype = Game.instance.dataptypes.getByCode(code);
         for (int i = 0; i < airptypes.Count; i++)
             {
-                if (airptypes[i]._code == cc.icao)
+                if (airptypes[i]._code == dbtype.icao)
                 {
-                    Debug.Log("Custom plane found: " + cc.icao);
+                    Debug.Log("Custom plane found: " + dbtype.icao);
                     return airptypes[i];
                 }
             }
         for (int i = 0; i < airptypes.Count; i++) {
-            if (airptypes[i]._class == cc.classcode &&
+            if (airptypes[i]._class == dbtype.classcode &&
                 airptypes[i]._code.Contains("DEFAULT"))
             {
                 return airptypes[i];
@@ -183,7 +181,7 @@ public class Game : MonoBehaviour
         // Forecast value 3 is the only one that leaves the weather free to change. Every other
         // choice pins it.
         UniStormWeatherSystem_C.instance.staticWeather = Settings.instance.forecast != 3;
-        int i = 0;
+        int pick = 0;
         switch ((Settings.FORECAST)Settings.instance.forecast) {
             case Settings.FORECAST.FOGGY:
                 Debug.Log("Selected weather: foggy");
@@ -191,26 +189,26 @@ public class Game : MonoBehaviour
                 UniStormWeatherSystem_C.instance.weatherForecaster = 1;
             break;
             case Settings.FORECAST.STORMY:
-                i = UnityEngine.Random.Range(0, 2);
+                pick = UnityEngine.Random.Range(0, 2);
                 Debug.Log("Selected weather: stormy");
                 // Each stormy pick chooses one of two weather presets with even odds, since
                 // Random.Range(0, 2) on ints gives 0 or 1.
-                UniStormWeatherSystem_C.instance.forceWeatherChange = i > 0 ? 3 : 12;
-                UniStormWeatherSystem_C.instance.weatherForecaster = i > 0 ? 3 : 12;
+                UniStormWeatherSystem_C.instance.forceWeatherChange = pick > 0 ? 3 : 12;
+                UniStormWeatherSystem_C.instance.weatherForecaster = pick > 0 ? 3 : 12;
             break;
             case Settings.FORECAST.RANDOM:
                 // The int overload excludes the upper bound, so this yields 1 to 11.
-                i = UnityEngine.Random.Range(1, 12);
+                pick = UnityEngine.Random.Range(1, 12);
                 Debug.Log("Selected weather: rnd");
-                UniStormWeatherSystem_C.instance.forceWeatherChange = i;
-                UniStormWeatherSystem_C.instance.weatherForecaster = i;
+                UniStormWeatherSystem_C.instance.forceWeatherChange = pick;
+                UniStormWeatherSystem_C.instance.weatherForecaster = pick;
             break;
             default:
-                i = UnityEngine.Random.Range(0, 2);
-                i = (i > 0 ? 4 : 6);
-                Debug.Log("Selected weather: sunny -> " + i);
-                UniStormWeatherSystem_C.instance.forceWeatherChange = i;
-                UniStormWeatherSystem_C.instance.weatherForecaster = i;
+                pick = UnityEngine.Random.Range(0, 2);
+                pick = (pick > 0 ? 4 : 6);
+                Debug.Log("Selected weather: sunny -> " + pick);
+                UniStormWeatherSystem_C.instance.forceWeatherChange = pick;
+                UniStormWeatherSystem_C.instance.weatherForecaster = pick;
             break;
         }
         // Setting staticWeather again after InstantWeather keeps the forced state from being
@@ -238,7 +236,7 @@ public class Game : MonoBehaviour
         loadingcnt = LOAD_TIMETABLE;
         if (NetworkGameManager.instance != null) {
             // In a networked session, both peers must reach stage 1 before the databases load.
-            while (NetworkGameManager.instance.client_loadingcnt < 1 || NetworkGameManager.instance.server_loadingcnt < 1) {
+            while (NetworkGameManager.instance.client_loadingcnt < LOAD_TIMETABLE || NetworkGameManager.instance.server_loadingcnt < LOAD_TIMETABLE) {
                 yield return TM.WaitForRealSeconds(0.1f);
             }
         }
@@ -271,8 +269,7 @@ public class Game : MonoBehaviour
             // local prefabs.
             if (NetworkClient.active) {
                 for (int i = 0; i < prefab_airplane.Length; i++) {
-                    var prefab = prefab_airplane[i];
-                    ClientScene.RegisterPrefab(prefab);
+                    ClientScene.RegisterPrefab(prefab_airplane[i]);
                 }
             }
         }
@@ -406,27 +403,27 @@ public class Game : MonoBehaviour
 
             if (exp != null) {
                 ap.gfx = null;
-                exp = (GameObject)Instantiate(exp);
-                var nap = exp.GetComponent<AirplaneContainer>();
+                exp = Instantiate(exp);
+                var container = exp.GetComponent<AirplaneContainer>();
 
-                nap.transform.position = ap.transform.position;
-                nap.transform.localScale = ap.transform.localScale;
-                nap.transform.rotation = ap.transform.rotation;
+                container.transform.position = ap.transform.position;
+                container.transform.localScale = ap.transform.localScale;
+                container.transform.rotation = ap.transform.rotation;
 
-                ap._lamps_beacon = nap._lamps_beacon;
-                ap._lamps_land = nap._lamps_land;
-                ap._lamps_nav = nap._lamps_nav;
-                ap._lamps_navstrob = nap._lamps_navstrob;
-                ap._lamps_taxi = nap._lamps_taxi;
+                ap._lamps_beacon = container._lamps_beacon;
+                ap._lamps_land = container._lamps_land;
+                ap._lamps_nav = container._lamps_nav;
+                ap._lamps_navstrob = container._lamps_navstrob;
+                ap._lamps_taxi = container._lamps_taxi;
 
 
-                nap.enabled = false;
+                container.enabled = false;
                 // Swaps the default model for the extension's model: the old first child is
                 // destroyed, the new one is moved under the plane, and the empty container is
                 // thrown away.
                 Destroy(ap.transform.GetChild(0).gameObject);
-                nap.transform.GetChild(0).SetParent(ap.transform);
-                Destroy(nap.gameObject);
+                container.transform.GetChild(0).SetParent(ap.transform);
+                Destroy(container.gameObject);
                 // Yields after every fourth plane, when i is 0, 4, 8 and so on.
                 if ((i & 3) == 0) {
                     yield return new WaitForEndOfFrame();
@@ -435,7 +432,7 @@ public class Game : MonoBehaviour
         }
 
         if (NetworkGameManager.instance != null) {
-            while (NetworkGameManager.instance.client_loadingcnt < 9 || NetworkGameManager.instance.server_loadingcnt < 9) {
+            while (NetworkGameManager.instance.client_loadingcnt < LOAD_ALLPLANES || NetworkGameManager.instance.server_loadingcnt < LOAD_ALLPLANES) {
                 yield return TM.WaitForRealSeconds(0.1f);
             }
         }
@@ -468,7 +465,7 @@ public class Game : MonoBehaviour
         loadingcnt = LOAD_EXPLANES;
 
         if (NetworkGameManager.instance != null) {
-            while (NetworkGameManager.instance.client_loadingcnt < 10 || NetworkGameManager.instance.server_loadingcnt < 10) {
+            while (NetworkGameManager.instance.client_loadingcnt < LOAD_EXPLANES || NetworkGameManager.instance.server_loadingcnt < LOAD_EXPLANES) {
                 yield return TM.WaitForRealSeconds(0.1f);
             }
         }
@@ -516,15 +513,15 @@ public class Game : MonoBehaviour
 
         Airplane ap;
 
-        GameObject exp = null;
+        GameObject prefab = null;
         bool genair = action.generalaviation;
-        for (int i = 0; i < prefab_airplane.Length && exp == null; i++) {
+        for (int i = 0; i < prefab_airplane.Length && prefab == null; i++) {
             if (dataptypes.getByCode(action.type) != null && prefab_airplane[i].GetComponent<Airplane>().typeClass == dataptypes.getByCode(action.type).classcode) {
-                exp = prefab_airplane[i];
+                prefab = prefab_airplane[i];
             }
         }
 
-        if (exp == null) {
+        if (prefab == null) {
             Debug.LogError("PREFAB ERROR!");
             return;
         }
@@ -532,9 +529,9 @@ public class Game : MonoBehaviour
         // The plane is made far away so it isn't seen at the origin before Init sets its real
         // position.
         Vector3 outOfView = Vector3.one * 9000;
-        var apo = GameObject.Instantiate(exp, outOfView, Quaternion.identity);
-        apo.SetActive(true);
-        ap = apo.GetComponent<Airplane>();
+        var planeobj = GameObject.Instantiate(prefab, outOfView, Quaternion.identity);
+        planeobj.SetActive(true);
+        ap = planeobj.GetComponent<Airplane>();
         ap._timetable = action;
 
         ap.StartSetup();
@@ -542,7 +539,7 @@ public class Game : MonoBehaviour
 
         airplanes.Add(ap);
         if (NetworkServer.active) {
-            NetworkServer.Spawn(apo);
+            NetworkServer.Spawn(planeobj);
         }
         if (genair) {
             Debug.LogWarning("Local traffic found: " + ap.gameObject.name);
@@ -550,9 +547,7 @@ public class Game : MonoBehaviour
 
         // Maps the 2D position to Unity space: y becomes the negative z, altitude becomes y, and
         // all of it is scaled by GLOBAL_SCALE.
-        outOfView = new Vector3((ap._pos.x * instance.GLOBAL_SCALE), ap._alt * instance.GLOBAL_SCALE, (-ap._pos.y) * instance.GLOBAL_SCALE);
-
-        ap.transform.position = outOfView;
+        ap.transform.position = new Vector3((ap._pos.x * instance.GLOBAL_SCALE), ap._alt * instance.GLOBAL_SCALE, (-ap._pos.y) * instance.GLOBAL_SCALE);
 
         Debug.LogWarning("CREATE SERVER AIRPLANE: " + ap._name);
     }
@@ -582,7 +577,7 @@ public class Game : MonoBehaviour
         }
 
         // Does nothing more until the final plane setup stage is reached.
-        if (loadingcnt < 10) {
+        if (loadingcnt < LOAD_EXPLANES) {
             return;
         }
 

@@ -53,18 +53,17 @@ public class Timetable
     /// </summary>
     public long GenCRC(Action_t a)
     {
-        string s1;
+        string planekey;
         if (a.localtraffic)
         {
-            s1 = a.airline + a.plane;
+            planekey = a.airline + a.plane;
         }
         else
         {
-            s1 = a.plane;
+            planekey = a.plane;
         }
-        string s2 = a.time + a.from + a.to;
-        long CRC = ((long)s1.GetHashCode() + (long)s2.GetHashCode()) << 32;
-        return CRC;
+        string routekey = a.time + a.from + a.to;
+        return ((long)planekey.GetHashCode() + (long)routekey.GetHashCode()) << 32;
     }
 
     /// <summary>
@@ -215,15 +214,15 @@ public class Timetable
             TextAsset ta = (TextAsset)Resources.Load(fname, typeof(TextAsset));
             list = ta.text;
         }
-        char[] splitter = { '\r', '\n' };
-        char[] splitter2 = { ',' };
-        string[] lines = list.Split(splitter, StringSplitOptions.RemoveEmptyEntries);
+        char[] newlines = { '\r', '\n' };
+        char[] commas = { ',' };
+        string[] lines = list.Split(newlines, StringSplitOptions.RemoveEmptyEntries);
         for (int li = 0; li < lines.Length; li++)
         {
             string wline = lines[li].Trim();
             if (wline.Length > 0 && wline[0] != '#' && wline[0] != '/')
             {
-                string[] words = wline.Split(splitter2, StringSplitOptions.RemoveEmptyEntries);
+                string[] words = wline.Split(commas, StringSplitOptions.RemoveEmptyEntries);
                 // Fields are: from, to, time, type, airline, stop-and-go, touch-and-go, low
                 // approach, callsign, spoken callsign.
                 if (words.Length == 10)
@@ -279,37 +278,37 @@ public class Timetable
     /// </summary>
     public void SetupICAOpt()
     {
-        int al = gmd.airplanes.Count;
-        for (int i = 0; i < al; i++)
+        int cnt = gmd.airplanes.Count;
+        for (int i = 0; i < cnt; i++)
         {
-            Airplane ar = gmd.airplanes[i];
-            Action_t ap = ar._timetable;
-            if (ap != null)
+            Airplane plane = gmd.airplanes[i];
+            Action_t act = plane._timetable;
+            if (act != null)
             {
-                DatAPtypes.DatAPtype_t t = gmd.dataptypes.getByCode(ap.type);
-                if (t != null)
+                DatAPtypes.DatAPtype_t dbtype = gmd.dataptypes.getByCode(act.type);
+                if (dbtype != null)
                 {
-                    ap.icaotype = t.icao;
+                    act.icaotype = dbtype.icao;
                 }
                 else
                 {
-                    ap.icaotype = "UNKNOWN";
+                    act.icaotype = "UNKNOWN";
                 }
 
             }
-            if (ap != null && ap.outgoing != null)
+            if (act != null && act.outgoing != null)
             {
-                ap = ar._timetable.outgoing;
-                if (ap != null)
+                act = plane._timetable.outgoing;
+                if (act != null)
                 {
-                    DatAPtypes.DatAPtype_t t = gmd.dataptypes.getByCode(ap.type);
-                    if (t != null)
+                    DatAPtypes.DatAPtype_t dbtype = gmd.dataptypes.getByCode(act.type);
+                    if (dbtype != null)
                     {
-                        ap.icaotype = t.icao;
+                        act.icaotype = dbtype.icao;
                     }
                     else
                     {
-                        ap.icaotype = "UNKNOWN";
+                        act.icaotype = "UNKNOWN";
                     }
                 }
             }

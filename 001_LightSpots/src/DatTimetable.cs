@@ -29,9 +29,9 @@ public class DatTimetable
     /// <summary>
     /// 1440 minutes per day, e.g. 30 minutes gives about 0.0208.
     /// </summary>
-    private float MIN_TO_DAYTIME(float s)
+    private float MIN_TO_DAYTIME(float minutes)
     {
-        return s / 1440.0f;
+        return minutes / 1440.0f;
     }
 
     /// <summary>
@@ -41,21 +41,21 @@ public class DatTimetable
     private string FloatTimeToWChar(float time)
     {
         int timeSecond = (int)(time * 24 * 60 * 60 + 0.5f);
-        int timeMinute = (int)((timeSecond / 60) % 60);
-        int timeHour = (int)(timeSecond / 60 / 60);
+        int timeMinute = (timeSecond / 60) % 60;
+        int timeHour = timeSecond / 60 / 60;
 
-        string a = string.Empty;
+        string result = string.Empty;
         if (timeHour < 10)
-            a += "0";
+            result += "0";
 
-        a += timeHour + ":";
+        result += timeHour + ":";
 
         if (timeMinute < 10)
-            a += "0";
+            result += "0";
 
-        a += timeMinute;
+        result += timeMinute;
 
-        return a;
+        return result;
     }
 
     /// <summary>
@@ -139,7 +139,7 @@ public class DatTimetable
                     DatAirlines.DatAirline_t al = gmd.datairlines.getByIATA(dTT.oper);
                     if (targetnf != null && al != null)
                     {
-                        Timetable.Action_t airclear = null;
+                        Timetable.Action_t arrival = null;
 
                         if (!UnityEngine.Networking.NetworkClient.active)
                         {
@@ -156,7 +156,7 @@ public class DatTimetable
                                         {
                                             if (act.outgoing == null)
                                             {
-                                                airclear = act;
+                                                arrival = act;
                                             }
                                         }
                                     }
@@ -167,7 +167,7 @@ public class DatTimetable
 
                         // Without a paired arrival, or on a networked client, the departure is
                         // pushed as an independent action.
-                        if (airclear == null || (UnityEngine.Networking.NetworkClient.active && NetworkGameManager.instance != null))
+                        if (arrival == null || (UnityEngine.Networking.NetworkClient.active && NetworkGameManager.instance != null))
                         {
                             gmd.timetable.PushAction(Airplane.ACTIONS.ACTION_TERMINALSTART, dTT.deptime, al.icao, dTT.oper, dTT.flightnum, sourcenf, targetnf, al.callsign, dTT.planetype, 0);
                         }
@@ -175,7 +175,7 @@ public class DatTimetable
                         {
                             // Links the departure to the arriving aircraft so the same airplane is
                             // reused.
-                            gmd.timetable.PushOutAction(airclear, Airplane.ACTIONS.ACTION_TERMINALSTART, dTT.deptime, al.icao, dTT.oper, dTT.flightnum, sourcenf, targetnf, al.callsign, dTT.planetype, 0);
+                            gmd.timetable.PushOutAction(arrival, Airplane.ACTIONS.ACTION_TERMINALSTART, dTT.deptime, al.icao, dTT.oper, dTT.flightnum, sourcenf, targetnf, al.callsign, dTT.planetype, 0);
                         }
                     }
                     else
@@ -214,38 +214,38 @@ public class DatTimetable
         }
 
         char[] cnl = new char[] { '\r', '\n' };
-        char[] coma = new char[] { ',', ' ' };
+        char[] separators = new char[] { ',', ' ' };
         string[] lines = txt.Split(cnl, StringSplitOptions.RemoveEmptyEntries);
 
         for (int i = 0; i < lines.Length; i++)
         {
-            string l = lines[i];
+            string line = lines[i];
             // Lines starting with '#' or '/' are comments.
-            if (l[0] != '#' && l[0] != '/')
+            if (line[0] != '#' && line[0] != '/')
             {
                 // Commas and spaces both split, so no field may contain a space.
-                string[] cols = l.Split(coma, StringSplitOptions.RemoveEmptyEntries);
+                string[] cols = line.Split(separators, StringSplitOptions.RemoveEmptyEntries);
                 
                 if (cols.Length == 9)
                 {
-                    DatTimetable_t a = new DatTimetable_t();
-                    a.from = cols[0];
-                    a.to = cols[1];
-                    a.planetype = cols[2];
-                    a.oper = cols[3];
-                    a.flightnum = cols[4];
+                    DatTimetable_t row = new DatTimetable_t();
+                    row.from = cols[0];
+                    row.to = cols[1];
+                    row.planetype = cols[2];
+                    row.oper = cols[3];
+                    row.flightnum = cols[4];
 
-                    a.apptime = cols[5];
-                    a.deptime = cols[6];
+                    row.apptime = cols[5];
+                    row.deptime = cols[6];
 
-                    a.flytime = cols[7];
-                    a.airline = cols[8];
+                    row.flytime = cols[7];
+                    row.airline = cols[8];
 
-                    data.Add(a);
+                    data.Add(row);
                 }
                 else
                 {
-                    Debug.LogError("STRING LINE ERROR: " + cols.Length + " - " + l);
+                    Debug.LogError("STRING LINE ERROR: " + cols.Length + " - " + line);
                     // The first malformed line stops parsing; earlier rows are kept.
                     i = lines.Length;
                 }

@@ -29,8 +29,8 @@ public class DatAirlines
 
 		if (buf == null)
 		{
-			TextAsset text = (TextAsset)Resources.Load(fname, typeof(TextAsset));
-			buf = text.text;
+			TextAsset tasset = (TextAsset)Resources.Load(fname, typeof(TextAsset));
+			buf = tasset.text;
 		}
 
 		char[] newline = { '\r', '\n' };

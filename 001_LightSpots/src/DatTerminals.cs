@@ -36,32 +36,32 @@ public class DatTerminals
         {
             // test at least format : "[]:[]"
             // last ':' separates terminal name from filter string
-            int pick = -1;
+            int sep = -1;
             // Keeps the last ':' so a terminal name may itself contain colons.
             for (int i = 0; i < l.Length; i++)
             {
                 if (l[i] == ':')
                 {
-                    pick = i;
+                    sep = i;
                 }
             }
             
             // A colon at position 0 means an empty name, so the line is dropped.
-            if (pick > 0)
+            if (sep > 0)
             {
                 DatTerminal_t a = new DatTerminal_t();
-                string trm = l.Substring(0, pick);
-                // Skips one space after the colon, but the filter still begins at pick, so it
+                string trm = l.Substring(0, sep);
+                // Skips one space after the colon, but the filter still begins at sep, so it
                 // keeps the colon when no space follows.
-                if (pick < l.Length - 1)
+                if (sep < l.Length - 1)
                 {
-                    if (l[pick + 1] == ' ')
+                    if (l[sep + 1] == ' ')
                     {
-                        pick++;
+                        sep++;
                     }
                 }
                 a.terminal = trm;
-                a.filter = l.Substring(pick);
+                a.filter = l.Substring(sep);
                 data.Add(a);
                 Debug.LogWarning("Add terminal: " + trm + " - " + a.filter);
             }

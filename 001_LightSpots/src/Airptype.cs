@@ -58,14 +58,13 @@ public class Airptype {
     public CATEGORY _category;
     public CLASSES _class;
     public Int64 _netcrc;
-    public Airptype(UnityEngine.Object obj) {
-        TextAsset txt = (TextAsset)obj;
+    public Airptype(UnityEngine.Object asset) {
+        TextAsset txt = (TextAsset)asset;
         XmlDocument doc = new XmlDocument();
         doc.LoadXml(txt.text);
         // The last top-level node is used as the root, so an XML declaration or a leading comment
         // in the file is skipped.
-        XmlNode nodes = doc.LastChild;
-        XmlNode root = nodes;
+        XmlNode root = doc.LastChild;
         _detail = 1f;
         string value;
         value = root.Attributes["type"].Value;
@@ -102,26 +101,22 @@ public class Airptype {
 
     public float getRateOfClimbfpf()
     {
-        float rate = _rateofclimb / 60f;
-        return rate;
+        return _rateofclimb / 60f;
     }
 
     public float getRateOfDecentfpf()
     {
-        float rate = _rateofdecent / 60f;
-        return rate;
+        return _rateofdecent / 60f;
     }
 
     public float getRateOfClimbfpf10k()
     {
-        float rate = _rateofclimb10k / 60f;
-        return rate;
+        return _rateofclimb10k / 60f;
     }
 
     public float getRateOfClimbfpf30k()
     {
-        float rate = _rateofclimb30k / 60f;
-        return rate;
+        return _rateofclimb30k / 60f;
     }
 
     public float getCrusingSpeedfpfALT(float alt)
@@ -199,11 +194,10 @@ public class Airptype {
     {
         // This is the seconds needed to lose 100 ft. Times the low speed it gives the ground
         // covered, less 300 ft. A zero descent rate makes this infinite.
-        float ratespd = 100.0f / getRateOfDecentfpf();
-        float len = getLowSpeedppf();
+        float droptime = 100.0f / getRateOfDecentfpf();
+        float speed = getLowSpeedppf();
         float ratelen = TM.feetToPx(300);
-        float border = ratespd * len - ratelen;
-        return border;
+        return droptime * speed - ratelen;
     }
     public float getLandingSpeedppf()
     {
@@ -218,16 +212,15 @@ public class Airptype {
         // kt over 6000 ft gives 38.6 m/s over 1829 m, about 47 s, and 253 ft/s / 47 s is about
         // 5.3.
         float v = _takeoffspeed * 0.5144445f / 2;
-        float len = _takeofflen * 0.3048f;
+        float len = _takeofflen * TM.FEET_TO_METER;
         float t = len / v;
-        float fa = getTakeoffSpeedppf() / t;
-        return fa;
+        return getTakeoffSpeedppf() / t;
     }
 
     public float getAirAccelerationppf(float currspd)
     {
         float v = _takeoffspeed * 0.5144445f / 2;
-        float len = _takeofflen * 0.3048f;
+        float len = _takeofflen * TM.FEET_TO_METER;
         float t = len / v;
         float fa = getTakeoffSpeedppf() / t;
         // Acceleration falls off as speed rises and never goes below zero.

@@ -47,11 +47,11 @@ public class AssetsManager : MonoBehaviour {
 		#if UNITY_WEBPLAYER
 		#else
 		try {
-		var dirs=System.IO.Directory.GetFiles(path);
-		for (int q=0;q<dirs.Length;q++) {
-			if (!dirs[q].Contains(".")) {
-				Debug.Log("Load all airplane packs from: "+dirs[q]);
-				var asset=LoadAsset(dirs[q]);
+		var files=System.IO.Directory.GetFiles(path);
+		for (int q=0;q<files.Length;q++) {
+			if (!files[q].Contains(".")) {
+				Debug.Log("Load all airplane packs from: "+files[q]);
+				var asset=LoadAsset(files[q]);
 				if (asset==null) continue;
 				var prefabs=asset.LoadAllAssets<GameObject>();
 				var xmls=asset.LoadAllAssets<TextAsset>();
@@ -73,11 +73,11 @@ public class AssetsManager : MonoBehaviour {
 		#if UNITY_WEBPLAYER
 		#else
 		try {
-			var dirs=System.IO.Directory.GetFiles(path);
-		for (int q=0;q<dirs.Length;q++) {
-			if (!dirs[q].Contains(".")) {
-				Debug.Log("Load all airplane textures from: "+dirs[q]);
-				var asset=LoadAsset(dirs[q]);
+			var files=System.IO.Directory.GetFiles(path);
+		for (int q=0;q<files.Length;q++) {
+			if (!files[q].Contains(".")) {
+				Debug.Log("Load all airplane textures from: "+files[q]);
+				var asset=LoadAsset(files[q]);
 				if (asset==null) continue;
 				var textures=asset.LoadAllAssets<Texture2D>();
 				for (int w=0;w<textures.Length;w++) {
@@ -143,9 +143,9 @@ public class AssetsManager : MonoBehaviour {
 		#else
 		try {
 			Debug.Log("Search external data: Extensions/Airfields/"+icao.ToUpper()+"/"+icao.ToLower()+"_"+original+".txt");			
-			var b = System.IO.File.ReadAllText ("Extensions/Airfields/"+icao.ToUpper()+"/"+icao.ToLower()+"_"+original+".txt");
-			if (b != null && b.Length>0) {
-				return b;
+			var content = System.IO.File.ReadAllText ("Extensions/Airfields/"+icao.ToUpper()+"/"+icao.ToLower()+"_"+original+".txt");
+			if (content != null && content.Length>0) {
+				return content;
 			}
 		} catch (System.IO.FileNotFoundException e) {
 		} catch (DirectoryNotFoundException e) {

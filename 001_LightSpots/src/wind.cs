@@ -44,7 +44,7 @@ public class Wind : MonoBehaviour
     }
 
     /// <summary>
-    /// Scales the backed-up base values every call, so the factor never compounds. For example, fo
+    /// Scales the backed-up base values every call, so the factor never compounds. For example, factor
     /// 2 with bases 5 and 35 gives a minimum of 5*2 + 1*35 = 45 and a maximum of 70.
     /// </summary>
     void UpdateForecast()
@@ -52,23 +52,23 @@ public class Wind : MonoBehaviour
         if (UniStormWeatherSystem_C.instance.staticWeather)
             return;
 
-        float fo = 1.0f;
+        float factor = 1.0f;
         switch (UniStormWeatherSystem_C.instance.weatherForecaster)
         {
             case 2:
             case 11:
-                fo = 1.5f;
+                factor = 1.5f;
                 break;
             case 3:
             case 12:
-                fo = 2.0f;
+                factor = 2.0f;
                 break;
         }
-        _wi_stab = bak_wi_stab * fo;
-        _wi_fall = bak_wi_fall * fo;
-        _wi_dir = bak_wi_dir * fo;
-        _wi_forcemin = bak_wi_forcemin * fo + (fo-1.0f) * bak_wi_forcemax;
-        _wi_forcemax = bak_wi_forcemax * fo;
+        _wi_stab = bak_wi_stab * factor;
+        _wi_fall = bak_wi_fall * factor;
+        _wi_dir = bak_wi_dir * factor;
+        _wi_forcemin = bak_wi_forcemin * factor + (factor-1.0f) * bak_wi_forcemax;
+        _wi_forcemax = bak_wi_forcemax * factor;
     }
     // Use this for initialization
     void Start()
@@ -77,8 +77,8 @@ public class Wind : MonoBehaviour
         // force blends the limits in the same way.
         float alfa = _wi_stab / 100.0f;
         _winddir = _wi_dir * alfa + Random.Range(0.0f, 1.0f) * 360.0f * (1.0f - alfa);
-        float m = Random.Range(0.0f, 1.0f);
-        _windforce = _wi_forcemin * alfa * m + (1.0f - alfa) * Random.Range(0.0f, 1.0f) * (_wi_forcemax - _wi_forcemin) + _wi_forcemax * alfa * (1.0f - m);
+        float mix = Random.Range(0.0f, 1.0f);
+        _windforce = _wi_forcemin * alfa * mix + (1.0f - alfa) * Random.Range(0.0f, 1.0f) * (_wi_forcemax - _wi_forcemin) + _wi_forcemax * alfa * (1.0f - mix);
 
         _windforceplan = 0;
         _windplantimer = 0;
@@ -131,9 +131,9 @@ public class Wind : MonoBehaviour
         float alfa = _wi_stab / 100.0f;
         // Inertia: alfa 0.7 gives 3000, so each step moves 1/3000 of the gap per unit of sync.
         float stab = (1.0f - alfa) * 10000;
-        float m = Random.Range(0.0f, 1.0f);
+        float mix = Random.Range(0.0f, 1.0f);
         float _ndir = _wi_dir * alfa + Random.Range(0.0f, 1.0f) * 360.0f * (1.0f - alfa);
-        float _nforce = _wi_forcemin * alfa * m + (1.0f - alfa) * Random.Range(0.0f, 1.0f) * (_wi_forcemax - _wi_forcemin) + _wi_forcemax * alfa * (1.0f - m);
+        float _nforce = _wi_forcemin * alfa * mix + (1.0f - alfa) * Random.Range(0.0f, 1.0f) * (_wi_forcemax - _wi_forcemin) + _wi_forcemax * alfa * (1.0f - mix);
 
         switch (_windforceplan)
         {
@@ -203,7 +203,7 @@ public class Wind : MonoBehaviour
         // Only the first runway heading is checked. Wind within 30 degrees of it counts as tail,
         // so _winddir is read as the direction the wind blows toward.
         float angle = Mathf.Abs(TM.DeltaAngle(runway.runwayheading[0], _winddir));
-        float f = _windforce;
+        float force = _windforce;
         int hdg = 2; // back
         if (angle < 30)
         {
@@ -216,11 +216,11 @@ public class Wind : MonoBehaviour
         }
         // Tail above 10 and cross (30 to 90 degrees) above 17 block a landing. Headwinds are
         // always accepted.
-        if ((hdg == 0) && (f > 10))
+        if ((hdg == 0) && (force > 10))
         {
             return RESULT.WIND_TAIL;
         }
-        if ((hdg == 1) && (f > 17))
+        if ((hdg == 1) && (force > 17))
         {
             return RESULT.WIND_CROSS;
         }

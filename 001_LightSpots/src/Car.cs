@@ -23,35 +23,35 @@ public class Car : MonoBehaviour
 	}
 	void Update()
 	{
-		bool l;
+		bool lit;
 		// Lamps are off above ambient 0.52; below it the first two glow red, the rest white,
 		// brightening as it darkens: at 0.3 the factor is 0.49.
 		if (CarGenerator.ambientstrength>0.52f)
 		{
-			l=false;
+			lit=false;
 		} else
 		{
-			l=true;
-			float r=1f-CarGenerator.ambientstrength*1.7f;
-			if (r<0) r=0;
+			lit=true;
+			float glow=1f-CarGenerator.ambientstrength*1.7f;
+			if (glow<0) glow=0;
 			for (int i=0;i<lamps.Length;i++)
 			{
 				if (i<2)
 				{
-					lamps[i].GetComponent<Renderer>().material.color=Color.red*r;
+					lamps[i].GetComponent<Renderer>().material.color=Color.red*glow;
 				} else
 				{
-					lamps[i].GetComponent<Renderer>().material.color=Color.white*r*0.8f;
+					lamps[i].GetComponent<Renderer>().material.color=Color.white*glow*0.8f;
 				}
 			}
 		}
-		if (lamp_on!=l)
+		if (lamp_on!=lit)
 		{
 			for (int i=0;i<lamps.Length;i++)
 			{
-				lamps[i].SetActive(l);
+				lamps[i].SetActive(lit);
 			}
-			lamp_on=l;
+			lamp_on=lit;
 		}
 		route+=Time.deltaTime*Game.instance.speedup;
 		// The car is destroyed once its animation has played through, scaled by game speed.

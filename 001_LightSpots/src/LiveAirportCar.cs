@@ -73,12 +73,12 @@ public class LiveAirportCar : MonoBehaviour {
 	/// scaled by xoffset. On the last knot the previous segment is used so idx+1 stays in range.
 	/// </summary>
 	Vector3 GetOffset(int idx) {
-		int idx3 = idx+1;
-		if (idx3 >= la.road.points.Count){
-			idx3--;
+		int next = idx+1;
+		if (next >= la.road.points.Count){
+			next--;
 			idx--;
 		}
-		Vector3 d = TM.get3Dpos(la.road.points[idx3] - la.road.points[idx]);
+		Vector3 d = TM.get3Dpos(la.road.points[next] - la.road.points[idx]);
 		d.Normalize();
 		float x = d.x;
 		d.x = d.z;
@@ -101,10 +101,10 @@ public class LiveAirportCar : MonoBehaviour {
 
 		if (tar != current.target && pos != tar)
 		spd += sync * 3.0f;
-		Vector3 a = TM.get3Dpos(la.road.points[tar]);
+		Vector3 tarpos = TM.get3Dpos(la.road.points[tar]);
 
 		// A knot counts as reached within 3 units; this is what advances pos.
-		if (Vector3.Distance(transform.position, a) < 3.0f) pos = tar;
+		if (Vector3.Distance(transform.position, tarpos) < 3.0f) pos = tar;
 		// Speed stays between -0.2 and 0.8 per unit of sync.
 		if (spd > 0.8f) spd = 0.8f;
 		if (spd < -0.2f) spd = -0.2f;

@@ -27,8 +27,8 @@ public class TowTruck : MonoBehaviour
 	Quaternion LookAt(Vector3 from, Vector3 to)
 	{
 		Quaternion q_new;
-		float a=180f-TM.CalcDir3D(from,to);
-		Vector3 en=new Vector3(0f,a,0f);
+		float yaw=180f-TM.CalcDir3D(from,to);
+		Vector3 en=new Vector3(0f,yaw,0f);
 		
 		q_new=transform.localRotation;
 		q_new.eulerAngles=en;
@@ -136,8 +136,7 @@ public class TowTruck : MonoBehaviour
 			Vector3 whpos=_wheelspos.position;
             whpos.y = _link.position.y;
             transform.position+=(_link.position-whpos)*mov;
-			Quaternion tgt=LookAt(_wheelspos.position,prev_wheel);
-			transform.rotation=Quaternion.Slerp(transform.rotation,tgt,sync);
+			transform.rotation=Quaternion.Slerp(transform.rotation,LookAt(_wheelspos.position,prev_wheel),sync);
 
 			// Return trip starts from half the parking knot, counting up to it.
 			knotpos=knotoffset/2;
@@ -186,8 +185,7 @@ public class TowTruck : MonoBehaviour
 		}
 		light_timer=1f;
 		trg.y=transform.position.y;
-		Quaternion tgt=LookAt(transform.position,trg);
-		transform.rotation=Quaternion.Slerp(transform.rotation,tgt,sync*spd);
+		transform.rotation=Quaternion.Slerp(transform.rotation,LookAt(transform.position,trg),sync*spd);
 		if (spd<0.35f)
 			spd+=sync*3f;
 		else
@@ -247,7 +245,7 @@ public class TowTruck : MonoBehaviour
 	{
 		float fsp=Game.instance.speedup;
 		float sync=Time.fixedDeltaTime;
-		int t=lights.Length;
+		int cnt=lights.Length;
 		// Runs one fixed step per speedup unit so fast-forward moves the truck consistently.
 		for (float i=0f; i<fsp; i++)
 		{
@@ -255,7 +253,7 @@ public class TowTruck : MonoBehaviour
 		}
 		if (lights[0].activeSelf!=(light_timer>0f))
 		{
-			for (int i=0;i<t;i++)
+			for (int i=0;i<cnt;i++)
 			lights[i].SetActive((light_timer>0f));
 		}
 

@@ -32,27 +32,24 @@ public class RenderLine : MonoBehaviour {
             
             // A point with negative z ends a segment: a zero-width point is added after it and
             // another before the next point, so the line is broken there.
-            bool twof = false;
+            bool broken = false;
             for (int n =0;n<points.Count;n++)
             {
                 Vector3 p = points[n];
                 
 
-                if (twof)
+                if (broken)
                 {
-                    Line2D.Line2DPoint p2 = new Line2D.Line2DPoint(p,0, Color.white);
-                    render.points.Add(p2);
-                    twof = false;
+                    render.points.Add(new Line2D.Line2DPoint(p,0, Color.white));
+                    broken = false;
                 }
 
-                Line2D.Line2DPoint p1 = new Line2D.Line2DPoint(p, width, Color.white);
-                render.points.Add(p1);
+                render.points.Add(new Line2D.Line2DPoint(p, width, Color.white));
 
                 if (p.z < 0 )
                 {
-                    twof = true;
-                    Line2D.Line2DPoint p2 = new Line2D.Line2DPoint(p,0, Color.white);
-                    render.points.Add(p2);
+                    broken = true;
+                    render.points.Add(new Line2D.Line2DPoint(p,0, Color.white));
                 }
 
             }

@@ -45,10 +45,10 @@ public class CameraAction : MonoBehaviour {
 			return;
 		}
 
-		// Random.Range with ints excludes the upper bound, so r is 0..99 and launch_rarity 100
+		// Random.Range with ints excludes the upper bound, so roll is 0..99 and launch_rarity 100
 		// passes every frame the other checks pass.
-		int r = Random.Range (0, 100);
-		if (r < launch_rarity) {
+		int roll = Random.Range (0, 100);
+		if (roll < launch_rarity) {
 				// The loop stops at the first matching plane, so pool order decides which plane
 				// gets the shot.
 				for(int i=0;i<pool.Count && airplane==null;i++)
@@ -121,22 +121,22 @@ public class CameraAction : MonoBehaviour {
 
 	void OnTriggerStay(Collider other) {
 			// filter only airplanes
-			Airplane tmp = other.GetComponent<Airplane>();
+			Airplane plane = other.GetComponent<Airplane>();
 			// Inactive planes are never added, so the later removal branch inside this block never
 			// runs; planes leave the pool only through OnTriggerExit.
-			if(tmp!=null && tmp._active)
+			if(plane!=null && plane._active)
 			{
-					bool f = pool.Contains(tmp);
-					if(tmp._active && !f)
-			  			 pool.Add(tmp);
-					if(f && !tmp._active)
-					   pool.Remove (tmp);
+					bool pooled = pool.Contains(plane);
+					if(plane._active && !pooled)
+			  			 pool.Add(plane);
+					if(pooled && !plane._active)
+					   pool.Remove (plane);
 			}
 			
 	}
 	void OnTriggerExit(Collider other) {
-			Airplane tmp = other.GetComponent<Airplane>();
-			if(tmp!=null && pool.Contains(tmp))
-			   pool.Remove(tmp);
+			Airplane plane = other.GetComponent<Airplane>();
+			if(plane!=null && pool.Contains(plane))
+			   pool.Remove(plane);
 	}
 }

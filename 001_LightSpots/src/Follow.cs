@@ -15,7 +15,7 @@ public class Follow : MonoBehaviour
 	public static Transform target;
 	Vector3 strpos;
 
-	Vector2 t;
+	Vector2 prevtouch;
 	Quaternion deflook;
 	public static Vector3 target_pos;
 	public static Vector3 look_pos,clook_pos;
@@ -130,16 +130,16 @@ public class Follow : MonoBehaviour
 			// Mouse drag turns the camera 200 degrees per full screen width of movement.
 			if (Input.GetMouseButton (1)) {
 				transform.RotateAround (m_pos, Vector3.up,
-				         (Control.touch.x - t.x) / Screen.width * 200);
+				         (Control.touch.x - prevtouch.x) / Screen.width * 200);
 				transform.RotateAround (m_pos, transform.right,
-				         - (Control.touch.y - t.y) / Screen.height * 200);
+				         - (Control.touch.y - prevtouch.y) / Screen.height * 200);
 			}
 			transform.position = m_pos;
 		} else if (target == null) {
 			Vector3 m_pos = transform.position;
 			if (Input.GetMouseButton (2)) {
 				transform.RotateAround (m_pos, Vector3.up,
-				         (Control.touch.x - t.x) / Screen.width * 200);
+				         (Control.touch.x - prevtouch.x) / Screen.width * 200);
 				float rx = transform.eulerAngles.x;	
 				// Euler x comes back as 0..360, so it is mapped to -180..180 before clamping pitch
 				// to -60..70.
@@ -147,7 +147,7 @@ public class Follow : MonoBehaviour
 					rx -= 360;
 				if (rx <= -180)
 					rx += 360;
-				float nrx = rx - (Control.touch.y - t.y) / Screen.height * 200;
+				float nrx = rx - (Control.touch.y - prevtouch.y) / Screen.height * 200;
 				if (nrx > 70)
 					nrx = 70;
 				if (nrx < -60)
@@ -165,8 +165,7 @@ public class Follow : MonoBehaviour
 				// Without the middle button the camera eases back to its start position and rest
 				// rotation.
 				transform.position = (mtr + (strpos - mtr) * Time.deltaTime * 2);
-				Quaternion trr = transform.rotation;
-				transform.rotation = Quaternion.Lerp (trr, deflook, Time.deltaTime * 2);
+				transform.rotation = Quaternion.Lerp (transform.rotation, deflook, Time.deltaTime * 2);
 			}
 		} else if (target != null) {
 			look_pos = target.position;
@@ -181,7 +180,7 @@ public class Follow : MonoBehaviour
 
 		}
 		// Saved every frame so the next frame's drag uses a per-frame delta.
-		t = Control.touch;
+		prevtouch = Control.touch;
 	}
 
 	// Update is called once per frame

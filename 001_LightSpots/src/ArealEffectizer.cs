@@ -20,25 +20,25 @@ public class ArealEffectizer : MonoBehaviour {
 	/// Keyed by mesh filter: the first material array stored for a filter is reused, and later
 	/// arrays for it are ignored.
 	/// </summary>
-	Matpack GetMaterials(MeshFilter me, Material[] m) {
+	Matpack GetMaterials(MeshFilter filter, Material[] mats) {
 		for (int q=0;q<mymats.Count;q++) {
-			if (me==mymats[q].mesh) {
+			if (filter==mymats[q].mesh) {
 				return mymats[q];
 			}
 		}
-		Matpack np=new Matpack ();
-		np.mats = m;
-		np.mesh = me;
-		mymats.Add (np);
-		return np;
+		Matpack pack=new Matpack ();
+		pack.mats = mats;
+		pack.mesh = filter;
+		mymats.Add (pack);
+		return pack;
 	}
 	
 	void reSearchMaterials(Transform root) {
-		var me=root.GetComponent<MeshRenderer>();
+		var rend=root.GetComponent<MeshRenderer>();
 		var meshfilter=root.GetComponent<MeshFilter>();
-		if (me!=null) {
-			if (me.sharedMaterial.HasProperty(emissionmap_id) || me.sharedMaterial.HasProperty(speccolor_id)) {
-				me.materials=GetMaterials(meshfilter,me.materials).mats;
+		if (rend!=null) {
+			if (rend.sharedMaterial.HasProperty(emissionmap_id) || rend.sharedMaterial.HasProperty(speccolor_id)) {
+				rend.materials=GetMaterials(meshfilter,rend.materials).mats;
 			}
 		}
 		for (int q=0;q<root.childCount;q++) {
@@ -73,20 +73,20 @@ public class ArealEffectizer : MonoBehaviour {
 		var newglossiness = rainfactor/2+0.49f;
 		if (newglossiness>0.98f) newglossiness=0.98f;
 		for (int q=0;q<mymats.Count;q++) {
-			var m=mymats[q].mats;
-			for (int w=0;w<m.Length;w++) {
+			var mats=mymats[q].mats;
+			for (int w=0;w<mats.Length;w++) {
 				if (dorain) {
-					if (m[w].HasProperty(speccolor_id)) {
-						m[w].SetColor(speccolor_id,newspec);
+					if (mats[w].HasProperty(speccolor_id)) {
+						mats[w].SetColor(speccolor_id,newspec);
 					}
-					if (m[w].HasProperty(glossines_id) && Mathf.Abs(m[w].GetFloat(glossines_id)-newglossiness)>0.01f) {
-						m[w].SetFloat(glossines_id,newglossiness);
+					if (mats[w].HasProperty(glossines_id) && Mathf.Abs(mats[w].GetFloat(glossines_id)-newglossiness)>0.01f) {
+						mats[w].SetFloat(glossines_id,newglossiness);
 					}
 				}
 				if (dolight) {
-					if (m[w].HasProperty(emissionmap_id)) {
-						if (m[w].GetTexture(emissionmap_id)!=null) m[w].SetColor(emission_id,neweffect);
-						else m[w].SetColor(emission_id,Color.black);
+					if (mats[w].HasProperty(emissionmap_id)) {
+						if (mats[w].GetTexture(emissionmap_id)!=null) mats[w].SetColor(emission_id,neweffect);
+						else mats[w].SetColor(emission_id,Color.black);
 					}
 				}
 			}

@@ -92,18 +92,18 @@ public class AssetsManager : MonoBehaviour {
 
 	public string[] GetAllFromPath(string path) {
 		Debug.LogWarning("ASM: get all paths from: "+path);
-		string[] list=new string[0];
+		string[] dirs=new string[0];
 		try {
-		list=Directory.GetDirectories (path);
+		dirs=Directory.GetDirectories (path);
 		} catch (DirectoryNotFoundException e) {
-			return list;
+			return dirs;
 		}
-		if (list.Length == 0)
-			return list;
+		if (dirs.Length == 0)
+			return dirs;
 
-		var retval = new string[list.Length];
-		for (int q = 0; q < list.Length; q++) {
-			retval [q] = list [q].Substring (path.Length);
+		var retval = new string[dirs.Length];
+		for (int q = 0; q < dirs.Length; q++) {
+			retval [q] = dirs [q].Substring (path.Length);
 			Debug.LogWarning("ASM: getall found: "+retval[q]);
 		}
 		return retval;
@@ -154,10 +154,10 @@ public class AssetsManager : MonoBehaviour {
 		return null;
 	}
 	public static string SearchTextAssetInBundles(string original) {
-		var target = AssetsManager.instance;
-		if (target==null) return null;
-		for (int q=0;q<target.loaded_assets.Count;q++) {
-			var item=target.loaded_assets[q];
+		var mgr = AssetsManager.instance;
+		if (mgr==null) return null;
+		for (int q=0;q<mgr.loaded_assets.Count;q++) {
+			var item=mgr.loaded_assets[q];
 			var names=item.asset.GetAllAssetNames();
 			for (int w=0;w<names.Length;w++) {
 				Debug.LogWarning("ASM searchtext: "+names[w]);

@@ -161,22 +161,22 @@ public class Follow : MonoBehaviour
 			if ( Input.GetMouseButtonDown (1))
 				freelook = false;
 			if (!Input.GetMouseButton (2)) {
-				Vector3 mtr = transform.position;
+				Vector3 oldpos = transform.position;
 				// Without the middle button the camera eases back to its start position and rest
 				// rotation.
-				transform.position = (mtr + (strpos - mtr) * Time.deltaTime * 2);
+				transform.position = (oldpos + (strpos - oldpos) * Time.deltaTime * 2);
 				transform.rotation = Quaternion.Lerp (transform.rotation, deflook, Time.deltaTime * 2);
 			}
 		} else if (target != null) {
 			look_pos = target.position;
 
-				Vector3 mtr = transform.position;
-				transform.position = (mtr + (target_pos - mtr) * Time.deltaTime);
-				Quaternion trr = transform.rotation;
+				Vector3 oldpos = transform.position;
+				transform.position = (oldpos + (target_pos - oldpos) * Time.deltaTime);
+				Quaternion oldrot = transform.rotation;
 				transform.LookAt(look_pos);
 				// Rotation is eased by blending from the old rotation toward the LookAt result,
 				// not snapped.
-				transform.rotation = Quaternion.Lerp (trr, transform.rotation, Time.deltaTime * 1.5f);
+				transform.rotation = Quaternion.Lerp (oldrot, transform.rotation, Time.deltaTime * 1.5f);
 
 		}
 		// Saved every frame so the next frame's drag uses a per-frame delta.

@@ -88,8 +88,8 @@ public class LiveAirportCar : MonoBehaviour {
 	}
 
 	void UpdateRot(int trg, float sync) {
-		float pr = TM.CalcDir3D(transform.position, TM.get3Dpos(la.road.points[trg]) + GetOffset(trg));
-		rot += TM.DeltaAngle(pr,rot) * sync;
+		float heading = TM.CalcDir3D(transform.position, TM.get3Dpos(la.road.points[trg]) + GetOffset(trg));
+		rot += TM.DeltaAngle(heading,rot) * sync;
 		transform.localRotation = Quaternion.Euler(0, 180 - rot, 0);
 	}
 
@@ -138,8 +138,8 @@ public class LiveAirportCar : MonoBehaviour {
 		if (spd < -0.2f) spd = -0.2f;
 		transform.position += transform.forward * spd * sync;
 		
-		float pr = TM.CalcDir3D(transform.position, tp + GetOffset(knot));
-		rot += TM.DeltaAngle(pr,rot) * sync;
+		float heading = TM.CalcDir3D(transform.position, tp + GetOffset(knot));
+		rot += TM.DeltaAngle(heading,rot) * sync;
 		transform.localRotation = Quaternion.Euler(0, 180 - rot, 0);
 		
 		// Keeps the lights on while approaching an aircraft.

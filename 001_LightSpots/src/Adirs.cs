@@ -98,7 +98,7 @@ public class Adirs : MonoBehaviour
 	}
 	void HandleButtons(string btn)
 	{
-		bool g=false;
+		bool zoomed=false;
 		if (btn=="btn_window")
 		{
 			StartPlugin();
@@ -116,12 +116,12 @@ public class Adirs : MonoBehaviour
 		{
 			zoom*=1.25f;
 			if (Game.instance==null && zoom>0.015f) zoom=0.015f;
-			g=true;
+			zoomed=true;
 		}
 		if (btn=="btn_zoom_out")
 		{
 			zoom*=0.75f;
-			g=true;
+			zoomed=true;
 		}
 		// Clamps zoom between 0.01 and 1 per mapsize, where mapsize is the field's largest extent
 		// in thousands; with mapsize 4, zoom stays within 0.0025 to 0.25.
@@ -129,7 +129,7 @@ public class Adirs : MonoBehaviour
 		if (zoom>1f/mapsize) zoom=1f/mapsize;
 		// Removes the old zoom's contribution of the first child's offset and reapplies it at the
 		// new zoom, so the view stays anchored while scaling.
-		if (g)
+		if (zoomed)
 		{
 			Transform office=planesroot.parent;
 			Vector3 p=office.GetChild(0).localPosition;
@@ -311,9 +311,9 @@ public class Adirs : MonoBehaviour
 				route.width=width;
 				if (route.points.Count!=prevplane._route.Count)
 				{
-					int seg1=prevplane._route.Count;
+					int cnt=prevplane._route.Count;
 					route.points.Clear();
-					for (int i=0;i<seg1;i++)
+					for (int i=0;i<cnt;i++)
 					{
 						Vector3 p;
 						p=new Vector3();

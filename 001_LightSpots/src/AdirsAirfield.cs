@@ -15,7 +15,7 @@ public class AdirsAirfield : MonoBehaviour
 	public static float roadnamedistance=300f;
 	float largest_dist;
 	RenderLine linefield;
-	Adirs db;
+	Adirs adirs;
 	Airfield af;
 	void Awake()
 	{
@@ -24,7 +24,7 @@ public class AdirsAirfield : MonoBehaviour
 	void Start()
 	{
 		largest_dist=0f;
-		db=Adirs.instance;
+		adirs=Adirs.instance;
 		pos=new List<Vector3>();
 		linefield=GetComponent<RenderLine>();
 	}
@@ -119,8 +119,8 @@ public class AdirsAirfield : MonoBehaviour
 			// mapsize is the largest absolute coordinate in thousands, used for the zoom clamps.
 			Adirs.instance.mapsize=largest_dist/1000f;
 		}
-		transform.localScale=Vector3.one*db.zoom;
-		float width=linew/db.winzoom/db.zoom;
+		transform.localScale=Vector3.one*adirs.zoom;
+		float width=linew/adirs.winzoom/adirs.zoom;
 		// With this set, width no longer follows zoom and uses a fixed divisor.
 		if (dontscalewithzoom) width=linew/0.025f;
 		if (width!=linefield.width)

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 public class AdirsDetect : MonoBehaviour
 {
 	RenderLine linefield;
-	Adirs db;
+	Adirs adirs;
 	Airfield af;
 	List<Vector3> pos;
 	public float linew;
@@ -13,7 +13,7 @@ public class AdirsDetect : MonoBehaviour
 	void Start()
 	{
 		adirs_roads=string.Empty;
-		db=Adirs.instance;
+		adirs=Adirs.instance;
 		pos=new List<Vector3>();
 		linefield=GetComponent<RenderLine>();
 		if (Game.instance==null)
@@ -42,14 +42,14 @@ public class AdirsDetect : MonoBehaviour
 			linefield.SetupLineRenderer();
 			return;
 		}
-		List<Road> rr=new List<Road>();
+		List<Road> found=new List<Road>();
 		for (int i=0;i<roads.Length;i++)
 		{
 			Road r=af.GetRoad(roads[i]);
 			if (r!=null)
-				if (!rr.Contains(r)) rr.Add(r);
+				if (!found.Contains(r)) found.Add(r);
 		}
-		if (rr.Count==0)
+		if (found.Count==0)
 		{
 			Debug.Log("roads==0");
 			linefield.SetupLineRenderer();
@@ -57,12 +57,12 @@ public class AdirsDetect : MonoBehaviour
 		}
 		// For a runway with a crossing road, points are taken from the runway start until the
 		// distance to the crossing starts growing again.
-		if (runway && rr.Count>1)
+		if (runway && found.Count>1)
 		{
-			Debug.Log("Runway with AT!: "+rr[0].name+" , "+rr[1].name);
+			Debug.Log("Runway with AT!: "+found[0].name+" , "+found[1].name);
 			Vector3 p;
-			Road r1=rr[0];
-			Road r2=rr[1];
+			Road r1=found[0];
+			Road r2=found[1];
 			Vector3 crosspos=Vector3.zero;
 			float dist=99999f;
 			for (int i=0;i<r1.crosses.Count;i++)
@@ -103,10 +103,10 @@ public class AdirsDetect : MonoBehaviour
 			pos.Add(p);
 		} else
 		{
-			int rcnt=rr.Count;
+			int rcnt=found.Count;
 			for (int r=0;r<rcnt;r++)
 			{
-				Road road=rr[r];
+				Road road=found[r];
 				int cnt=road.points.Count-5;
 				for (int i=0;i<cnt;i+=5)
 				{
@@ -161,12 +161,12 @@ public class AdirsDetect : MonoBehaviour
 						{
 			runway=true;
 		}
-		Road.ROAD_TYPE RR=Road.ROAD_TYPE.RT_TAXIWAY;
-		if (runway) RR=Road.ROAD_TYPE.RT_RUNWAY;
+		Road.ROAD_TYPE wanted=Road.ROAD_TYPE.RT_TAXIWAY;
+		if (runway) wanted=Road.ROAD_TYPE.RT_RUNWAY;
 		for (int i=0;i<cnt;i++)
 		{
 			Road r=af.roads[i];
-			if (r.type==RR)
+			if (r.type==wanted)
 			{
 				Vector3 p;
 				int cn=r.points.Count-5;
@@ -191,7 +191,7 @@ public class AdirsDetect : MonoBehaviour
 			if (runway)
 			{
 				dist=99999f;
-				int Cr=-1;
+				int nearestcross=-1;
 				Vector3 cpos;
 				for (int i=0;i<selected.crosses.Count;i++)
 				{
@@ -202,14 +202,14 @@ public class AdirsDetect : MonoBehaviour
 					if (d<dist)
 					{
 						dist=d;
-						Cr=i;
+						nearestcross=i;
 					}
 				}
 				// The crossing nearest the click is used as the hold point, or none if the runway
 				// has no crossings.
-				if (Cr>=0)
+				if (nearestcross>=0)
 				{
-					Game.instance.cmdwin.AddRunway(selected.name,selected.crosses[Cr].cross.name);
+					Game.instance.cmdwin.AddRunway(selected.name,selected.crosses[nearestcross].cross.name);
 				} else
 				{
 					Game.instance.cmdwin.AddRunway(selected.name,null);
@@ -231,8 +231,8 @@ public class AdirsDetect : MonoBehaviour
 		}
 		if (af!=null)
 		{
-			transform.localScale=Vector3.one*db.zoom;
-			float width=linew/db.winzoom/db.zoom;
+			transform.localScale=Vector3.one*adirs.zoom;
+			float width=linew/adirs.winzoom/adirs.zoom;
 			if (width!=linefield.width && selected!=null)
 			{
 				linefield.width=width;

@@ -10,7 +10,7 @@ public class AdirsItem : MonoBehaviour
 	Transform line;
 	Transform icon;
 	Transform text;
-	Adirs db;
+	Adirs adirs;
 	SpriteRenderer spr;
 	public float rotoffset;
 	int inittime;
@@ -24,7 +24,7 @@ public class AdirsItem : MonoBehaviour
 		{
 			gmd=null;
 		}
-		db=Adirs.instance;
+		adirs=Adirs.instance;
 		spr=GetComponentInChildren<SpriteRenderer>();
 		rotoffset=180f;
 		inittime=5;
@@ -74,24 +74,24 @@ public class AdirsItem : MonoBehaviour
 		}
 		if (!object.Equals(gmd,null))
 		{
-			txt_name.transform.localScale=Vector3.one*db.fontzoom;
-			transform.localScale=Vector3.one/db.winzoom*5f;
+			txt_name.transform.localScale=Vector3.one*adirs.fontzoom;
+			transform.localScale=Vector3.one/adirs.winzoom*5f;
 			text.localPosition=Quaternion.Euler(new Vector3(0f,0f,rotoffset+180f))*new Vector3(0f,2.8f,0f);
 			// The leader line is longest when the tag points up or down and shortest sideways, by
 			// the cosine of twice the angle.
 			line.localScale=new Vector3(0.04f,0.7f+Mathf.Cos(rotoffset/180f*3.14f*2f)*0.5f,1f);
 		} else
 		{
-			txt_name.transform.localScale=Vector3.one*db.fontzoom/2;
-			transform.localScale=Vector3.one/(Screen.height+Screen.width)*10000f*(db.zoom+1f)/1.05f;
-			text.localPosition=Quaternion.Euler(new Vector3(0f,0f,rotoffset+180f))*new Vector3(0f,90f*db.zoom+1.1f,0f);
-			line.localScale=new Vector3(0.01f,0.35f+0.2f/db.fontzoom+Mathf.Cos(rotoffset/180f*3.14f*2f)*0.3f*db.fontzoom,1f);
+			txt_name.transform.localScale=Vector3.one*adirs.fontzoom/2;
+			transform.localScale=Vector3.one/(Screen.height+Screen.width)*10000f*(adirs.zoom+1f)/1.05f;
+			text.localPosition=Quaternion.Euler(new Vector3(0f,0f,rotoffset+180f))*new Vector3(0f,90f*adirs.zoom+1.1f,0f);
+			line.localScale=new Vector3(0.01f,0.35f+0.2f/adirs.fontzoom+Mathf.Cos(rotoffset/180f*3.14f*2f)*0.3f*adirs.fontzoom,1f);
 		}
 		if (txt_name.text!=link._name)
 			txt_name.text=link._name;
 		Vector3 p=link._pos;
 		p.y=-p.y;
-		transform.localPosition=p*db.zoom;
+		transform.localPosition=p*adirs.zoom;
 		icon.localRotation=Quaternion.Euler(new Vector3(0f,0f,-link._rot));
 		icon.localScale=Vector3.one*Adirs.instance.zoom*75f;
 		line.localPosition=Quaternion.Euler(new Vector3(0f,0f,rotoffset+180f))*new Vector3(0,0.8f*Adirs.instance.zoom*75f,0f);

@@ -41,19 +41,19 @@ public class Dbrite : MonoBehaviour
 		{
 			Tutorial.instance.AddTut("DBRITE","This radar will show you the planes before they land and after they take off. You can also see the extended center line of the active runways. Use your mouse's scroll wheel to zoom and the right button to move the airplane datatags.",4);
 		}
-		GameObject g=(GameObject)Instantiate(prefab_plane, planesroot.position, Quaternion.identity);
-		DbriteItem di=g.GetComponent<DbriteItem>();
+		GameObject go=(GameObject)Instantiate(prefab_plane, planesroot.position, Quaternion.identity);
+		DbriteItem di=go.GetComponent<DbriteItem>();
 		di.link=ap;
 		di.name=ap._name;
 		di.txt_name.text=ap._name;
-		g.transform.parent=planesroot;
+		go.transform.parent=planesroot;
 		
 		di.Start();
 		// Start must run before Update, because Update reads db, info, line and Ticon, which Start
 		// assigns.
 		di.Update();//first-time positioning
 		
-		return g.GetComponent<DbriteItem>();
+		return go.GetComponent<DbriteItem>();
 	}
 
 	public void Remove(DbriteItem di)					
@@ -141,49 +141,49 @@ public class Dbrite : MonoBehaviour
 			if (Control.touch_press || Control.touch_rpress)
 			{
 				Vector3 pos=DecodeTouch();
-				DbriteItem p=null;
+				DbriteItem closestitem=null;
 
 				cursor.localPosition=pos;
 				
 				// The pick radius is 100/winzoom, which is 500 units at a winzoom of 0.2. Only the
 				// nearest tag inside it is picked.
 				float mindist=(1f/winzoom)*100;
-				Airplane di=null;
+				Airplane closest=null;
 				for (int i=0;i<planesroot.childCount;i++)
 				{
-					DbriteItem t=planesroot.GetChild(i).GetComponent<DbriteItem>();
-					if (t!=null)
+					DbriteItem item=planesroot.GetChild(i).GetComponent<DbriteItem>();
+					if (item!=null)
 					{
 						// Each tag's z is copied so the distance is measured in the XY plane only.
-						pos.z = t.transform.localPosition.z;
-						float dist=Vector3.Distance(pos,t.transform.localPosition);
+						pos.z = item.transform.localPosition.z;
+						float dist=Vector3.Distance(pos,item.transform.localPosition);
 						if (dist<mindist)
 						{
 							mindist=dist;
-							di=t.link;
-							p=t;
+							closest=item.link;
+							closestitem=item;
 						}
 					}
 				}
-				if (di!=null)
+				if (closest!=null)
 				{
 					if (Control.touch_press)
 					{
-						Debug.Log("Clicked: "+di._name);
+						Debug.Log("Clicked: "+closest._name);
 						if (Game.instance!=null)
 						{
-							Game.instance.cmdwin.SetPlane(di._name);
+							Game.instance.cmdwin.SetPlane(closest._name);
 						}
 						else
 						if (MMBase.instance!=null)
 						{
-							MMBase.instance.SelectPlane(di._name);
+							MMBase.instance.SelectPlane(closest._name);
 						}
 					}
 					else
 					if (Control.touch_rpress)
 					{
-						rotplane=p;
+						rotplane=closestitem;
 						// The drag start is stored relative to planesroot, and the end is measured
 						// the same way, so both ends use one frame.
 						ronstart=DecodeTouch() - planesroot.transform.localPosition;

@@ -51,19 +51,19 @@ public class DbriteILS : MonoBehaviour {
 						// The line starts one mile beyond the middle point and leads away from
 						// that end.
 						Vector3 p=rd.points[rdpcnt/2];
-						Vector3 p2=p-rd.points[rdpcnt-1];
-						p2.Normalize();
+						Vector3 dir=p-rd.points[rdpcnt-1];
+						dir.Normalize();
 						float linelen=TM.milesToFeet(1f);
-						float px=p.x+p2.x*TM.feetToPx(linelen);
-						float py=p.y+p2.y*TM.feetToPx(linelen);
+						float px=p.x+dir.x*TM.feetToPx(linelen);
+						float py=p.y+dir.y*TM.feetToPx(linelen);
 
 						// Points fall at 1 to 14 miles. Even j gets z 0 and odd j gets -1, which
 						// pairs them into one-mile dashes: 1-2, 3-4, up to 13-14.
 						for (int j=0;j<6+8;j++)
 						{
 							pos.Add(new Vector3(px,-py,(((j&1)<1)?0:-1)));
-							px+=p2.x*TM.feetToPx(linelen);
-							py+=p2.y*TM.feetToPx(linelen);
+							px+=dir.x*TM.feetToPx(linelen);
+							py+=dir.y*TM.feetToPx(linelen);
 						}
 						pos.Add(new Vector3(px,-py,-1f));
 					}

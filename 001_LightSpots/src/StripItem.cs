@@ -90,10 +90,10 @@ public class StripItem : MonoBehaviour {
         _arbnum = TM.GetPadNum(squakcnt, 4);
         squakcnt++;
 
-        // daytime is a fraction of a day: 0.6 gives t=14, m=(int)864-840=24, shown as "1424".
-        int t = (int)(ap._timetable.daytime * 24);
-        int m = (int)(ap._timetable.daytime * 24 * 60) - t * 60;
-        _utc = TM.GetPadNum(t, 2) + TM.GetPadNum(m, 2);
+        // daytime is a fraction of a day: 0.6 gives hours=14, minutes=(int)864-840=24, shown as "1424".
+        int hours = (int)(ap._timetable.daytime * 24);
+        int minutes = (int)(ap._timetable.daytime * 24 * 60) - hours * 60;
+        _utc = TM.GetPadNum(hours, 2) + TM.GetPadNum(minutes, 2);
 
         if (i_dep)
             _flightlev = "";

@@ -88,10 +88,10 @@ public class CommandWin : MonoBehaviour
 	}
 
 	// Comprueba si la pista seleccionada ya está asignada en la interfaz
-	private bool isRunwayAdded(string n, int cc)
+	private bool isRunwayAdded(string runwayname, int count)
 	{
-		for (int i = 0; i < cc; i++)
-			if (runways_root.GetChild(i).name == n)
+		for (int i = 0; i < count; i++)
+			if (runways_root.GetChild(i).name == runwayname)
 				return true;
 		return false;
 	}
@@ -100,17 +100,17 @@ public class CommandWin : MonoBehaviour
 	/// Turning a direction on turns off its opposite direction, so one physical runway is never
 	/// active both ways at once.
 	/// </summary>
-	public void RunwayToggled(GameObject b)
+	public void RunwayToggled(GameObject sender)
 	{
-		Debug.Log("RunwayToggled: " + b.name);
-		Toggle tgl = b.GetComponent<Toggle>();
+		Debug.Log("RunwayToggled: " + sender.name);
+		Toggle tgl = sender.GetComponent<Toggle>();
 
 		if (tgl.isOn)
 		{
-			if (!Settings.instance.isAppRunway(b.name))
-				Settings.instance.runways.Add(b.name);
+			if (!Settings.instance.isAppRunway(sender.name))
+				Settings.instance.runways.Add(sender.name);
 
-			Road r = GetRunwayPair(gmd.airfield.GetRoad(b.name));
+			Road r = GetRunwayPair(gmd.airfield.GetRoad(sender.name));
 			if (r != null)	// Pista usada en ramas opuestas - desmarcarla.
 				for (int i = 0; i < runways_root.childCount; i++)
 				{
@@ -119,19 +119,19 @@ public class CommandWin : MonoBehaviour
 						t.isOn = false;
 				}
 		}
-		else if (Settings.instance.isAppRunway(b.name))
+		else if (Settings.instance.isAppRunway(sender.name))
 		{
 			// Steps back after RemoveAt so a duplicate entry sitting right after the removed one
 			// is not skipped.
 			for (int i = 0; i < Settings.instance.runways.Count; i++)
-				if (Settings.instance.runways[i].Equals(b.name))
+				if (Settings.instance.runways[i].Equals(sender.name))
 				{
 					Settings.instance.runways.RemoveAt(i);
 					i--;
 				}
 		}
 
-		if (Settings.instance.isAppRunway(b.name))
+		if (Settings.instance.isAppRunway(sender.name))
 			tgl.colors = cb_on;
 		else
 			tgl.colors = cb_normal;
@@ -361,15 +361,15 @@ public class CommandWin : MonoBehaviour
 				if_cmd.text += "VIA ";
 		}
 
-		// s is everything after the first "VIA", with a trailing space so the last taxiway can
+		// vias is everything after the first "VIA", with a trailing space so the last taxiway can
 		// also be matched as " name ".
-		string s = if_cmd.text.Substring(if_cmd.text.IndexOf("VIA") + 3) + " ";
+		string vias = if_cmd.text.Substring(if_cmd.text.IndexOf("VIA") + 3) + " ";
 
 		if (if_cmd.text[if_cmd.text.Length - 1] != ' ')
 			if_cmd.text += " ";
 
 		// Picking a taxiway already in the route removes it, so the same button adds and removes.
-		if (s.Contains(" " + road + " "))
+		if (vias.Contains(" " + road + " "))
 		{
 			if_cmd.text = if_cmd.text.Replace(" " + road + " ", " ");
 			return;
@@ -663,9 +663,7 @@ public class CommandWin : MonoBehaviour
 			return;
 		}
 
-		int l = icmd.Length;
-
-		if (l > 0)
+		if (icmd.Length > 0)
 		{
 			icmd = icmd.Trim();
 
@@ -722,7 +720,7 @@ public class CommandWin : MonoBehaviour
 
 	private void RefreshInfo()
 	{
-		string s = string.Empty;
+		string info = string.Empty;
 
 		if (cap == null)
 		{
@@ -730,15 +728,15 @@ public class CommandWin : MonoBehaviour
 			return;
 		}
 
-		s += cap._name + '\n';
+		info += cap._name + '\n';
 		// _v is scaled by 0.5924838 to show knots.
-		s += "SPEED: " + (int)(cap._v.magnitude * 0.5924838f) + " knots\n";
-		s += "  DIR: " + (int)cap._rot + '\n';
-		s += "  ALT: " + (int)cap._alt + '\n';
-		s += " TILT: " + (int)cap._tilt + '\n';
-		s += "STATE: " + cap._state.ToString();
+		info += "SPEED: " + (int)(cap._v.magnitude * 0.5924838f) + " knots\n";
+		info += "  DIR: " + (int)cap._rot + '\n';
+		info += "  ALT: " + (int)cap._alt + '\n';
+		info += " TILT: " + (int)cap._tilt + '\n';
+		info += "STATE: " + cap._state.ToString();
 
-		info_block.text = s;
+		info_block.text = info;
 	}
 
 	public void OpenHelp()
@@ -821,18 +819,18 @@ public class CommandWin : MonoBehaviour
 			if (Input.GetKeyDown(KeyCode.Return))
 				Command(if_cmd.text);
 
-			string s = null;
+			string callsign = null;
 
-			for (int i = 0; i < if_cmd.text.Length && s == null; i++)
+			for (int i = 0; i < if_cmd.text.Length && callsign == null; i++)
 				if (if_cmd.text[i] == ' ')
-					s = if_cmd.text.Substring(0, i);
+					callsign = if_cmd.text.Substring(0, i);
 
-			if (s == null)
-				s = if_cmd.text;
+			if (callsign == null)
+				callsign = if_cmd.text;
 
 			// Whatever callsign is typed first becomes the current airplane every frame, replacing
 			// any earlier pick.
-			cap = Game.instance.GetAirplane(s);
+			cap = Game.instance.GetAirplane(callsign);
 
 			if (cap != null)
 				Follow.target = cap.transform;
@@ -852,13 +850,13 @@ public class CommandWin : MonoBehaviour
 				gmd.speedup = 1f;
 
 			// Time display
-			int	t = (int)(Game.instance.daytime * 24f * 60f * 60f);
+			int	seconds = (int)(Game.instance.daytime * 24f * 60f * 60f);
 			// A daytime of exactly 1.0 gives 86400 seconds and wraps to 00:00:00. Values beyond
 			// one more day are not wrapped.
-			if (t >= 24 * 60 * 60)
-				t -= 24 * 60 * 60;
+			if (seconds >= 24 * 60 * 60)
+				seconds -= 24 * 60 * 60;
 
-			txt_clock.text = TM.GetPadNum(t / (60 * 60), 2) + ':' + TM.GetPadNum((t / 60) % 60, 2) + ':' + TM.GetPadNum(t % 60, 2);
+			txt_clock.text = TM.GetPadNum(seconds / (60 * 60), 2) + ':' + TM.GetPadNum((seconds / 60) % 60, 2) + ':' + TM.GetPadNum(seconds % 60, 2);
 
 			RefreshInfo();
 			CheckViaUpdate();

@@ -39,9 +39,9 @@ public class CanvasWindow : MonoBehaviour {
 	public void SaveState(string key)
 	{
 		if (Game.instance == null) return;
-		Vector3 m_pos = transform.localPosition;
-		PlayerPrefs.SetFloat (key + "_x", m_pos.x);
-		PlayerPrefs.SetFloat (key + "_y", m_pos.y);
+		Vector3 pos = transform.localPosition;
+		PlayerPrefs.SetFloat (key + "_x", pos.x);
+		PlayerPrefs.SetFloat (key + "_y", pos.y);
 		PlayerPrefs.SetFloat (key + "_w", width);
 		PlayerPrefs.SetFloat (key + "_h", height);
 		PlayerPrefs.Save ();
@@ -53,12 +53,12 @@ public class CanvasWindow : MonoBehaviour {
 	public void LoadState(string key,float defx,float defy)
 	{
 		if (Game.instance == null) return;
-		Vector3 m_pos = transform.localPosition;
-		m_pos.x = PlayerPrefs.GetFloat (key + "_x", defx);
-		m_pos.y = PlayerPrefs.GetFloat (key + "_y", defy);
+		Vector3 pos = transform.localPosition;
+		pos.x = PlayerPrefs.GetFloat (key + "_x", defx);
+		pos.y = PlayerPrefs.GetFloat (key + "_y", defy);
 		width = PlayerPrefs.GetFloat (key + "_w",width);
 		height = PlayerPrefs.GetFloat (key + "_h",height);
-		transform.localPosition = m_pos;
+		transform.localPosition = pos;
 		Move (Vector3.zero);
 	}
 		
@@ -117,10 +117,10 @@ public class CanvasWindow : MonoBehaviour {
 						endpos= Limit (Control.touch);
 						tpos = maincam.ScreenToWorldPoint (tpos)-maincam.transform.position;
 						endpos = maincam.ScreenToWorldPoint (endpos)-maincam.transform.position;
-						Vector3 v = endpos - tpos;
+						Vector3 delta = endpos - tpos;
 						// Drag delta is taken between consecutive frames, and strpos is reset
 						// after each step so movement never accumulates twice.
-						Move (v);
+						Move (delta);
 						strpos = Limit (Control.touch);
 				} else {
 						start_move = false;
@@ -141,15 +141,15 @@ public class CanvasWindow : MonoBehaviour {
 						// difference.
 						tpos = maincam.ScreenToWorldPoint (tpos);
 						endpos = maincam.ScreenToWorldPoint (endpos);
-						Vector3 v = endpos - tpos;
-						if(lock_x_scale) v.x = 0;
-						if(lock_y_scale) v.y = 0;
+						Vector3 delta = endpos - tpos;
+						if(lock_x_scale) delta.x = 0;
+						if(lock_y_scale) delta.y = 0;
 						cw = width;
-						width += v.x;
+						width += delta.x;
 						if (width < minx) width = minx;
 						// Dragging the sizer downward lowers y, so height grows, while dragging
 						// right grows width.
-						height -= v.y;
+						height -= delta.y;
 						if (height < miny) height = miny;
 						strpos = Limit (Control.touch);
 						// cw becomes the actual width change after clamping, so right-side buttons
@@ -171,10 +171,10 @@ public class CanvasWindow : MonoBehaviour {
 		scale.x = (width/(def_content.x)) * defw_frame.x;
 		title_frame.localScale = scale;
 
-		float fs = scale.x;
+		float framescale = scale.x;
 		scale = defw_bg;
 		// The background keeps the same fixed gap to the frame's scale at every width.
-		scale.x = fs - (defw_frame.x - defw_bg.x);
+		scale.x = framescale - (defw_frame.x - defw_bg.x);
 		title_bg.localScale = scale;
 
 		scale = def_content;

@@ -21,8 +21,8 @@ public class window : MonoBehaviour {
     public bool autofullsize;
     
     int display = 0;
-    float oldwidth;
-    float oldheight;
+    float oldscreenwidth;
+    float oldscreenheight;
 
     Vector3 defw_frame;
     Vector3 defw_bg;
@@ -119,9 +119,9 @@ public class window : MonoBehaviour {
 
         for(int i = 0; i < rightbuttons.Length; i++)
         {
-            Vector3 b = rightbuttons[i].transform.localPosition;
-            b.x += delta;
-            rightbuttons[i].transform.localPosition = b;    
+            Vector3 btnpos = rightbuttons[i].transform.localPosition;
+            btnpos.x += delta;
+            rightbuttons[i].transform.localPosition = btnpos;    
         }
         Move(Vector3.zero);
     }
@@ -183,30 +183,30 @@ public class window : MonoBehaviour {
         float ratio_x = content.localScale.x;
         float ratio_y = content.localScale.y;
         
-        Vector2 s;
-        Vector2 o;
+        Vector2 texscale;
+        Vector2 texoffset;
         
         // Texture scale and offset crop a centred square-ratio region: content 20x10 gives scale
         // (1,0.5), offset (0,0.25).
         if(ratio_x > ratio_y)
         {
-            s.x = 1;
-            s.y = ratio_y/ratio_x;
-            o.x = 0;
-            o.y = (1-s.y)/2;
+            texscale.x = 1;
+            texscale.y = ratio_y/ratio_x;
+            texoffset.x = 0;
+            texoffset.y = (1-texscale.y)/2;
         }
         else
         {
-            s.x = ratio_x/ratio_y;
-            s.y = 1;
-            o.x = (1-s.x)/2;
-            o.y = 0;
+            texscale.x = ratio_x/ratio_y;
+            texscale.y = 1;
+            texoffset.x = (1-texscale.x)/2;
+            texoffset.y = 0;
         }
         
         if(content.GetComponent<Renderer>())
         {
-            content.GetComponent<Renderer>().material.mainTextureScale = s;
-            content.GetComponent<Renderer>().material.mainTextureOffset = o;
+            content.GetComponent<Renderer>().material.mainTextureScale = texscale;
+            content.GetComponent<Renderer>().material.mainTextureOffset = texoffset;
         }
 
 
@@ -264,7 +264,7 @@ public class window : MonoBehaviour {
             Vector3 strp = strpos;
             Vector3 nowp = Limit(Control.touch);
             
-            // This local shadows the oldwidth field and ends up holding the width change.
+            // This local ends up holding the width change.
             float oldwidth = 0;
         
             strp = cam.ScreenToWorldPoint(strp);
@@ -295,19 +295,19 @@ public class window : MonoBehaviour {
             oldwidth = width - oldwidth;
             for(int i = 0; i < rightbuttons.Length; i++)
             {
-                Vector3 b = rightbuttons[i].transform.localPosition;
-                b.x += oldwidth;
-                rightbuttons[i].transform.localPosition = b;    
+                Vector3 btnpos = rightbuttons[i].transform.localPosition;
+                btnpos.x += oldwidth;
+                rightbuttons[i].transform.localPosition = btnpos;    
             }
             Move(Vector3.zero);
         }
         else start_size = false;
         
         // A screen-size change makes fullscreen panels grow again for the next 10 frames.
-        if(Screen.width != oldwidth || Screen.height != oldheight)
+        if(Screen.width != oldscreenwidth || Screen.height != oldscreenheight)
         {
-            oldwidth = Screen.width;
-            oldheight = Screen.height;
+            oldscreenwidth = Screen.width;
+            oldscreenheight = Screen.height;
             refreshmore = 10;
         }
         
@@ -342,9 +342,9 @@ public class window : MonoBehaviour {
                 oldwidth = width - oldwidth;
                 for(int j = 0; j < rightbuttons.Length; j++)
                 {
-                    Vector3 b = rightbuttons[j].transform.localPosition;
-                    b.x += oldwidth;
-                    rightbuttons[j].transform.localPosition = b;    
+                    Vector3 btnpos = rightbuttons[j].transform.localPosition;
+                    btnpos.x += oldwidth;
+                    rightbuttons[j].transform.localPosition = btnpos;    
                 }
                 Move(Vector3.zero);
                 Move(Vector3.zero);

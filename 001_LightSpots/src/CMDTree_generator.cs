@@ -26,29 +26,29 @@ public class CMDTree_generator : MonoBehaviour {
             if (AddViaTaxiways) {
                 //looking for the 8 longest taxiways to add via points
                 for (int i = 0; i < 8; i++) {
-                    Road got = null;
+                    Road longest = null;
                     for (int j = 0; j < Game.instance.airfield.roads.Count; j++) {
-                        Road rd = (Road)Game.instance.airfield.roads[j];
-                        bool check = true;
-                        if (rd.type != Road.ROAD_TYPE.RT_TAXIWAY) check = false;
+                        Road rd = Game.instance.airfield.roads[j];
+                        bool eligible = true;
+                        if (rd.type != Road.ROAD_TYPE.RT_TAXIWAY) eligible = false;
                         else {
                             // Taxiways are compared by name, so two roads sharing a name count as
                             // one and only the longest is kept.
-                            for (int k = 0; k < viatwlist.Count && check; k++) {
+                            for (int k = 0; k < viatwlist.Count && eligible; k++) {
                                 if (rd.name == viatwlist[k].name)
-                                    check = false;
+                                    eligible = false;
 
                             }
                         }
-                        if (check) {
+                        if (eligible) {
                             // A strict comparison means the first road found wins a tie in length.
-                            if (got == null || got.getLen() < rd.getLen()) {
-                                got = rd;
+                            if (longest == null || longest.getLen() < rd.getLen()) {
+                                longest = rd;
                             }
                         }
                     }
-                    if (got != null) {
-                        viatwlist.Add(got);
+                    if (longest != null) {
+                        viatwlist.Add(longest);
                     }
                 }
             }
@@ -57,7 +57,7 @@ public class CMDTree_generator : MonoBehaviour {
             // otherwise; the via entries are only attached in the profile branch.
             if (allrunways) {
                 for (int j = 0; j < Game.instance.airfield.roads.Count; j++) {
-                    Road rd = (Road)Game.instance.airfield.roads[j];
+                    Road rd = Game.instance.airfield.roads[j];
                     if (rd.type == Road.ROAD_TYPE.RT_RUNWAY) {
                         GameObject goobj = new GameObject();
                         goobj.name = rd.name;

@@ -201,8 +201,7 @@ public class TowerSpeak: MonoBehaviour
 				{
 					buf = " " + numbers[(i / 100)] + " " + numbers[((i / 10) % 10)] + " " + numbers[(i % 10)];
 				}
-				string buf2 = "" + (i);
-				speech_numbers = speech_numbers + buf2 + ";" + buf + "|";
+				speech_numbers = speech_numbers + i + ";" + buf + "|";
 			}
 
 			// This loop appends the same 0 to 360 entries a second time.
@@ -221,8 +220,7 @@ public class TowerSpeak: MonoBehaviour
 				{
 					buf = " " + numbers[(i / 100)] + " " + numbers[((i / 10) % 10)] + " " + numbers[(i % 10)];
 				}
-				string buf2 = "" + (i);
-				speech_numbers = speech_numbers + buf2 + ";" + buf + "|";
+				speech_numbers = speech_numbers + i + ";" + buf + "|";
 			}
 
 			Airfield af = Game.instance.airfield;

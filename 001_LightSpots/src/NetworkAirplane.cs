@@ -238,7 +238,7 @@ public class NetworkAirplane : NetworkBehaviour {
 		}
 
 	private int RoadCount() {
-		return ((System.Collections.ICollection)gmd.airfield.roads).Count;
+		return gmd.airfield.roads.Count;
 		}
 
     public Vector3 Network_pos {
@@ -450,151 +450,151 @@ public class NetworkAirplane : NetworkBehaviour {
 			writer.WritePackedUInt32((uint)_bools);
 			return true;
 		}
-		bool flag = false;
+		bool written = false;
 		if ((base.syncVarDirtyBits & 1u) != 0u) {
-			if (!flag) {
+			if (!written) {
 				writer.WritePackedUInt32(base.syncVarDirtyBits);
-				flag = true;
+				written = true;
 						}
 			writer.Write(_pos);
 		}
 		if ((base.syncVarDirtyBits & 2u) != 0u) {
-			if (!flag) {
+			if (!written) {
 				writer.WritePackedUInt32(base.syncVarDirtyBits);
-				flag = true;
+				written = true;
 						}
 			writer.Write(_route);
 		}
 		if ((base.syncVarDirtyBits & 4u) != 0u) {
-			if (!flag) {
+			if (!written) {
 				writer.WritePackedUInt32(base.syncVarDirtyBits);
-				flag = true;
+				written = true;
 						}
 			writer.WritePackedUInt32((uint)_routecnt);
 		}
 		if ((base.syncVarDirtyBits & 8u) != 0u) {
-			if (!flag) {
+			if (!written) {
 				writer.WritePackedUInt32(base.syncVarDirtyBits);
-				flag = true;
+				written = true;
 						}
 			writer.Write(_rot);
 		}
 		if ((base.syncVarDirtyBits & 16u) != 0u) {
-			if (!flag) {
+			if (!written) {
 				writer.WritePackedUInt32(base.syncVarDirtyBits);
-				flag = true;
+				written = true;
 						}
 			writer.Write(_alt);
 		}
 		if ((base.syncVarDirtyBits & 32u) != 0u) {
-			if (!flag) {
+			if (!written) {
 				writer.WritePackedUInt32(base.syncVarDirtyBits);
-				flag = true;
+				written = true;
 						}
 			writer.Write(_tilt);
 		}
 		if ((base.syncVarDirtyBits & 64u) != 0u) {
-			if (!flag) {
+			if (!written) {
 				writer.WritePackedUInt32(base.syncVarDirtyBits);
-				flag = true;
+				written = true;
 						}
 			writer.Write(_name);
 		}
 		if ((base.syncVarDirtyBits & 128u) != 0u) {
-			if (!flag) {
+			if (!written) {
 				writer.WritePackedUInt32(base.syncVarDirtyBits);
-				flag = true;
+				written = true;
 						}
 			writer.Write(_sayname);
 		}
 		if ((base.syncVarDirtyBits & 256u) != 0u) {
-			if (!flag) {
+			if (!written) {
 				writer.WritePackedUInt32(base.syncVarDirtyBits);
-				flag = true;
+				written = true;
 						}
 			writer.WritePackedUInt64((ulong)_type);
 		}
 		if ((base.syncVarDirtyBits & 512u) != 0u) {
-			if (!flag) {
+			if (!written) {
 				writer.WritePackedUInt32(base.syncVarDirtyBits);
-				flag = true;
+				written = true;
 						}
 			writer.WritePackedUInt32((uint)_trgrunway);
 		}
 		if ((base.syncVarDirtyBits & 1024u) != 0u) {
-			if (!flag) {
+			if (!written) {
 				writer.WritePackedUInt32(base.syncVarDirtyBits);
-				flag = true;
+				written = true;
 						}
 			writer.WritePackedUInt32((uint)_atroad);
 		}
 		if ((base.syncVarDirtyBits & 2048u) != 0u) {
-			if (!flag) {
+			if (!written) {
 				writer.WritePackedUInt32(base.syncVarDirtyBits);
-				flag = true;
+				written = true;
 						}
 			writer.WritePackedUInt32((uint)_terminal);
 		}
 		if ((base.syncVarDirtyBits & 4096u) != 0u) {
-			if (!flag) {
+			if (!written) {
 				writer.WritePackedUInt32(base.syncVarDirtyBits);
-				flag = true;
+				written = true;
 						}
 			writer.WritePackedUInt32((uint)_globalterminal);
 		}
 		if ((base.syncVarDirtyBits & 8192u) != 0u) {
-			if (!flag) {
+			if (!written) {
 				writer.WritePackedUInt32(base.syncVarDirtyBits);
-				flag = true;
+				written = true;
 						}
 			writer.WritePackedUInt32((uint)_netidx);
 		}
 		if ((base.syncVarDirtyBits & 16384u) != 0u) {
-			if (!flag) {
+			if (!written) {
 				writer.WritePackedUInt32(base.syncVarDirtyBits);
-				flag = true;
+				written = true;
 						}
 			writer.Write(_lv);
 		}
 		if ((base.syncVarDirtyBits & 32768u) != 0u) {
-			if (!flag) {
+			if (!written) {
 				writer.WritePackedUInt32(base.syncVarDirtyBits);
-				flag = true;
+				written = true;
 						}
 			writer.WritePackedUInt64((ulong)_timetable);
 		}
 		if ((base.syncVarDirtyBits & 65536u) != 0u) {
-			if (!flag) {
+			if (!written) {
 				writer.WritePackedUInt32(base.syncVarDirtyBits);
-				flag = true;
+				written = true;
 						}
 			writer.WritePackedUInt64((ulong)_timetable_outgoing);
 		}
 		if ((base.syncVarDirtyBits & 131072u) != 0u) {
-			if (!flag) {
+			if (!written) {
 				writer.WritePackedUInt32(base.syncVarDirtyBits);
-				flag = true;
+				written = true;
 						}
 			writer.WritePackedUInt32((uint)_statevars);
 		}
 		if ((base.syncVarDirtyBits & 262144u) != 0u) {
-			if (!flag) {
+			if (!written) {
 				writer.WritePackedUInt32(base.syncVarDirtyBits);
-				flag = true;
+				written = true;
 						}
 			writer.WritePackedUInt32((uint)_localtraffvars);
 		}
 		if ((base.syncVarDirtyBits & 524288u) != 0u) {
-			if (!flag) {
+			if (!written) {
 				writer.WritePackedUInt32(base.syncVarDirtyBits);
-				flag = true;
+				written = true;
 						}
 			writer.WritePackedUInt32((uint)_bools);
 		}
-		if (!flag) {
+		if (!written) {
 			writer.WritePackedUInt32(base.syncVarDirtyBits);
 		}
-		return flag;
+		return written;
 	}
 
 	public override void OnDeserialize (NetworkReader reader, bool initialState)
@@ -622,65 +622,65 @@ public class NetworkAirplane : NetworkBehaviour {
 			_bools = (int)reader.ReadPackedUInt32();
 			return;
 		}
-		int num = (int)reader.ReadPackedUInt32();
-		if ((num & 1) != 0) {
+		int dirtybits = (int)reader.ReadPackedUInt32();
+		if ((dirtybits & 1) != 0) {
 			_pos = reader.ReadVector3();
 		}
-		if ((num & 2) != 0) {
+		if ((dirtybits & 2) != 0) {
 			_route = reader.ReadVector4();
 		}
-		if ((num & 4) != 0) {
+		if ((dirtybits & 4) != 0) {
 			_routecnt = (int)reader.ReadPackedUInt32();
 		}
-		if ((num & 8) != 0) {
+		if ((dirtybits & 8) != 0) {
 			_rot = reader.ReadSingle();
 		}
-		if ((num & 16) != 0) {
+		if ((dirtybits & 16) != 0) {
 			_alt = reader.ReadSingle();
 		}
-		if ((num & 32) != 0) {
+		if ((dirtybits & 32) != 0) {
 			_tilt = reader.ReadSingle();
 		}
-		if ((num & 64) != 0) {
+		if ((dirtybits & 64) != 0) {
 			_name = reader.ReadString();
 		}
-		if ((num & 128) != 0) {
+		if ((dirtybits & 128) != 0) {
 			_sayname = reader.ReadString();
 		}
-		if ((num & 256) != 0) {
+		if ((dirtybits & 256) != 0) {
 			_type = (long)reader.ReadPackedUInt64();
 		}
-		if ((num & 512) != 0) {
+		if ((dirtybits & 512) != 0) {
 			_trgrunway = (int)reader.ReadPackedUInt32();
 		}
-		if ((num & 1024) != 0) {
+		if ((dirtybits & 1024) != 0) {
 			_atroad = (int)reader.ReadPackedUInt32();
 		}
-		if ((num & 2048) != 0) {
+		if ((dirtybits & 2048) != 0) {
 			_terminal = (int)reader.ReadPackedUInt32();
 		}
-		if ((num & 4096) != 0) {
+		if ((dirtybits & 4096) != 0) {
 			_globalterminal = (int)reader.ReadPackedUInt32();
 		}
-		if ((num & 8192) != 0) {
+		if ((dirtybits & 8192) != 0) {
 			_netidx = (int)reader.ReadPackedUInt32();
 		}
-		if ((num & 16384) != 0) {
+		if ((dirtybits & 16384) != 0) {
 			_lv = reader.ReadSingle();
 		}
-		if ((num & 32768) != 0) {
+		if ((dirtybits & 32768) != 0) {
 			_timetable = (long)reader.ReadPackedUInt64();
 		}
-		if ((num & 65536) != 0) {
+		if ((dirtybits & 65536) != 0) {
 			_timetable_outgoing = (long)reader.ReadPackedUInt64();
 		}
-		if ((num & 131072) != 0) {
+		if ((dirtybits & 131072) != 0) {
 			_statevars = (int)reader.ReadPackedUInt32();
 		}
-		if ((num & 262144) != 0) {
+		if ((dirtybits & 262144) != 0) {
 			_localtraffvars = (int)reader.ReadPackedUInt32();
 		}
-		if ((num & 524288) != 0) {
+		if ((dirtybits & 524288) != 0) {
 			_bools = (int)reader.ReadPackedUInt32();
 		}
 	}

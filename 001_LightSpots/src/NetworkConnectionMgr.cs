@@ -36,7 +36,7 @@ public class NetworkConnectionMgr : NetworkBehaviour {
 	[Command]
 	private void CmdClientConnected() { clientconnected = 3; }
 	[Command]
-	private void CmdClientReady(bool r) { clientready = r?1:0; }
+	private void CmdClientReady(bool ready) { clientready = ready?1:0; }
 
 	void Awake() {
 		DontDestroyOnLoad(gameObject);
@@ -85,24 +85,24 @@ public class NetworkConnectionMgr : NetworkBehaviour {
 	}
 
 	const int kCmdCmdClientConnected = 663936434;
-	protected static void InvokeCmdCmdClientConnected(NetworkBehaviour obj, NetworkReader reader)
+	protected static void InvokeCmdCmdClientConnected(NetworkBehaviour target, NetworkReader reader)
 	{
 		if (!NetworkServer.active)
 		{
 			UnityEngine.Debug.LogError("Command CmdClientConnected called on client.");
 			return;
 		}
-		((NetworkConnectionMgr)obj).CmdClientConnected();
+		((NetworkConnectionMgr)target).CmdClientConnected();
 	}
 	const int kCmdCmdClientReady = -1376223028;
-	protected static void InvokeCmdCmdClientReady(NetworkBehaviour obj, NetworkReader reader)
+	protected static void InvokeCmdCmdClientReady(NetworkBehaviour target, NetworkReader reader)
 	{
 		if (!NetworkServer.active)
 		{
 			UnityEngine.Debug.LogError("Command CmdClientReady called on client.");
 			return;
 		}
-		((NetworkConnectionMgr)obj).CmdClientReady(reader.ReadBoolean());
+		((NetworkConnectionMgr)target).CmdClientReady(reader.ReadBoolean());
 	}
 
 	public void CallCmdClientConnected()
@@ -124,7 +124,7 @@ public class NetworkConnectionMgr : NetworkBehaviour {
 		networkWriter.Write(GetComponent<NetworkIdentity>().netId);
 		SendCommandInternal(networkWriter, 0, "CmdClientConnected");
 	}
-	public void CallCmdClientReady(bool r)
+	public void CallCmdClientReady(bool ready)
 	{
 		if (!NetworkClient.active)
 		{
@@ -133,7 +133,7 @@ public class NetworkConnectionMgr : NetworkBehaviour {
 		}
 		if (base.isServer)
 		{
-			CmdClientReady(r);
+			CmdClientReady(ready);
 			return;
 		}
 		NetworkWriter networkWriter = new NetworkWriter();
@@ -141,7 +141,7 @@ public class NetworkConnectionMgr : NetworkBehaviour {
 		networkWriter.Write((short)((ushort)5));
 		networkWriter.WritePackedUInt32(unchecked((uint)kCmdCmdClientReady));
 		networkWriter.Write(GetComponent<NetworkIdentity>().netId);
-		networkWriter.Write(r);
+		networkWriter.Write(ready);
 		SendCommandInternal(networkWriter, 0, "CmdClientReady");
 	}
 	static NetworkConnectionMgr()
@@ -167,30 +167,30 @@ public class NetworkConnectionMgr : NetworkBehaviour {
 			writer.Write(start);
 			return true;
 		}
-		bool flag = false;
+		bool written = false;
 		if ((base.syncVarDirtyBits & 1u) != 0u)
 		{
-			if (!flag)
+			if (!written)
 			{
 				writer.WritePackedUInt32(base.syncVarDirtyBits);
-				flag = true;
+				written = true;
 			}
 			writer.Write(serverconnect);
 		}
 		if ((base.syncVarDirtyBits & 2u) != 0u)
 		{
-			if (!flag)
+			if (!written)
 			{
 				writer.WritePackedUInt32(base.syncVarDirtyBits);
-				flag = true;
+				written = true;
 			}
 			writer.Write(start);
 		}
-		if (!flag)
+		if (!written)
 		{
 			writer.WritePackedUInt32(base.syncVarDirtyBits);
 		}
-		return flag;
+		return written;
 	}
 
 	public override void OnDeserialize(NetworkReader reader, bool initialState)
@@ -201,12 +201,12 @@ public class NetworkConnectionMgr : NetworkBehaviour {
 			start = reader.ReadBoolean();
 			return;
 		}
-		int num = (int)reader.ReadPackedUInt32();
-		if ((num & 1) != 0)
+		int dirtybits = (int)reader.ReadPackedUInt32();
+		if ((dirtybits & 1) != 0)
 		{
 			serverconnect = reader.ReadSingle();
 		}
-		if ((num & 2) != 0)
+		if ((dirtybits & 2) != 0)
 		{
 			start = reader.ReadBoolean();
 		}

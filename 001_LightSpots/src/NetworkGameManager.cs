@@ -80,8 +80,7 @@ public class NetworkGameManager : NetworkBehaviour
         Settings.instance.runways.Clear();
         Settings.instance.needrunwaysetup = 2;
         char[] separator = { '#' };
-        string[] split = rw.Split(separator, System.StringSplitOptions.RemoveEmptyEntries);
-        Settings.instance.runways.AddRange(split);
+        Settings.instance.runways.AddRange(rw.Split(separator, System.StringSplitOptions.RemoveEmptyEntries));
     }
 
     public class ClientMsg : MessageBase
@@ -209,8 +208,7 @@ public class NetworkGameManager : NetworkBehaviour
             {
                 Settings.instance.runways.Clear();
                 char[] separator = { '#' };
-                string[] split = this.runways.Split(separator, System.StringSplitOptions.RemoveEmptyEntries);
-                Settings.instance.runways.AddRange(split);
+                Settings.instance.runways.AddRange(this.runways.Split(separator, System.StringSplitOptions.RemoveEmptyEntries));
                 Settings.instance.needrunwaysetup = 2;
             }
         }
@@ -272,44 +270,44 @@ public class NetworkGameManager : NetworkBehaviour
         set { SetSyncVar(value, ref runways, 1024u); }
     }
     const int kCmdCmdClientLoading = 574352910;
-    protected static void InvokeCmdCmdClientLoading(NetworkBehaviour obj, NetworkReader reader)
+    protected static void InvokeCmdCmdClientLoading(NetworkBehaviour target, NetworkReader reader)
     {
         if (!NetworkServer.active)
         {
             UnityEngine.Debug.LogError("Command CmdClientLoading called on client.");
             return;
         }
-        ((NetworkGameManager)obj).CmdClientLoading((int)reader.ReadPackedUInt32());
+        ((NetworkGameManager)target).CmdClientLoading((int)reader.ReadPackedUInt32());
     }
     const int kCmdCmdClientCommand = 1188097053;
-    protected static void InvokeCmdCmdClientCommand(NetworkBehaviour obj, NetworkReader reader)
+    protected static void InvokeCmdCmdClientCommand(NetworkBehaviour target, NetworkReader reader)
     {
         if (!NetworkServer.active)
         {
             UnityEngine.Debug.LogError("Command CmdClientCommand called on client.");
             return;
         }
-        ((NetworkGameManager)obj).CmdClientCommand(reader.ReadString());
+        ((NetworkGameManager)target).CmdClientCommand(reader.ReadString());
     }
     const int kCmdCmdClientDelete = -1189243239;
-    protected static void InvokeCmdCmdClientDelete(NetworkBehaviour obj, NetworkReader reader)
+    protected static void InvokeCmdCmdClientDelete(NetworkBehaviour target, NetworkReader reader)
     {
         if (!NetworkServer.active)
         {
             UnityEngine.Debug.LogError("Command CmdClientDelete called on client.");
             return;
         }
-        ((NetworkGameManager)obj).CmdClientDelete((int)reader.ReadPackedUInt32());
+        ((NetworkGameManager)target).CmdClientDelete((int)reader.ReadPackedUInt32());
     }
     const int kCmdCmdClientRunways = 1788747073;
-    protected static void InvokeCmdCmdClientRunways(NetworkBehaviour obj, NetworkReader reader)
+    protected static void InvokeCmdCmdClientRunways(NetworkBehaviour target, NetworkReader reader)
     {
         if (!NetworkServer.active)
         {
             UnityEngine.Debug.LogError("Command CmdClientRunways called on client.");
             return;
         }
-        ((NetworkGameManager)obj).CmdClientRunways(reader.ReadString());
+        ((NetworkGameManager)target).CmdClientRunways(reader.ReadString());
     }
     public void CallCmdClientLoading(int cld)
     {
@@ -455,17 +453,17 @@ public class NetworkGameManager : NetworkBehaviour
             runways = reader.ReadString();
             return;
         }
-        int num = (int)reader.ReadPackedUInt32();
-        if ((num & 1) != 0) daytime = reader.ReadSingle();
-        if ((num & 2) != 0) spd_up = (int)reader.ReadPackedUInt32();
-        if ((num & 4) != 0) lamps_on = reader.ReadBoolean();
-        if ((num & 8) != 0) pause_on = reader.ReadBoolean();
-        if ((num & 16) != 0) server_loadingcnt = (int)reader.ReadPackedUInt32();
-        if ((num & 32) != 0) airplane_cnt = (int)reader.ReadPackedUInt32();
-        if ((num & 64) != 0) wind_dir = reader.ReadSingle();
-        if ((num & 128) != 0) wind_force = reader.ReadSingle();
-        if ((num & 256) != 0) score = (int)reader.ReadPackedUInt32();
-        if ((num & 512) != 0) weather = (int)reader.ReadPackedUInt32();
-        if ((num & 1024) != 0) runways = reader.ReadString();
+        int dirtybits = (int)reader.ReadPackedUInt32();
+        if ((dirtybits & 1) != 0) daytime = reader.ReadSingle();
+        if ((dirtybits & 2) != 0) spd_up = (int)reader.ReadPackedUInt32();
+        if ((dirtybits & 4) != 0) lamps_on = reader.ReadBoolean();
+        if ((dirtybits & 8) != 0) pause_on = reader.ReadBoolean();
+        if ((dirtybits & 16) != 0) server_loadingcnt = (int)reader.ReadPackedUInt32();
+        if ((dirtybits & 32) != 0) airplane_cnt = (int)reader.ReadPackedUInt32();
+        if ((dirtybits & 64) != 0) wind_dir = reader.ReadSingle();
+        if ((dirtybits & 128) != 0) wind_force = reader.ReadSingle();
+        if ((dirtybits & 256) != 0) score = (int)reader.ReadPackedUInt32();
+        if ((dirtybits & 512) != 0) weather = (int)reader.ReadPackedUInt32();
+        if ((dirtybits & 1024) != 0) runways = reader.ReadString();
     }
 }

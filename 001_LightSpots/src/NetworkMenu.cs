@@ -193,13 +193,13 @@ public class NetworkMenu : NetworkBehaviour
             runways = reader.ReadString();
             return;
         }
-        int num = (int)reader.ReadPackedUInt32();
-        if ((num & 1) != 0) OnChangeLevel(reader.ReadString());
-        if ((num & 2) != 0) traffic_dens = reader.ReadSingle();
-        if ((num & 4) != 0) forecast = (int)reader.ReadPackedUInt32();
-        if ((num & 8) != 0) time = (int)reader.ReadPackedUInt32();
-        if ((num & 16) != 0) controller = (int)reader.ReadPackedUInt32();
-        if ((num & 32) != 0) randomseed = (int)reader.ReadPackedUInt32();
-        if ((num & 64) != 0) runways = reader.ReadString();
+        int dirtybits = (int)reader.ReadPackedUInt32();
+        if ((dirtybits & 1) != 0) OnChangeLevel(reader.ReadString());
+        if ((dirtybits & 2) != 0) traffic_dens = reader.ReadSingle();
+        if ((dirtybits & 4) != 0) forecast = (int)reader.ReadPackedUInt32();
+        if ((dirtybits & 8) != 0) time = (int)reader.ReadPackedUInt32();
+        if ((dirtybits & 16) != 0) controller = (int)reader.ReadPackedUInt32();
+        if ((dirtybits & 32) != 0) randomseed = (int)reader.ReadPackedUInt32();
+        if ((dirtybits & 64) != 0) runways = reader.ReadString();
     }
 }

@@ -51,17 +51,17 @@ public class MMBase : MonoBehaviour {
 		this.wintype = WINTYPE.ADIRS;
 		// The last of -dbrite, -adirs or -strip on the command line wins; with none, the ADIRS
 		// view and a refresh rate of 1 second are used.
-		string[] ar = Environment.GetCommandLineArgs ();
-		for (int i = 0; i < ar.Length; i++) {
-			if (ar[i] == "-dbrite") {
+		string[] args = Environment.GetCommandLineArgs ();
+		for (int i = 0; i < args.Length; i++) {
+			if (args[i] == "-dbrite") {
 				this.wintype = WINTYPE.DBRITE;
 				this.refresh_rate = 0.16f;
 			}
-			if (ar[i] == "-adirs") {
+			if (args[i] == "-adirs") {
 				this.wintype = WINTYPE.ADIRS;
 				this.refresh_rate = 0.05f;
 			}
-			if (ar [i] == "-strip") {
+			if (args [i] == "-strip") {
 				this.wintype = WINTYPE.STRIP;
 				this.refresh_rate = 0.3f;
 			}
@@ -86,18 +86,18 @@ public class MMBase : MonoBehaviour {
 	void AddPlane(string plane)
 	{
 		Airplane airplaneclass = null;
-		string[] x = plane.Split (new char[] { ';' });
+		string[] fields = plane.Split (new char[] { ';' });
 		for (int i = 0; i < airplanes.Count; i++) {
-			if (airplanes[i].name == x[0]) {
+			if (airplanes[i].name == fields[0]) {
 				airplaneclass = airplanes[i];
 				i = airplanes.Count;
 			}
 		}
 		if (airplaneclass == null) {
-			GameObject ins = Instantiate(this.prefab_mmplane) as GameObject;
-			ins.name = x[0];
-			airplaneclass = ins.GetComponent<Airplane>();
-			airplaneclass._name = ins.name;
+			GameObject planeobj = Instantiate(this.prefab_mmplane) as GameObject;
+			planeobj.name = fields[0];
+			airplaneclass = planeobj.GetComponent<Airplane>();
+			airplaneclass._name = planeobj.name;
 			airplaneclass._adi = null;
 			airplaneclass._dbi = null;
 			airplaneclass._active = true;
@@ -105,15 +105,15 @@ public class MMBase : MonoBehaviour {
 			airplanes.Add(airplaneclass);
 			if(this.wintype == WINTYPE.STRIP)
 			{
-				airplaneclass._showstrip = timetablewin.CreateItem(airplaneclass,x[1] == "1");
-				airplaneclass._owner = (Airplane.OWNER)int.Parse (x[2]);
-				airplaneclass._showstrip.col1.text = x[3];
-				airplaneclass._showstrip.col2.text = x[4];
-				airplaneclass._showstrip.col3.text = x[5];
-				airplaneclass._showstrip.col4.text = x[6];
-				airplaneclass._showstrip.col5.text = x[7];
-				airplaneclass._showstrip.col5_b.text = x[8];
-				airplaneclass._showstrip.cleared_checkmark.SetActive(x[9]=="1");
+				airplaneclass._showstrip = timetablewin.CreateItem(airplaneclass,fields[1] == "1");
+				airplaneclass._owner = (Airplane.OWNER)int.Parse (fields[2]);
+				airplaneclass._showstrip.col1.text = fields[3];
+				airplaneclass._showstrip.col2.text = fields[4];
+				airplaneclass._showstrip.col3.text = fields[5];
+				airplaneclass._showstrip.col4.text = fields[6];
+				airplaneclass._showstrip.col5.text = fields[7];
+				airplaneclass._showstrip.col5_b.text = fields[8];
+				airplaneclass._showstrip.cleared_checkmark.SetActive(fields[9]=="1");
 			}
 		}
 		// Marks the plane as seen in this update; Update removes planes whose index is behind
@@ -122,25 +122,25 @@ public class MMBase : MonoBehaviour {
 		if (this.wintype == WINTYPE.STRIP) {
 			if(airplaneclass._showstrip != null)
 			{
-				airplaneclass._owner = (Airplane.OWNER)int.Parse(x[2]);
-				airplaneclass._showstrip.col1.text = x[3];
-				airplaneclass._showstrip.col2.text = x[4];
-				airplaneclass._showstrip.col3.text = x[5];
-				airplaneclass._showstrip.col4.text = x[6];
-				airplaneclass._showstrip.col5.text = x[7];
-				airplaneclass._showstrip.col5_b.text = x[8];
-				airplaneclass._showstrip.cleared_checkmark.SetActive(x[9]=="1");
+				airplaneclass._owner = (Airplane.OWNER)int.Parse(fields[2]);
+				airplaneclass._showstrip.col1.text = fields[3];
+				airplaneclass._showstrip.col2.text = fields[4];
+				airplaneclass._showstrip.col3.text = fields[5];
+				airplaneclass._showstrip.col4.text = fields[6];
+				airplaneclass._showstrip.col5.text = fields[7];
+				airplaneclass._showstrip.col5_b.text = fields[8];
+				airplaneclass._showstrip.cleared_checkmark.SetActive(fields[9]=="1");
 			}
 		} 
 		else {
-			airplaneclass._pos.x = float.Parse (x [1]);
-			airplaneclass._pos.y = float.Parse (x [2]);
-			airplaneclass._alt = float.Parse (x [3]);
-			airplaneclass._rot = float.Parse (x [4]);
-			airplaneclass._owner = (Airplane.OWNER)int.Parse (x [5]);
+			airplaneclass._pos.x = float.Parse (fields [1]);
+			airplaneclass._pos.y = float.Parse (fields [2]);
+			airplaneclass._alt = float.Parse (fields [3]);
+			airplaneclass._rot = float.Parse (fields [4]);
+			airplaneclass._owner = (Airplane.OWNER)int.Parse (fields [5]);
 			if (this.wintype == WINTYPE.DBRITE) {
-				airplaneclass._lv = float.Parse (x [6]);
-				airplaneclass._departure = (x[7] == "1");
+				airplaneclass._lv = float.Parse (fields [6]);
+				airplaneclass._departure = (fields[7] == "1");
 			}
 			// Altitude of 99.5 or more moves the plane from the ground view (Adirs) to the
 			// approach view (Dbrite); lower moves it back.
@@ -290,13 +290,13 @@ public class MMBase : MonoBehaviour {
 						if (client.recv.Contains ("#STATUS*")) {
 							// Status fields sit between the 8-character "#STATUS*" prefix and
 							// "#PLANES*", with the separator before it dropped.
-							string[] s = client.recv.Substring (8, client.recv.IndexOf ("#PLANES*") - 9).Split (new char[] { ';' });
-							this.SelectByName (s [0]);
-							Settings.instance.controller = (Airplane.OWNER)int.Parse (s [1]);
-							this.speedup = float.Parse (s [2]);
+							string[] status = client.recv.Substring (8, client.recv.IndexOf ("#PLANES*") - 9).Split (new char[] { ';' });
+							this.SelectByName (status [0]);
+							Settings.instance.controller = (Airplane.OWNER)int.Parse (status [1]);
+							this.speedup = float.Parse (status [2]);
 							Settings.instance.runways.Clear ();
 							if (this.wintype == WINTYPE.ADIRS) {
-								string terminaldata = s [3];
+								string terminaldata = status [3];
 								if (terminaldata.Contains (" VIA")) {
 									detector.DrawRoad (terminaldata.Substring (terminaldata.IndexOf ("VIA") + 3), false);
 								} else if (terminaldata.Contains ("RUNWAY")) {
@@ -305,8 +305,8 @@ public class MMBase : MonoBehaviour {
 									detector.DrawRoad (string.Empty, false);
 								}
 								if (this.current_plane != null) {
-									int glob = int.Parse (s [5]);
-									int term = int.Parse (s [6]);
+									int glob = int.Parse (status [5]);
+									int term = int.Parse (status [6]);
 									if (term > 0) {
 										// Road indices from the game are 1-based; 0 means none.
 										this.current_plane._terminal = af.roads [term - 1];
@@ -318,35 +318,34 @@ public class MMBase : MonoBehaviour {
 									} else {
 										this.current_plane._globalterminal = null;
 									}
-									this.current_plane._action = (Airplane.ACTIONS)int.Parse (s [7]);
+									this.current_plane._action = (Airplane.ACTIONS)int.Parse (status [7]);
 								}
 								// "00" means no route. Otherwise the format is name:count then
 								// count x,y pairs, all separated by ':'.
-								if (s [4] != "00") {
-									string[] cont = s [4].Split (new char[] { ':' });
+								if (status [4] != "00") {
+									string[] route = status [4].Split (new char[] { ':' });
 									for (int i = 0; i < this.airplanes.Count; i++) {
-										if (this.airplanes [i]._name == cont [0]) {
+										if (this.airplanes [i]._name == route [0]) {
 											this.current_plane = this.airplanes [i];
 										}
 									}
 									if (this.current_plane != null) {
-										int max = int.Parse (cont [1]);
+										int max = int.Parse (route [1]);
 										this.current_plane._route.Clear ();
 										for (int i = 0; i < max; i++) {
-											float xp = float.Parse (cont [i * 2 + 2]);
-											float xr = float.Parse (cont [i * 2 + 3]);
-											this.current_plane._route.Add (new Vector3 (xp, xr, 0));
+											float px = float.Parse (route [i * 2 + 2]);
+											float py = float.Parse (route [i * 2 + 3]);
+											this.current_plane._route.Add (new Vector3 (px, py, 0));
 										}
 									}
-									if (s [0] == "-") {
+									if (status [0] == "-") {
 										Adirs.instance.Update ();
 										this.current_plane = null;
 									}
 								}
 							}
 							if (this.wintype == WINTYPE.DBRITE) {
-								var splt = s [3].Split(new char[]{','});
-								Settings.instance.runways.AddRange(splt);
+								Settings.instance.runways.AddRange(status [3].Split(new char[]{','}));
 								// Value 2 is stored for another component to read.
 								Settings.instance.needrunwaysetup = 2;
 							}
@@ -356,12 +355,12 @@ public class MMBase : MonoBehaviour {
 						// Drops "#PLANES*" and the trailing '%'; plane records are separated by
 						// '*'.
 						client.recv = client.recv.Substring (8, client.recv.Length - 9);
-						string[] xfix = client.recv.Split (new char[] { '*' });
-						for (int i = 0; i < xfix.Length; i++) {
+						string[] records = client.recv.Split (new char[] { '*' });
+						for (int i = 0; i < records.Length; i++) {
 							// Fragments of 10 characters or less are skipped as too short to be a
 							// record.
-							if (xfix [i].Length > 10) {
-								this.AddPlane (xfix [i]);
+							if (records [i].Length > 10) {
+								this.AddPlane (records [i]);
 							}
 						}
 						// Removes planes missing from this update; i is decremented to stay in

@@ -54,12 +54,12 @@ public class MMServer : MonoBehaviour
 
 	void AcceptNewSocket(IAsyncResult iar)
 	{
-		MMSocket ns = new MMSocket();
+		MMSocket client = new MMSocket();
 
 		try
 		{
 			// A failed accept leaves the socket null.
-			ns.socket = m_tcpListener.EndAcceptSocket(iar);
+			client.socket = m_tcpListener.EndAcceptSocket(iar);
 		}
 		catch (SocketException)
 		{
@@ -71,19 +71,19 @@ public class MMServer : MonoBehaviour
 		{
 		}
 
-		if (ns.socket != null)
+		if (client.socket != null)
 		{
 			// The next accept first: a window gone before its greeting must not stop the others.
 			StartListeningForConnections();
 			// Replies are small text frames, so Nagle batching is disabled to keep them prompt.
-			ns.socket.NoDelay = true;
-			ns.BeginReceiveData();
-			ns.Send("CONNECTED");
+			client.socket.NoDelay = true;
+			client.BeginReceiveData();
+			client.Send("CONNECTED");
 			// Added last: from here on the main thread (Update, which walks the list while this runs
 			// on a pool thread) may close the socket.
 			lock (sockets)
 			{
-				sockets.Add(ns);
+				sockets.Add(client);
 			}
 		}
 
@@ -299,18 +299,18 @@ public class MMSocket
 					adirs_prevplane = null;
 				}
 			}
-			Airplane at = adirs_prevplane;
+			Airplane plane = adirs_prevplane;
 			if (adirs_prevplane == null)
 			{
-				at = Game.instance.cmdwin.cap;
+				plane = Game.instance.cmdwin.cap;
 			}
-			if (at != null)
+			if (plane != null)
 			{
 				// Route format is "name:count:x:y:..."; two points give "AB1:2:x0:y0:x1:y1".
-				roadstr = at._name+":"+at._route.Count;
-				for (int i = 0; i < at._route.Count; i++)
+				roadstr = plane._name+":"+plane._route.Count;
+				for (int i = 0; i < plane._route.Count; i++)
 				{
-					Vector3 v3 = at._route[i];
+					Vector3 v3 = plane._route[i];
 					roadstr += ":"+v3.x+":"+v3.y;
 				}
 			}
@@ -323,18 +323,18 @@ public class MMSocket
 			string cur_route_terminal_str = "-1";
 			string cur_action_str = "0";
 
-			if (at != null && at._terminal != null)
+			if (plane != null && plane._terminal != null)
 			{
-				cur_route_terminal_str = string.Empty + (at._terminal.netidx);
+				cur_route_terminal_str = string.Empty + (plane._terminal.netidx);
 			}
-			if (at != null && at._globalterminal != null)
+			if (plane != null && plane._globalterminal != null)
 			{
-				cur_terminal_str = string.Empty + (at._globalterminal.netidx);
+				cur_terminal_str = string.Empty + (plane._globalterminal.netidx);
 			}
 
-			if (at != null)
+			if (plane != null)
 			{
-				cur_action_str = string.Empty + (int) at._action;
+				cur_action_str = string.Empty + (int) plane._action;
 			}
 			ret += ";" + AdirsDetect.adirs_roads + ";"+roadstr+";"+cur_terminal_str+";"+cur_route_terminal_str+";"+cur_action_str+"%";
 			// The cached plane list is sent as it was last built; this request only flags a
@@ -382,8 +382,7 @@ public class MMSocket
 
 	private void ProcessData(int numBytesRecv)
 	{
-		string msg = MMServer.CompileBytesIntoString(m_readBuffer, numBytesRecv);
-		SendInfo(msg);
+		SendInfo(MMServer.CompileBytesIntoString(m_readBuffer, numBytesRecv));
 
 	}
 

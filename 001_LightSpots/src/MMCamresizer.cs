@@ -11,8 +11,8 @@ public class MMCamresizer : MonoBehaviour {
 	
 	// Update is called once per frame
 	void Update () {
-		float sc = 1080f / Screen.height;
+		float scale = 1080f / Screen.height;
 
-		transform.localScale = Vector3.one * sc;
+		transform.localScale = Vector3.one * scale;
 	}
 }

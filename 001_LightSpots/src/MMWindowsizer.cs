@@ -36,11 +36,11 @@ public class MMWindowsizer : MonoBehaviour
 		}
 	}
 
-	private static string postx = String.Empty;
+	private static string title = String.Empty;
 	public static void SetPosition(int x, int y, int w, int h)
 	{
 		// The window is looked up by the title set in Awake, so that title must be unique.
-		SetWindowPos(FindWindow(null, postx), 0, x, y, w, h, 0);
+		SetWindowPos(FindWindow(null, title), 0, x, y, w, h, 0);
 	}
 
 	void Awake()
@@ -52,17 +52,17 @@ public class MMWindowsizer : MonoBehaviour
 		switch (MMBase.instance.wintype)
 		{
 			case MMBase.WINTYPE.ADIRS:
-				postx = "ADIRS";
+				title = "ADIRS";
 				break;
 			case MMBase.WINTYPE.DBRITE:
-				postx = "DBRITE";
+				title = "DBRITE";
 				break;
 			case MMBase.WINTYPE.STRIP:
-				postx = "STRIP";
+				title = "STRIP";
 				break;
 		}
 		// Titles each window by its type so position keys and lookups stay distinct.
-		SetWindowText(GetActiveWindow(), postx);
+		SetWindowText(GetActiveWindow(), title);
 	}
 	
 
@@ -73,14 +73,14 @@ public class MMWindowsizer : MonoBehaviour
 		if (force < 0 && saverefresh < 0f)
 		{
 			saverefresh = 2f;
-			RECT r;
-			r = new RECT();
-			IntPtr hwnd = FindWindow(null, postx);
-			GetWindowRect(hwnd, out r);
-			Registry.SetValue(REGROOT, "T3Dex_X" + postx, r.Left, RegistryValueKind.DWord);
-			Registry.SetValue(REGROOT, "T3Dex_Y" + postx, r.Top, RegistryValueKind.DWord);
-			Registry.SetValue(REGROOT, "T3Dex_W" + postx, r.Right - r.Left, RegistryValueKind.DWord);
-			Registry.SetValue(REGROOT, "T3Dex_H" + postx, r.Bottom - r.Top, RegistryValueKind.DWord);
+			RECT rect;
+			rect = new RECT();
+			IntPtr hwnd = FindWindow(null, title);
+			GetWindowRect(hwnd, out rect);
+			Registry.SetValue(REGROOT, "T3Dex_X" + title, rect.Left, RegistryValueKind.DWord);
+			Registry.SetValue(REGROOT, "T3Dex_Y" + title, rect.Top, RegistryValueKind.DWord);
+			Registry.SetValue(REGROOT, "T3Dex_W" + title, rect.Right - rect.Left, RegistryValueKind.DWord);
+			Registry.SetValue(REGROOT, "T3Dex_H" + title, rect.Bottom - rect.Top, RegistryValueKind.DWord);
 			Registry.CurrentUser.Flush();
 		}
 		saverefresh -= Time.unscaledDeltaTime;
@@ -96,10 +96,10 @@ public class MMWindowsizer : MonoBehaviour
 			return;
 		}
 		
-		int w = Convert.ToInt32(Registry.GetValue(REGROOT, "T3Dex_W" + postx, 0));
-		int h = Convert.ToInt32(Registry.GetValue(REGROOT, "T3Dex_H" + postx, 0));
-		int x = Convert.ToInt32(Registry.GetValue(REGROOT, "T3Dex_X" + postx, 0));
-		int y = Convert.ToInt32(Registry.GetValue(REGROOT, "T3Dex_Y" + postx, 0));
+		int w = Convert.ToInt32(Registry.GetValue(REGROOT, "T3Dex_W" + title, 0));
+		int h = Convert.ToInt32(Registry.GetValue(REGROOT, "T3Dex_H" + title, 0));
+		int x = Convert.ToInt32(Registry.GetValue(REGROOT, "T3Dex_X" + title, 0));
+		int y = Convert.ToInt32(Registry.GetValue(REGROOT, "T3Dex_Y" + title, 0));
 		// A stored size of zero means nothing saved, so the default layout is kept.
 		if (w > 0 && h > 0)
 		{

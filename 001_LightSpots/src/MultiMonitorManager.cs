@@ -14,16 +14,15 @@ public class MultiMonitorManager : MonoBehaviour
 	/// </summary>
 	private void reSetupSubCanvases(Transform root, Camera cam)
 	{
-		Canvas c = root.GetComponent<Canvas>();
-		if (c != null)
+		Canvas canvas = root.GetComponent<Canvas>();
+		if (canvas != null)
 		{
-			c.worldCamera = cam;
+			canvas.worldCamera = cam;
 		}
 		int childcount = root.childCount;
 		for (int i = 0; i < childcount; i++)
 		{
-			Transform newroot = root.GetChild(i);
-			reSetupSubCanvases(newroot, cam);
+			reSetupSubCanvases(root.GetChild(i), cam);
 
 		}
 	}

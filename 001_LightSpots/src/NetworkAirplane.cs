@@ -214,11 +214,11 @@ public class NetworkAirplane : NetworkBehaviour {
 				if(ap._timetable!=null) {
 				if(_timetable_outgoing==0) ap._timetable.outgoing = null;
 				else if(ap._timetable.outgoing==null || ap._timetable.outgoing.netcrc!=_timetable_outgoing) {
-					bool error=true;
+					bool searching=true;
 					int k=Game.instance.timetable.actions.Count;
-					for(int i=0;i<k && error;++i)  { Timetable.Action_t a = Game.instance.timetable.actions[i];
+					for(int i=0;i<k && searching;++i)  { Timetable.Action_t a = Game.instance.timetable.actions[i];
 						if(a.netcrc==_timetable_outgoing) { 
-							error=false;
+							searching=false;
 							ap.LogW("SET OUTGOING TIMETABLE: "+ap._name);
 							ap._timetable.outgoing = a;
 							ap._pos = _pos;

@@ -13,7 +13,6 @@ public class GUICreator : MonoBehaviour {
 	void Awake()
 	{
 		instance = this;
-		Object go = PrefabManager.instance.getPrefab("MultiMonitorGUI");
-		Object.Instantiate(go, Vector3.zero, Quaternion.identity);
+		Object.Instantiate(PrefabManager.instance.getPrefab("MultiMonitorGUI"), Vector3.zero, Quaternion.identity);
 	}
 }

@@ -23,7 +23,7 @@ public class Loading : MonoBehaviour
 			}
 			else if (Game.instance!=null) {
 				// Shows loadingcnt times 9 as a percentage, e.g. 11 gives 99%.
-				txt_percent.text = (((int)Game.instance.loadingcnt) * 9) + "%";
+				txt_percent.text = (Game.instance.loadingcnt * 9) + "%";
 			}
 	}
 }

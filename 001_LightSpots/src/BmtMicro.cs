@@ -69,13 +69,13 @@ public class BmtMicro : MonoBehaviour {
 					// shorter or missing names are dropped.
 					if (item.longtxt==null || item.shorttxt==null || item.longtxt.Length<4 || item.shorttxt.Length<4) continue;
 					var onlycode = item.shorttxt.Substring(0,4);
-					var baikal = false;
+					var listed = false;
 					// Skip offers whose code matches the first four characters of a block already
 					// in the menu.
 					for (int w = 0; w < menu.right_blocks.Count; w++) {
-						if (menu.right_blocks[w].name.Substring(0,4)==onlycode) baikal=true;
+						if (menu.right_blocks[w].name.Substring(0,4)==onlycode) listed=true;
 					}
-					if (!baikal) {
+					if (!listed) {
 					item.link = data["url"] as string;
 					item.release = data["release_date"] as string;
 					var img=data["image"] as string;
@@ -130,11 +130,11 @@ public class BmtMicro : MonoBehaviour {
 			// offer once. The dropdown then selects the last one added.
 			if (item.img!=null && !menu.right_blocks.Contains(item.skeleton)) {
 				var menu_=GetComponent<Menu_Airport>();
-				UnityEngine.UI.Dropdown.OptionData xdc=null;
-				xdc = new UnityEngine.UI.Dropdown.OptionData();
-				xdc.text = item.shorttxt;
+				UnityEngine.UI.Dropdown.OptionData option=null;
+				option = new UnityEngine.UI.Dropdown.OptionData();
+				option.text = item.shorttxt;
 				menu.right_blocks.Add(item.skeleton);
-				menu_.dd_airport.options.Add(xdc);
+				menu_.dd_airport.options.Add(option);
 				menu_.dd_airport.value = menu_.dd_airport.options.Count-1;
 			}
 		}

@@ -25,15 +25,15 @@ public class MessagePanel : MonoBehaviour {
 	/// </summary>
 	public void AddText(COLOR color,string txt)
 	{
-		string cl = "<color=";
+		string colored = "<color=";
 		if(color == COLOR.NORMAL)
-			cl += "#FFFFFF";
+			colored += "#FFFFFF";
 		if(color == COLOR.NEGATIVE)
-			cl += "#FF9090";
+			colored += "#FF9090";
 		if(color == COLOR.POSITIVE)
-			cl += "#90FF90";
-		cl += ">"+txt+"</color>";
-		texts.Add (cl);
+			colored += "#90FF90";
+		colored += ">"+txt+"</color>";
+		texts.Add (colored);
 	}
 
 	void Start () {
@@ -53,11 +53,11 @@ public class MessagePanel : MonoBehaviour {
 
 		if (timer > 0) {
 			timer -= Time.deltaTime;
-			Vector3 tt = panel.localPosition;
+			Vector3 pos = panel.localPosition;
 			// Eases the panel toward its start position; the speed factor of 15 brings it close
 			// within a fraction of a second.
-			tt.y += (strpos - tt.y) * Time.deltaTime *15;
-			panel.localPosition = tt;
+			pos.y += (strpos - pos.y) * Time.deltaTime *15;
+			panel.localPosition = pos;
 		}
 		else if(texts.Count > 0)
 		{
@@ -67,10 +67,10 @@ public class MessagePanel : MonoBehaviour {
 		}
 		else
 		{
-			Vector3 tt = panel.localPosition;
+			Vector3 pos = panel.localPosition;
 			// With nothing left to show, slides the panel 120 units below its start to hide it.
-			tt.y += (strpos-120 - tt.y) * Time.deltaTime *15;
-			panel.localPosition = tt;
+			pos.y += (strpos-120 - pos.y) * Time.deltaTime *15;
+			panel.localPosition = pos;
 		}
 	}
 }

@@ -42,20 +42,20 @@ public class Menu_Airport : MonoBehaviour
 
 		for (int i = 0; i < extensions.Length; i++) {
 			Debug.Log("extension found: " + extensions[i]);
-			AssetBundle asset = AssetsManager.instance.LoadAsset("./Extensions/Airfields/" + extensions[i] + "/" + extensions[i].ToLower() + "_menu");
-			if (asset != null) {
-				GameObject prefab = asset.LoadAsset<GameObject>(extensions[i].ToUpper() + ".prefab");
-				Sprite bg = asset.LoadAsset<Sprite>("loading_bg_" + extensions[i].ToLower() + ".png");
+			AssetBundle bundle = AssetsManager.instance.LoadAsset("./Extensions/Airfields/" + extensions[i] + "/" + extensions[i].ToLower() + "_menu");
+			if (bundle != null) {
+				GameObject prefab = bundle.LoadAsset<GameObject>(extensions[i].ToUpper() + ".prefab");
+				Sprite bg = bundle.LoadAsset<Sprite>("loading_bg_" + extensions[i].ToLower() + ".png");
 				bgsTmp.Add(bg);
 
-				GameObject go = (GameObject)Instantiate(prefab, prefab.transform.position, Quaternion.identity);
-				go.transform.parent = transform.GetChild(0);
-				go.transform.localScale = Vector3.one;
-				go.transform.position = transform.GetChild(0).FindChild("TIST").position;
-				go.name = go.name.Replace("(Clone)", string.Empty);
-				go.GetComponent<RectTransform>().sizeDelta = transform.GetChild(0).FindChild("TIST").GetComponent<RectTransform>().sizeDelta;
+				GameObject block = (GameObject)Instantiate(prefab, prefab.transform.position, Quaternion.identity);
+				block.transform.parent = transform.GetChild(0);
+				block.transform.localScale = Vector3.one;
+				block.transform.position = transform.GetChild(0).FindChild("TIST").position;
+				block.name = block.name.Replace("(Clone)", string.Empty);
+				block.GetComponent<RectTransform>().sizeDelta = transform.GetChild(0).FindChild("TIST").GetComponent<RectTransform>().sizeDelta;
 				// Placed three from the end so the last children keep their positions after it.
-				go.transform.SetSiblingIndex(go.transform.parent.childCount - 3);
+				block.transform.SetSiblingIndex(block.transform.parent.childCount - 3);
 			}
 		}
 
@@ -90,14 +90,14 @@ public class Menu_Airport : MonoBehaviour
 		dd_airport.options.Clear();
 		prev_tutor = true;
 
-		Dropdown.OptionData d = null;
+		Dropdown.OptionData option = null;
 
 		right_blocks = new List<GameObject> ();
 		for (int i = 0; i < items.Length; i++) {
 			right_blocks.Add(items[i].gameObject);
-			d = new Dropdown.OptionData();
-			d.text = items[i].SHORTNAME;
-			dd_airport.options.Add(d);
+			option = new Dropdown.OptionData();
+			option.text = items[i].SHORTNAME;
+			dd_airport.options.Add(option);
 		}
 		// Entries past lastvalid are extra items; choosing one opens a link instead of a level.
 		lastvalid = right_blocks.Count-1;
@@ -112,30 +112,30 @@ public class Menu_Airport : MonoBehaviour
 		dd_airport.value = PlayerPrefs.GetInt("map_idx", 0);
 
 		dd_forecast.options.Clear();
-		d = new Dropdown.OptionData();
-		d.text = "Clear";
-		dd_forecast.options.Add(d);
-		d = new Dropdown.OptionData();
-		d.text = "Foggy";
-		dd_forecast.options.Add(d);
-		d = new Dropdown.OptionData();
-		d.text = "Stormy";
-		dd_forecast.options.Add(d);
-		d = new Dropdown.OptionData();
-		d.text = "Random";
-		dd_forecast.options.Add(d);
+		option = new Dropdown.OptionData();
+		option.text = "Clear";
+		dd_forecast.options.Add(option);
+		option = new Dropdown.OptionData();
+		option.text = "Foggy";
+		dd_forecast.options.Add(option);
+		option = new Dropdown.OptionData();
+		option.text = "Stormy";
+		dd_forecast.options.Add(option);
+		option = new Dropdown.OptionData();
+		option.text = "Random";
+		dd_forecast.options.Add(option);
 		dd_forecast.value = -1;
 		dd_forecast.value = PlayerPrefs.GetInt("map_forecast", 0);
 
 		dd_time.options.Clear();
 		for (int i = 0; i < 24; i++) {
-			d = new Dropdown.OptionData();
+			option = new Dropdown.OptionData();
 			if (i < 10) {
-				d.text = "0" + i + ":00";
+				option.text = "0" + i + ":00";
 			} else {
-				d.text = "" + i + ":00";
+				option.text = "" + i + ":00";
 			}
-			dd_time.options.Add(d);
+			dd_time.options.Add(option);
 		}
 		dd_time.value = -1;
 		dd_time.value = PlayerPrefs.GetInt("map_time", 0);
@@ -186,23 +186,23 @@ public class Menu_Airport : MonoBehaviour
 		// built-in ones is treated as an add-on.
 		string lvlname = dd_airport.options[dd_airport.value].text.Substring(0,4).ToUpper();
 		Settings.instance.extension = !(lvlname.Equals("TIST") || lvlname.Equals("KLAX") || lvlname.Equals("KPHL"));
-		List<string> arr = new List<string>();
+		List<string> selected = new List<string>();
 
 		for (int i = 0; i < runways.Length; i++) {
 			Toggle t = runways[i].GetComponent<Toggle>();
 			if (t != null && t.isOn && t.gameObject.activeInHierarchy) {
-				arr.Add(t.name);
+				selected.Add(t.name);
 			}
 		}
 
 
 		// At least one visible, selected runway is needed to start.
-		if (arr.Count < 1) {
+		if (selected.Count < 1) {
 			Debug.Log("no runway selected!");
 			ShowRunwayError();
 			return;
 		}
-		Settings.instance.ApplyMapSetup(lvlname.ToUpper(), arr, dd_time.value, dd_forecast.value, (int) sld_traffic.value);
+		Settings.instance.ApplyMapSetup(lvlname.ToUpper(), selected, dd_time.value, dd_forecast.value, (int) sld_traffic.value);
 		Settings.instance.tutorial = tgl_tutorial.isOn && tgl_tutorial.gameObject.activeInHierarchy;
 		if (Settings.instance.tutorial) {
 			// The tutorial always runs at 14:00.

@@ -57,38 +57,38 @@ public class Menu_Multiairport : MonoBehaviour
         // Each extension folder adds an airport block to the list and a loading background;
         // built-in backgrounds stay first in the array.
         string[] extensions = AssetsManager.instance.GetAllFromPath("./Extensions/Airfields/");
-        List<Sprite> chsps = new List<Sprite>();
+        List<Sprite> bgs = new List<Sprite>();
 
         for (int i = 0; i < loadingbgs.Length; i++)
         {
-            chsps.Add(loadingbgs[i]);
+            bgs.Add(loadingbgs[i]);
         }
 
         for (int i = 0; i < extensions.Length; i++)
         {
             Debug.Log("extension found: " + extensions[i]);
-            AssetBundle custom = AssetsManager.instance.LoadAsset("./Extensions/Airfields/" + extensions[i] + "/" + extensions[i].ToLower() + "_menu");
-            if (custom != null)
+            AssetBundle bundle = AssetsManager.instance.LoadAsset("./Extensions/Airfields/" + extensions[i] + "/" + extensions[i].ToLower() + "_menu");
+            if (bundle != null)
             {
-                GameObject go = custom.LoadAsset<GameObject>(extensions[i].ToUpper() + ".prefab");
-                Sprite loading_bg = custom.LoadAsset<Sprite>("loading_bg_" + extensions[i].ToLower() + ".png");
-                chsps.Add(loading_bg);
+                GameObject prefab = bundle.LoadAsset<GameObject>(extensions[i].ToUpper() + ".prefab");
+                Sprite loading_bg = bundle.LoadAsset<Sprite>("loading_bg_" + extensions[i].ToLower() + ".png");
+                bgs.Add(loading_bg);
 
                 // The clone is placed and sized like the built-in TIST block so extension airports
                 // line up with it.
-                GameObject go2 = (GameObject)Instantiate(go, go.transform.position, Quaternion.identity);
-                go2.transform.parent = transform.GetChild(0);
-                go2.transform.localScale = Vector3.one;
-                go2.transform.position = transform.GetChild(0).FindChild("TIST").position;
-                go2.name = go2.name.Replace("(Clone)", string.Empty);
-                go2.GetComponent<RectTransform>().sizeDelta = transform.GetChild(0).FindChild("TIST").GetComponent<RectTransform>().sizeDelta;
+                GameObject block = (GameObject)Instantiate(prefab, prefab.transform.position, Quaternion.identity);
+                block.transform.parent = transform.GetChild(0);
+                block.transform.localScale = Vector3.one;
+                block.transform.position = transform.GetChild(0).FindChild("TIST").position;
+                block.name = block.name.Replace("(Clone)", string.Empty);
+                block.GetComponent<RectTransform>().sizeDelta = transform.GetChild(0).FindChild("TIST").GetComponent<RectTransform>().sizeDelta;
                 // Inserted three places from the end, so the last three children of the list keep
                 // their position after it.
-                go2.transform.SetSiblingIndex(go2.transform.parent.childCount - 3);
+                block.transform.SetSiblingIndex(block.transform.parent.childCount - 3);
             }
         }
 
-        loadingbgs = chsps.ToArray();
+        loadingbgs = bgs.ToArray();
 
         // Collected after extensions are instantiated, so extension airports appear in the
         // dropdown and in right_blocks.
@@ -144,7 +144,7 @@ public class Menu_Multiairport : MonoBehaviour
         }
 
         dd_airport.options.Clear();
-        Dropdown.OptionData new_odata = null;
+        Dropdown.OptionData option = null;
 
         right_blocks = new List<GameObject>();
 
@@ -152,9 +152,9 @@ public class Menu_Multiairport : MonoBehaviour
         {
             right_blocks.Add(items[i].gameObject);
 
-            new_odata = new Dropdown.OptionData();
-            new_odata.text = items[i].SHORTNAME;
-            dd_airport.options.Add(new_odata);
+            option = new Dropdown.OptionData();
+            option.text = items[i].SHORTNAME;
+            dd_airport.options.Add(option);
         }
         // Index of the last real airport; any dropdown value above it is handled as a link rather
         // than a level.
@@ -166,18 +166,18 @@ public class Menu_Multiairport : MonoBehaviour
         dd_airport.value = PlayerPrefs.GetInt("map_idx", 0);
 
         dd_forecast.options.Clear();
-        new_odata = new Dropdown.OptionData();
-        new_odata.text = "Clear";
-        dd_forecast.options.Add(new_odata);
-        new_odata = new Dropdown.OptionData();
-        new_odata.text = "Foggy";
-        dd_forecast.options.Add(new_odata);
-        new_odata = new Dropdown.OptionData();
-        new_odata.text = "Stormy";
-        dd_forecast.options.Add(new_odata);
-        new_odata = new Dropdown.OptionData();
-        new_odata.text = "Random";
-        dd_forecast.options.Add(new_odata);
+        option = new Dropdown.OptionData();
+        option.text = "Clear";
+        dd_forecast.options.Add(option);
+        option = new Dropdown.OptionData();
+        option.text = "Foggy";
+        dd_forecast.options.Add(option);
+        option = new Dropdown.OptionData();
+        option.text = "Stormy";
+        dd_forecast.options.Add(option);
+        option = new Dropdown.OptionData();
+        option.text = "Random";
+        dd_forecast.options.Add(option);
 
         dd_forecast.value = -1;
         dd_forecast.value = PlayerPrefs.GetInt("map_forecast", 0);
@@ -188,18 +188,18 @@ public class Menu_Multiairport : MonoBehaviour
         // Hours 0 to 23 padded to two digits, e.g. 7 gives "07:00" and 15 gives "15:00".
         for (int i = 0; i < 24; i++)
         {
-            new_odata = new Dropdown.OptionData();
+            option = new Dropdown.OptionData();
 
             if (i < 10)
             {
-                new_odata.text = "0" + i + ":00";
+                option.text = "0" + i + ":00";
             }
             else
             {
-                new_odata.text = string.Empty + i + ":00";
+                option.text = string.Empty + i + ":00";
             }
 
-            dd_time.options.Add(new_odata);
+            dd_time.options.Add(option);
         }
 
         dd_time.value = -1;

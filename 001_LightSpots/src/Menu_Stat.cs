@@ -76,7 +76,7 @@ public class Menu_Stat : MonoBehaviour
             right += "\n";
             // Each take-off or landing counts 10 points, e.g. 3 take-offs and 2 landings give 50
             // pts.
-            int total_score = (PlayerPrefs.GetInt("stat_takeoffs", 0) + PlayerPrefs.GetInt("stat_landings", 0)) * 10;
+            int total_score = (PlayerPrefs.GetInt("stat_takeoffs", 0) + PlayerPrefs.GetInt("stat_landings", 0)) * Airplane.DEFAULT_AIRCMD_LIMIT;
 
             if (total_score > 0)
             {
@@ -112,14 +112,14 @@ public class Menu_Stat : MonoBehaviour
 
             right += "\n";
             // The stored time is in hours, shown as h:mm, e.g. 1.5 hours gives "1:30".
-            int mins = (int)(PlayerPrefs.GetFloat("stat_total_time", 0) * 60);
-            int secs = mins % 60;
-            mins /= 60;
-            right += "<color=#fff>" + mins + ":";
+            int total_time = (int)(PlayerPrefs.GetFloat("stat_total_time", 0) * 60);
+            int mins = total_time % 60;
+            total_time /= 60;
+            right += "<color=#fff>" + total_time + ":";
 
-            if (secs < 10) { right += "0"; }
+            if (mins < 10) { right += "0"; }
 
-            right += secs + "</color>\n";
+            right += mins + "</color>\n";
         }
         else if (TowerSteamManager.instance != null)
         {
@@ -127,7 +127,7 @@ public class Menu_Stat : MonoBehaviour
             right += "<color=#fff>" + TowerSteamManager.instance.m_StatsAndAchievements.stat_landings + "</color>\n";
             right += "\n";
 
-            int total_score = (int)((TowerSteamManager.instance.m_StatsAndAchievements.stat_takeoffs + TowerSteamManager.instance.m_StatsAndAchievements.stat_landings)) * 10;
+            int total_score = (int)((TowerSteamManager.instance.m_StatsAndAchievements.stat_takeoffs + TowerSteamManager.instance.m_StatsAndAchievements.stat_landings)) * Airplane.DEFAULT_AIRCMD_LIMIT;
 
             if (total_score > 0)
             {
@@ -162,13 +162,13 @@ public class Menu_Stat : MonoBehaviour
 
             right += "\n";
             int total_time = (int)(TowerSteamManager.instance.m_StatsAndAchievements.stat_total_time * 60);
-            int secs = total_time % 60;
+            int mins = total_time % 60;
             total_time /= 60;
             right += "<color=#fff>" + total_time + ":";
 
-            if (secs < 10) { right += "0"; }
+            if (mins < 10) { right += "0"; }
 
-            right += secs + "</color>\n";
+            right += mins + "</color>\n";
         }
         else
         {
@@ -180,26 +180,26 @@ public class Menu_Stat : MonoBehaviour
         rightside.gameObject.SetActive(true);
 
 
-        int ili = iconlist.childCount;
-        images = new Image[ili];
+        int count = iconlist.childCount;
+        images = new Image[count];
 
-        for (int i = 0; i < ili; i++)
+        for (int i = 0; i < count; i++)
         {
             images[i] = iconlist.GetChild(i).GetComponent<Image>();
 
-            Sprite sp = null;
+            Sprite icon = null;
 
             if (TowerSteamManager.instance != null)
             {
-                sp = TowerSteamManager.instance.m_StatsAndAchievements.GetAchivementIcon(i);
-                if (sp != null)
+                icon = TowerSteamManager.instance.m_StatsAndAchievements.GetAchivementIcon(i);
+                if (icon != null)
                 {
-                    images[i].sprite = sp;
+                    images[i].sprite = icon;
                 }
             }
 
             // Icons without a sprite, or all icons without Steam, are hidden.
-            images[i].gameObject.SetActive(sp != null);
+            images[i].gameObject.SetActive(icon != null);
         }
     }
 

@@ -34,7 +34,7 @@ public class Menu_Settings : MonoBehaviour
     public Dropdown dd_speech_tone;
     public Dropdown dd_speech_speed;
 
-    Resolution[] list;
+    Resolution[] resolutions;
 
     /// <summary>
     /// Last entry "Random" in each speech list is picked at random in coSayTest.
@@ -91,22 +91,22 @@ public class Menu_Settings : MonoBehaviour
 
     public void GfxPanelWriteback()
     {
-        Settings me = Settings.instance;
+        Settings settings = Settings.instance;
 
-        me.dd_gfx_tex = dd_gfx_tex.value;
-        me.dd_gfx_shadow = dd_gfx_shadow.value;
-        me.dd_gfx_antialias = dd_gfx_antialias.value;
-        me.dd_gfx_bloom = dd_gfx_bloom.value;
+        settings.dd_gfx_tex = dd_gfx_tex.value;
+        settings.dd_gfx_shadow = dd_gfx_shadow.value;
+        settings.dd_gfx_antialias = dd_gfx_antialias.value;
+        settings.dd_gfx_bloom = dd_gfx_bloom.value;
 
-        me.chk_chrome = chk_chrome.isOn;
-        me.chk_sunshaft = chk_sunshaft.isOn;
-        me.chk_dof = chk_dof.isOn;
-        me.chk_reflection = chk_reflection.isOn;
-        me.chk_ssao = chk_ssao.isOn;
+        settings.chk_chrome = chk_chrome.isOn;
+        settings.chk_sunshaft = chk_sunshaft.isOn;
+        settings.chk_dof = chk_dof.isOn;
+        settings.chk_reflection = chk_reflection.isOn;
+        settings.chk_ssao = chk_ssao.isOn;
     }
     public void GfxPanelSetup(int quality)
     {
-        Settings me = Settings.instance;
+        Settings settings = Settings.instance;
 
         dd_gfx_quality.value = -1;
         dd_gfx_tex.value = -1;
@@ -115,24 +115,24 @@ public class Menu_Settings : MonoBehaviour
         dd_gfx_bloom.value = -1;
 
         dd_gfx_quality.value = quality;
-        me.GfxSetupByQuality(quality);
+        settings.GfxSetupByQuality(quality);
 
-        dd_gfx_tex.value = me.dd_gfx_tex;
-        dd_gfx_shadow.value = me.dd_gfx_shadow;
-        dd_gfx_antialias.value = me.dd_gfx_antialias;
-        dd_gfx_bloom.value = me.dd_gfx_bloom;
+        dd_gfx_tex.value = settings.dd_gfx_tex;
+        dd_gfx_shadow.value = settings.dd_gfx_shadow;
+        dd_gfx_antialias.value = settings.dd_gfx_antialias;
+        dd_gfx_bloom.value = settings.dd_gfx_bloom;
 
-        chk_chrome.isOn = me.chk_chrome;
-        chk_sunshaft.isOn = me.chk_sunshaft;
-        chk_dof.isOn = me.chk_dof;
-        chk_reflection.isOn = me.chk_reflection;
-        chk_ssao.isOn = me.chk_ssao;
+        chk_chrome.isOn = settings.chk_chrome;
+        chk_sunshaft.isOn = settings.chk_sunshaft;
+        chk_dof.isOn = settings.chk_dof;
+        chk_reflection.isOn = settings.chk_reflection;
+        chk_ssao.isOn = settings.chk_ssao;
     }
 
     public void Apply()
     {
         // Read again here so the selected index matches the list used to fill the dropdown.
-        list = Screen.resolutions;
+        resolutions = Screen.resolutions;
 
         Settings.instance.SaveScreenPrefs(false, dd_quality.value, chk_fullscreen.isOn, chk_multimonitor.isOn);
 
@@ -144,7 +144,7 @@ public class Menu_Settings : MonoBehaviour
 
         // Assumes the dropdown order matches Screen.resolutions; only the first resolution
         // dropdown is used.
-        Settings.instance.ApplyMonitor(0, list[dd_resolutions[0].value].width, list[dd_resolutions[0].value].height);
+        Settings.instance.ApplyMonitor(0, resolutions[dd_resolutions[0].value].width, resolutions[dd_resolutions[0].value].height);
 
         UnityEngine.SceneManagement.SceneManager.LoadScene(1);
     }
@@ -231,7 +231,7 @@ public class Menu_Settings : MonoBehaviour
         sld_sfx.value = Settings.instance.vol_sfx;
         sld_env.value = Settings.instance.vol_env;
 
-        list = Screen.resolutions;
+        resolutions = Screen.resolutions;
 
         chk_fullscreen.isOn = Screen.fullScreen;
         chk_multimonitor.isOn = false;
@@ -239,33 +239,33 @@ public class Menu_Settings : MonoBehaviour
         int res = -1;
 
         // Only the first monitor's resolution dropdown is filled and shown.
-        int monk = 0;
+        int mon = 0;
         {
-            dd_resolutions[monk].gameObject.SetActive(monk == 0);
+            dd_resolutions[mon].gameObject.SetActive(mon == 0);
 
-            dd_resolutions[monk].options.Clear();
+            dd_resolutions[mon].options.Clear();
 
-            for (int i = 0; i < list.Length; i++)
+            for (int i = 0; i < resolutions.Length; i++)
             {
                 Dropdown.OptionData d_data = new Dropdown.OptionData();
 
-                d_data.text = list[i].ToString();
+                d_data.text = resolutions[i].ToString();
 
-                if (list[i].width == Settings.instance.monitor.width && list[i].height == Settings.instance.monitor.height)
+                if (resolutions[i].width == Settings.instance.monitor.width && resolutions[i].height == Settings.instance.monitor.height)
                 {
                     res = i;
                 }
 
-                dd_resolutions[monk].options.Add(d_data);
+                dd_resolutions[mon].options.Add(d_data);
             }
 
             // Stays at -1, clamped to the first entry, if no resolution matches the saved monitor
             // size.
-            dd_resolutions[monk].value = -1;
+            dd_resolutions[mon].value = -1;
 
             if (res >= 0)
             {
-                dd_resolutions[monk].value = res;
+                dd_resolutions[mon].value = res;
             }
         }
 
@@ -334,7 +334,7 @@ public class Menu_Settings : MonoBehaviour
     {
         if (panel_gfx.activeInHierarchy)
         {
-            Settings me = Settings.instance;
+            Settings settings = Settings.instance;
 
             // Picking a quality preset on the graphics panel resets all detailed options to that
             // preset.
@@ -344,15 +344,15 @@ public class Menu_Settings : MonoBehaviour
                 GfxPanelSetup(dd_quality.value);
             }
 
-            if (dd_gfx_antialias.value != me.dd_gfx_antialias ||
-                dd_gfx_tex.value != me.dd_gfx_tex ||
-                dd_gfx_bloom.value != me.dd_gfx_bloom ||
-                dd_gfx_shadow.value != me.dd_gfx_shadow ||
-                chk_chrome.isOn != me.chk_chrome ||
-                chk_dof.isOn != me.chk_dof ||
-                chk_reflection.isOn != me.chk_reflection ||
-                chk_ssao.isOn != me.chk_ssao ||
-                chk_sunshaft.isOn != me.chk_sunshaft)
+            if (dd_gfx_antialias.value != settings.dd_gfx_antialias ||
+                dd_gfx_tex.value != settings.dd_gfx_tex ||
+                dd_gfx_bloom.value != settings.dd_gfx_bloom ||
+                dd_gfx_shadow.value != settings.dd_gfx_shadow ||
+                chk_chrome.isOn != settings.chk_chrome ||
+                chk_dof.isOn != settings.chk_dof ||
+                chk_reflection.isOn != settings.chk_reflection ||
+                chk_ssao.isOn != settings.chk_ssao ||
+                chk_sunshaft.isOn != settings.chk_sunshaft)
             {
                 // Any manual change switches quality to index 3 and stores the new values in
                 // Settings.
@@ -365,9 +365,9 @@ public class Menu_Settings : MonoBehaviour
         // The note is shown only while the gender dropdown has four children.
         note.SetActive(dd_speech_gender.transform.childCount == 4);
 
-        for (int monk = 0; monk < dd_resolutions.Length; monk++)
+        for (int m = 0; m < dd_resolutions.Length; m++)
         {
-            dd_resolutions[monk].gameObject.SetActive(monk == 0);
+            dd_resolutions[m].gameObject.SetActive(m == 0);
         }
     }
 }

@@ -38,11 +38,11 @@ public class Settings : MonoBehaviour {
     public int spc_gender;
     public int spc_tone;
     public int spc_speed;
-    public bool isAppRunway(string n)
+    public bool isAppRunway(string rwy)
     {
         for (int i=0;i<runways.Count;i++)
         {
-            if (n.Equals(runways[i]))
+            if (rwy.Equals(runways[i]))
                 return true;
         }
         return false;
@@ -323,17 +323,17 @@ public class Settings : MonoBehaviour {
         SceneManager.LoadScene(1);
     }
 
-    public void ApplyMapSetup(string _ic, List<string> rws, int t, int f, int tr)
+    public void ApplyMapSetup(string code, List<string> rws, int hour, int weather, int percent)
     {
-        icao = _ic;
+        icao = code;
         runways = rws;
-        time = t;
+        time = hour;
 
         PlayerPrefs.SetInt("map_time", time);
-        forecast = f;
+        forecast = weather;
         PlayerPrefs.SetInt("map_forecast", forecast);
 
-        traffic = tr;
+        traffic = percent;
         PlayerPrefs.SetInt("map_traffic", traffic);
         PlayerPrefs.Save();
     }

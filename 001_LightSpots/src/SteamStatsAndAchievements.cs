@@ -96,30 +96,29 @@ public class SteamStatsAndAchievements : MonoBehaviour {
 					return;
 				}
 				Debug.Log("Gicon found: "+m_eAchievementID);
-				uint imgx,imgy;
-				if (SteamUtils.GetImageSize(img, out imgx, out imgy)) {
-					byte[] Image = new byte[imgx * imgy * 4];
+				uint width,height;
+				if (SteamUtils.GetImageSize(img, out width, out height)) {
+					byte[] rgba = new byte[width * height * 4];
 					
-					Debug.Log("icon found: "+imgx+"x"+imgy);
-					SteamUtils.GetImageRGBA(img, Image, (int) (imgx * imgy * 4));
+					Debug.Log("icon found: "+width+"x"+height);
+					SteamUtils.GetImageRGBA(img, rgba, (int) (width * height * 4));
 					
 					// The icon it replaces is released with its texture.
 					if (m_icon != null)
 						UnityEngine.Object.Destroy(m_icon.texture);
-					Texture2D texture = new Texture2D((int)imgx, (int)imgy, TextureFormat.ARGB32, false);
-					Color32[] pix = new Color32[ imgx * imgy];
+					Texture2D texture = new Texture2D((int)width, (int)height, TextureFormat.ARGB32, false);
+					Color32[] pix = new Color32[ width * height];
 					for (int i = 0; i < pix.Length; i++) {
 						// Steam gives the rows top-down, the texture takes them bottom-up.
-						int p = (((int)imgy - 1 - i / (int)imgx) * (int)imgx + i % (int)imgx) * 4;
-						pix[i].r = Image[p + 0];
-						pix[i].g = Image[p + 1];
-						pix[i].b = Image[p + 2];
+						int p = (((int)height - 1 - i / (int)width) * (int)width + i % (int)width) * 4;
+						pix[i].r = rgba[p + 0];
+						pix[i].g = rgba[p + 1];
+						pix[i].b = rgba[p + 2];
 						pix[i].a = 255;
 					}
 					texture.SetPixels32(pix);
 					texture.Apply();
-					Sprite item_icon = Sprite.Create(texture, new Rect(0f, 0f, (float)imgx, (float)imgy), Vector2.one/2f);
-					this.m_icon=item_icon;
+					this.m_icon=Sprite.Create(texture, new Rect(0f, 0f, (float)width, (float)height), Vector2.one/2f);
 				}
 			}
 		

@@ -13,6 +13,7 @@ public class GUICreator : MonoBehaviour {
 	void Awake()
 	{
 		instance = this;
-		Object.Instantiate(PrefabManager.instance.getPrefab("MultiMonitorGUI"), Vector3.zero, Quaternion.identity);
+		Object go = PrefabManager.instance.getPrefab("MultiMonitorGUI");
+		Object.Instantiate(go, Vector3.zero, Quaternion.identity);
 	}
 }

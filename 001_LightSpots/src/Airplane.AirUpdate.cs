@@ -236,7 +236,7 @@ private void StateUpdateAir(float sync) {
 					// Holds the plane stopped for the 10 s set at touchdown before a stop-and-go
 					// departs.
 					if (_stopngotimer>0.0f)
-						Break(sync);
+						Brake(sync);
 					if (_landtrick==LANDING_TRICKS.LT_STOPANDGO && _stopngotimer<0.0f) {
 						_stopngo--;
 						_patterntrgrunway = _trgrunway;

@@ -520,7 +520,7 @@ public partial class Airplane : MonoBehaviour
 
 	/// <summary>
 	/// Per-frame update. Inactive aircraft wait until daytime reaches _acttime and then try to
-	/// activate. _loggedbug acts as a retry delay, counted down in sync units.
+	/// activate. _retrydelay is counted down in sync units.
 	/// </summary>
 	void UpdateIt(float sync)
 	{
@@ -528,9 +528,9 @@ public partial class Airplane : MonoBehaviour
 			return;
 		if (!_active)
 		{
-			if (_loggedbug > 0f)
+			if (_retrydelay > 0f)
             {
-                _loggedbug -= sync;
+                _retrydelay -= sync;
 				return;
 			}
 			// daytime appears to be a fraction of a day. Activation times in [1,2) are moved back
@@ -560,7 +560,7 @@ public partial class Airplane : MonoBehaviour
 					if (!gmd.airfield.GetFreeGlobalTerminal(this))
 					{
 						Log ("***** no free terminal");
-						_loggedbug = UnityEngine.Random.Range (200, 2000);
+						_retrydelay = UnityEngine.Random.Range (200, 2000);
 						return;
 					}
 					// On the first arrival only, it picks the allowed runway within 85° of the
@@ -630,7 +630,7 @@ public partial class Airplane : MonoBehaviour
 							if (GUICreator.instance.allow_close_pararell && this._trgrunway != null && airplane._trgrunway != null && !object.ReferenceEquals (this._trgrunway, airplane._trgrunway) && FMath.Abs (TM.DeltaAngle (this._trgrunway.runwayheading [0], airplane._trgrunway.runwayheading [0])) < 10f)
 								spacing = TM.milesToFeet (2.5f);
 							if (dist < spacing) {
-								_loggedbug = UnityEngine.Random.Range (200, 2000);
+								_retrydelay = UnityEngine.Random.Range (200, 2000);
 								return;
 							}
 							// Crossing runways use a margin 3 miles larger, measured from their
@@ -642,7 +642,7 @@ public partial class Airplane : MonoBehaviour
 								Vector3 pos = _trgrunway.runwaycross [i3].getIncomingPos (TM.feetToPx (TM.milesToFeet (22f)));
 								if (TM.dxy (pos, airplane._pos) < spacing) {
 									Log ("***** close cross incoming range");
-									_loggedbug = UnityEngine.Random.Range (200, 2000);
+									_retrydelay = UnityEngine.Random.Range (200, 2000);
 									if (gmd.crosstraffic < 2)
 										gmd.crosstraffic++;
 									return;

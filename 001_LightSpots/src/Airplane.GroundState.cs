@@ -344,7 +344,7 @@ public partial class Airplane : MonoBehaviour {
   /// Decelerates by half the current speed per unit of sync. For example, speed 10 at sync 1
   /// becomes 5. Below 0.5 the speed snaps to zero so it never creeps forever.
   /// </summary>
-  void Break(float sync)
+  void Brake(float sync)
   {
     if (_lv > 0.5f)
     {
@@ -358,7 +358,7 @@ public partial class Airplane : MonoBehaviour {
   /// p is the next route point and p2 a later one. Off the runway, the steering blends both so
   /// turns start early.
   /// </summary>
-  void TaxoToPoint(Vector3 p, Vector3 p2, float sync, bool torunway)
+  void TaxiToPoint(Vector3 p, Vector3 p2, float sync, bool torunway)
   {
     float ma = 1f;
 
@@ -424,7 +424,7 @@ public partial class Airplane : MonoBehaviour {
 
     if (_lv > _type.getTaxiSpeedppf() * ma)
     {
-      Break(sync);
+      Brake(sync);
     }
     else
     if (_lv < _type.getTaxiSpeedppf() * ma)

@@ -86,7 +86,7 @@ public partial class Airplane : MonoBehaviour {
 	/// </summary>
 	void WalkOnTheRoute( float sync) {
 		if (_route==null || _route.Count==0 || _roadend) {
-			Break(sync);
+			Brake(sync);
 			return;
 		}
 		
@@ -206,7 +206,7 @@ public partial class Airplane : MonoBehaviour {
 		}
 			
 		if (_taxistop || _roadend) {
-			Break(sync);
+			Brake(sync);
 			
 			// A queued "line up after N landings" order becomes active once fewer than N landings
 			// remain on the target runway.
@@ -351,7 +351,7 @@ public partial class Airplane : MonoBehaviour {
 			if (_routepos>=_route.Count) {
 				_routepos--;
 				if (dist1>1) { 
-					Break(sync); 
+					Brake(sync); 
 				}
 			}
 			
@@ -363,7 +363,7 @@ public partial class Airplane : MonoBehaviour {
 				_lv = -_lv/2;
 				
 				midp1 = _route[_routepos];
-				TaxoToPoint(midp1, midp2, sync, _state==STATES.STATE_TO_RUNWAY && _routepos>_route.Count-2);
+				TaxiToPoint(midp1, midp2, sync, _state==STATES.STATE_TO_RUNWAY && _routepos>_route.Count-2);
 				
 				_rot -= 180;
 				_lv = -_lv*2;
@@ -400,7 +400,7 @@ public partial class Airplane : MonoBehaviour {
 					
 					_trailing = false;
 				}
-				TaxoToPoint(midp1, midp2, sync, _state==STATES.STATE_TO_RUNWAY && _routepos>_route.Count-2);
+				TaxiToPoint(midp1, midp2, sync, _state==STATES.STATE_TO_RUNWAY && _routepos>_route.Count-2);
 			}
 		}
 	}
@@ -420,7 +420,7 @@ public partial class Airplane : MonoBehaviour {
 						Tutorial.instance.AddTut("DEPARTURE CONTROL 1",_name+" is waiting for departure. Select the plane by clicking on it on the ADIRS or the DEPARTURE STRIP.",Tutorial.FLAG_SHOW_AVAILABLE);
 					}
 				}
-				Break(sync);
+				Brake(sync);
 				_waitpenalty_timer -= sync;
 				// A penalty of 50 points every 900 s (15 game minutes) left waiting; the timer is
 				// refilled rather than reset, so no time is lost.
@@ -437,7 +437,7 @@ public partial class Airplane : MonoBehaviour {
 				if (!_secondarycoll && _route!=null && _routepos<_route.Count-2) {
 					WalkOnTheRoute( sync);
 				} else {
-					Break(sync);
+					Brake(sync);
 				}
 				
 				// Lights go off once the plane is a runway width away from the centreline.
@@ -459,7 +459,7 @@ public partial class Airplane : MonoBehaviour {
 						_escapeterminal = false;
 						
 					} else if (_roadend) {
-						Break(sync);
+						Brake(sync);
 					}
 				}
 				break;
@@ -479,12 +479,12 @@ public partial class Airplane : MonoBehaviour {
 				}
 				
 				if (_router!=null) {
-					Break(sync);
+					Brake(sync);
 					
 				} else if (!_taxistop && _route.Count>0 && !_secondarycoll) {
 					WalkOnTheRoute( sync);
 				} else {
-					Break(sync);
+					Brake(sync);
 				}
 
 				
@@ -574,7 +574,7 @@ public partial class Airplane : MonoBehaviour {
 			case STATES.STATE_TO_RUNWAY:
 				
 				if (_roadend) {
-					Break(sync);
+					Brake(sync);
 				}
 				
 				if (_trgrunway==null) {
@@ -588,7 +588,7 @@ public partial class Airplane : MonoBehaviour {
 				if (_substate==0) {
 					// The route is only computed once the plane has fully stopped.
 					if (Mathf.Abs(_lv)>0) {
-						Break(sync);
+						Brake(sync);
 						break;
 					}
 					if (_need_roadcalculator) {
@@ -645,12 +645,12 @@ public partial class Airplane : MonoBehaviour {
 						if (_followcompany._routepos>_followfcloseidx) { 
 							_followcompany = null;
 						} else {
-							Break(sync);
+							Brake(sync);
 						}
 					} else if (_router!=null) {
 						_followcloseidx = -1;
 						_followfcloseidx = -1;
-						Break(sync);
+						Brake(sync);
 					} else {
 						if (_followcompany && _followcloseidx<0) {
 							if (_followcompany._route.Count>0 && _followcompany._router==null && _route.Count>0 && _followcloseidx<0 && _followfcloseidx<0) { // search common points
@@ -688,7 +688,7 @@ public partial class Airplane : MonoBehaviour {
 								}
 							}
 							
-							Break(sync);
+							Brake(sync);
 							
 						} else if (_route.Count>0 && !_secondarycoll) {
 							WalkOnTheRoute( sync);
@@ -698,7 +698,7 @@ public partial class Airplane : MonoBehaviour {
 							}
 							
 						} else {
-							Break(sync);
+							Brake(sync);
 						}
 						
 						
@@ -719,7 +719,7 @@ public partial class Airplane : MonoBehaviour {
 							_rot += rotspeed;
 							
 							diff = TM.DeltaAngle(_trgrot, _rot);
-							Break(sync/20f);
+							Brake(sync/20f);
 						}
 						
 						// The road ends only once the heading is within 0.025 degrees.
@@ -737,7 +737,7 @@ public partial class Airplane : MonoBehaviour {
 				
 				if (_roadend) {
 					Log("roadend!");
-					Break(sync);
+					Brake(sync);
 					
 					_substate = 0;
 					_windtested = false;
@@ -747,7 +747,7 @@ public partial class Airplane : MonoBehaviour {
 			case STATES.STATE_TAKEOFFUP:
 				// Holds and bleeds speed until cleared; the wind is checked again after each hold.
 				if (_taxistoptakeoff || !_takeoff) {
-					Break(sync);
+					Brake(sync);
 	
 					_lv -= _lv/2*sync/10;
 					
@@ -765,7 +765,7 @@ public partial class Airplane : MonoBehaviour {
 				
 				float tdiff = TM.DeltaAngle(_trgrot, _rot);
 				if (_substate==0) {
-					Break(sync);
+					Brake(sync);
 				}
 				if (Math.Abs(tdiff)<0.025f || _substate==1) {
 					_substate = 1;

@@ -14,7 +14,7 @@ public partial class Airplane : MonoBehaviour
     public float TURNTILT_ALT = 500f;
     private string command_msg;
     private string[] _params;
-    private float _loggedbug;
+    private float _retrydelay;
 
 
     /// <summary>

@@ -331,9 +331,8 @@ namespace Tests
 				{
 					Assert.Equal("CONNECTED", menu.Read(s => s == "CONNECTED"));
 					Assert.Equal("#WAIT%", menu.Ask("#AIRFIELD%", s => s.EndsWith("%")));
-					// outside a game the windows are let go
-					Player.Frame();
-					Assert.True(menu.closed);
+					// outside a game the windows are let go, once the game has listed the window
+					Assert.True(GameTests.RunUntil(() => menu.closed, 5));
 				}
 
 				Do("!click tgl_tutorial off", "!click 28 on", "!click 10 off", "!pick dd_time 09:00", "!click btn_play");
